@@ -1,0 +1,17 @@
+using UnityEngine;
+
+//============================================================================
+// 受到傷害反射的單位
+//============================================================================
+public class AS_DamageReflectionModifier : AS_Modifier
+{
+	public AS_DamageReflectionModifier(float _ratio)
+	{
+        modifyValue = _ratio;
+	}
+
+    public override void Apply(AS_BattleCharacterBaseClass sourceChar, AS_BattleCharacterBaseClass battleChar, float addPower)
+	{
+        battleChar.damageReflection += modifyValue;
+    }
+}
