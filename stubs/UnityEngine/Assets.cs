@@ -1,0 +1,174 @@
+// Stand-in for the Unity engine: assets (Material, Shader, Texture, Texture2D, AudioClip, TextAsset, AssetBundle) and Resources (prefab files, text assets, blank placeholders for missing art).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+
+namespace UnityEngine
+{
+	public class Shader : Object
+	{
+		public static Shader Find(string name) { return new Shader { name = name }; }
+	}
+
+	public class Material : Object
+	{
+		readonly Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
+		public Material(Shader shader) { this.shader = shader; name = "Material"; }
+		internal Material(Material source)
+		{
+			name = source.name; shader = source.shader; color = source.color; mainTexture = source.mainTexture;
+			offsets = new Dictionary<string, Vector2>(source.offsets);
+		}
+		public Shader shader { get; set; }
+		public Color color { get; set; } = Color.white;
+		public Texture mainTexture { get; set; }
+		public void SetTextureOffset(string propertyName, Vector2 offset) { offsets[propertyName] = offset; }
+	}
+
+	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+
+	public class Texture : Object
+	{
+		internal int w = 1, h = 1;
+		public int width { get { return w; } }
+		public int height { get { return h; } }
+	}
+
+	public class Texture2D : Texture
+	{
+		byte[] data;
+		public Texture2D(int width, int height) { w = width; h = height; }
+		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
+		// Keeps the image file's bytes and reads the size from a PNG or JPEG header; nothing is decoded.
+		public bool LoadImage(byte[] bytes)
+		{
+			if (bytes == null || bytes.Length < 24) return false;
+			data = bytes;
+			if (bytes[0] == 0x89 && bytes[1] == 'P' && bytes[2] == 'N' && bytes[3] == 'G')
+			{
+				w = (bytes[16] << 24) | (bytes[17] << 16) | (bytes[18] << 8) | bytes[19];
+				h = (bytes[20] << 24) | (bytes[21] << 16) | (bytes[22] << 8) | bytes[23];
+				return true;
+			}
+			if (bytes[0] == 0xFF && bytes[1] == 0xD8)
+			{
+				for (int i = 2; i + 8 < bytes.Length;)
+				{
+					if (bytes[i] != 0xFF) { i++; continue; }
+					int marker = bytes[i + 1], len = (bytes[i + 2] << 8) | bytes[i + 3];
+					if (marker >= 0xC0 && marker <= 0xC3) { h = (bytes[i + 5] << 8) | bytes[i + 6]; w = (bytes[i + 7] << 8) | bytes[i + 8]; return true; }
+					i += 2 + len;
+				}
+				return true;
+			}
+			return false;
+		}
+		public byte[] EncodeToPNG() { return data ?? new byte[0]; }
+		public void ReadPixels(Rect source, int destX, int destY) { }
+		public void Apply() { }
+	}
+
+	public class AudioClip : Object { }
+
+	public class TextAsset : Object
+	{
+		internal byte[] data = new byte[0];
+		public string text { get { return Encoding.UTF8.GetString(StripBom(data)); } }
+		public byte[] bytes { get { return data; } }
+		internal static byte[] StripBom(byte[] b)
+		{
+			if (b.Length >= 3 && b[0] == 0xEF && b[1] == 0xBB && b[2] == 0xBF) { byte[] r = new byte[b.Length - 3]; Array.Copy(b, 3, r, 0, r.Length); return r; }
+			return b;
+		}
+	}
+
+	public class GUISkin : Object { }
+
+	public sealed class AssetBundleRequest : AsyncOperation
+	{
+		public Object asset { get; internal set; }
+	}
+
+	// An asset bundle is its file's bytes: mainAsset is a TextAsset with its text, other assets are blank placeholders.
+	public sealed class AssetBundle : Object
+	{
+		internal TextAsset main;
+		public Object mainAsset { get { return main; } }
+		public AssetBundleRequest LoadAsync(string name, Type type) { return new AssetBundleRequest { asset = Resources.Blank(name, type), _done = true }; }
+		public void Unload(bool unloadAllLoadedObjects) { }
+		internal static AssetBundle FromBytes(byte[] bytes, string name)
+		{
+			return new AssetBundle { name = name, main = new TextAsset { name = name, data = bytes ?? new byte[0] } };
+		}
+	}
+
+	public static class Resources
+	{
+		static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
+		internal static void ClearCache() { cache.Clear(); }
+
+		public static Object Load(string path) { return Load(path, null); }
+		public static Object Load(string path, Type type)
+		{
+			if (type == typeof(Object)) type = null;
+			string key = path + "|" + (type == null ? "" : type.FullName);
+			Object o;
+			if (cache.TryGetValue(key, out o) && !Object.IsNull(o)) return o;
+			o = LoadFile(path, type) ?? Blank(path, type);
+			cache[key] = o;
+			return o;
+		}
+		static Object LoadFile(string path, Type type)
+		{
+			string basePath = Path.Combine(Host.ProjectRoot, "Assets", "Resources", path);
+			bool wantsObject = type == null || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type);
+			if (wantsObject && File.Exists(basePath + ".prefab"))
+			{
+				GameObject g = Template(LastName(path));
+				foreach (string line in File.ReadAllLines(basePath + ".prefab"))
+				{
+					string n = line.Trim();
+					if (n.Length == 0) continue;
+					Type t = Runtime.ResolveType(n);
+					if (t == null) { Host.Output.WriteLine("prefab " + path + ": no script named " + n); continue; }
+					Runtime.AddComponent(g, t, false);
+				}
+				return type == null || type == typeof(GameObject) ? (Object)g : g.GetComponent(type);
+			}
+			if (type == null || type == typeof(TextAsset))
+				foreach (string ext in new[] { ".txt", ".json", ".bytes" })
+					if (File.Exists(basePath + ext)) return new TextAsset { name = LastName(path), data = File.ReadAllBytes(basePath + ext) };
+			return null;
+		}
+		static string LastName(string path) { int i = path.LastIndexOf('/'); return i < 0 ? path : path.Substring(i + 1); }
+		static GameObject Template(string name)
+		{
+			GameObject g = new GameObject(name, false);
+			g.assetRoot = true;
+			g.sceneContent = true;
+			return g;
+		}
+		// A blank placeholder of the requested type: missing art is never null.
+		internal static Object Blank(string path, Type type)
+		{
+			string name = LastName(path ?? "");
+			if (type == null || type == typeof(GameObject)) { GameObject g = Template(name); g.placeholder = true; return g; }
+			if (typeof(Component).IsAssignableFrom(type))
+			{
+				GameObject g = Template(name); g.placeholder = true;
+				return Runtime.CanAdd(type) ? Runtime.AddComponent(g, type, false) : null;
+			}
+			Object o;
+			if (type == typeof(Texture) || type == typeof(Texture2D)) o = new Texture2D(1, 1);
+			else if (type == typeof(Material)) o = new Material((Shader)null);
+			else if (type.IsAbstract) return null;
+			else o = (Object)Activator.CreateInstance(type, true);
+			o.name = name;
+			return o;
+		}
+
+		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { _done = true }; }
+		public static void UnloadAsset(Object assetToUnload) { }
+	}
+}

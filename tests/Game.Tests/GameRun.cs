@@ -1,0 +1,20 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Starts the game as the Player does, on a fresh engine and a temporary persistent folder.</summary>
+public static class GameRun
+{
+	public static void Start(string scene = Scenes.First)
+	{
+		Host.Reset();
+		Host.PersistentDataPath = Path.Combine(Path.GetTempPath(), "as-tests-" + Guid.NewGuid().ToString("N"));
+		Scenes.Register();
+		Host.LoadScene(scene);
+	}
+
+	public static string Show() { return Program.Show(); }
+}
