@@ -459,7 +459,7 @@ public class AS_HomeMainClass : MonoBehaviour
         {
             loadingUI.SetActive(true);
         }
-        AS_GlobalData.Instance.nextScene = AS_NextScene.BATTLE;
+        AS_GlobalData.Instance.nextScene = AS_NextScene.NEXT_INGAME;
         Application.LoadLevel("AS_LoadingScene");
     }
 

@@ -80,7 +80,7 @@ public class AS_MessageDialogClass : MonoBehaviour
 		instance.transform.localPosition = pos;
 	}
 	
-	public static void Show(string msg, System.Action okCallback, System.Action closeCallback, bool closeOK=false)
+	public static void Show(string msg, System.Action okCallback = null, System.Action closeCallback = null, bool closeOK=false)
 	{
 		if (instance == null) {
 			AS_MessageDialogClass.CreateUI();

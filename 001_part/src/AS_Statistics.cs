@@ -3,7 +3,7 @@ using UnityEngine;
 public enum AS_StatisticsType
 {
     // 統計接收模式.
-    View, Click
+    View, Click, APSALAR, BOTH
 }
 public class AS_Statistics 
 {

@@ -151,11 +151,11 @@ public class AS_ClientEnterQuest : AS_Client
 				// tab text. Either way the file is overwritten.
 				if (AS_GlobalData.Instance.snapshotDecoded == false)
 				{
-					AS_Protect.SetKey(AS_QuestPrediction.Instance.SAVE_KEY);
-					AS_Protect.SetIV(AS_QuestPrediction.Instance.SAVE_IV);
-					AS_Protect.keySize = 256;
-					AS_Protect.blockSize = 128;
-					string encryptContent = AS_Protect.EncryptRJ256(jsonObject.ToTabString());
+					AS_BattleProtect.SetKey(AS_QuestPrediction.Instance.SAVE_KEY);
+					AS_BattleProtect.SetIV(AS_QuestPrediction.Instance.SAVE_IV);
+					AS_BattleProtect.keySize = 256;
+					AS_BattleProtect.blockSize = 128;
+					string encryptContent = AS_BattleProtect.EncryptRJ256(jsonObject.ToTabString());
 					File.WriteAllText(filePath, encryptContent);
 				} else {
 					File.WriteAllText(filePath, jsonObject.ToTabString());

@@ -81,6 +81,7 @@ namespace UnityEngine
 			if (b.Length >= 3 && b[0] == 0xEF && b[1] == 0xBB && b[2] == 0xBF) { byte[] r = new byte[b.Length - 3]; Array.Copy(b, 3, r, 0, r.Length); return r; }
 			return b;
 		}
+		public override string ToString() { return text; }
 	}
 
 	public class GUISkin : Object { }
@@ -90,16 +91,26 @@ namespace UnityEngine
 		public Object asset { get; internal set; }
 	}
 
-	// An asset bundle is its file's bytes: mainAsset is a TextAsset with its text, other assets are blank placeholders.
+	// An asset bundle is its file's bytes, and they decide its mainAsset: a PNG or JPEG image gives a Texture2D; a text whose
+	// first line is "GameObject" gives a placeholder GameObject template with the scripts named on the next lines (as in a
+	// .prefab file); anything else gives a TextAsset with the file's text. Other assets in it are blank placeholders.
 	public sealed class AssetBundle : Object
 	{
-		internal TextAsset main;
+		internal Object main;
 		public Object mainAsset { get { return main; } }
 		public AssetBundleRequest LoadAsync(string name, Type type) { return new AssetBundleRequest { asset = Resources.Blank(name, type), _done = true }; }
 		public void Unload(bool unloadAllLoadedObjects) { }
 		internal static AssetBundle FromBytes(byte[] bytes, string name)
 		{
-			return new AssetBundle { name = name, main = new TextAsset { name = name, data = bytes ?? new byte[0] } };
+			bytes = bytes ?? new byte[0];
+			Texture2D tex = new Texture2D(1, 1);
+			if (tex.LoadImage(bytes)) { tex.name = name; return new AssetBundle { name = name, main = tex }; }
+			TextAsset text = new TextAsset { name = name, data = bytes };
+			string[] lines = text.text.Split('\n');
+			if (lines[0].Trim() != "GameObject") return new AssetBundle { name = name, main = text };
+			GameObject g = Resources.Template(name, lines, 1, name);
+			g.placeholder = true;
+			return new AssetBundle { name = name, main = g };
 		}
 	}
 
@@ -125,15 +136,7 @@ namespace UnityEngine
 			bool wantsObject = type == null || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type);
 			if (wantsObject && File.Exists(basePath + ".prefab"))
 			{
-				GameObject g = Template(LastName(path));
-				foreach (string line in File.ReadAllLines(basePath + ".prefab"))
-				{
-					string n = line.Trim();
-					if (n.Length == 0) continue;
-					Type t = Runtime.ResolveType(n);
-					if (t == null) { Host.Output.WriteLine("prefab " + path + ": no script named " + n); continue; }
-					Runtime.AddComponent(g, t, false);
-				}
+				GameObject g = Template(LastName(path), File.ReadAllLines(basePath + ".prefab"), 0, path);
 				return type == null || type == typeof(GameObject) ? (Object)g : g.GetComponent(type);
 			}
 			if (type == null || type == typeof(TextAsset))
@@ -142,11 +145,20 @@ namespace UnityEngine
 			return null;
 		}
 		static string LastName(string path) { int i = path.LastIndexOf('/'); return i < 0 ? path : path.Substring(i + 1); }
-		static GameObject Template(string name)
+		// A GameObject template (an asset, not in the scene) with the scripts named on lines[first..].
+		internal static GameObject Template(string name, string[] lines = null, int first = 0, string source = null)
 		{
 			GameObject g = new GameObject(name, false);
 			g.assetRoot = true;
 			g.sceneContent = true;
+			for (int i = first; lines != null && i < lines.Length; i++)
+			{
+				string n = lines[i].Trim();
+				if (n.Length == 0) continue;
+				Type t = Runtime.ResolveType(n);
+				if (t == null) Host.Output.WriteLine(source + ": no script named " + n);
+				else Runtime.AddComponent(g, t, false);
+			}
 			return g;
 		}
 		// A blank placeholder of the requested type: missing art is never null.

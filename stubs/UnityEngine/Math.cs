@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: value types and maths (Vector2/3/4, Quaternion, Color, Color32, Rect, Mathf, Matrix4x4, Bounds, Ray, RaycastHit, Random).
+// Stand-in for the Unity engine: value types and maths (Vector2, Vector3, Quaternion, Color, Color32, Rect, Mathf, Matrix4x4, Bounds, Ray, RaycastHit, Random).
 using System;
 
 namespace UnityEngine

@@ -1,0 +1,91 @@
+using System.Collections.Generic;
+using Boomlagoon.JSON;
+
+/// <summary>
+/// Enemy defines by character ID and level. JSON: {"enemy":[{"id":13,"level":1,"hp":..,"atk":..,
+/// "def":..,"hel":..,"overKill":..,"scale":..,"deadDrop":{"rate":[item,treasure,egg],"itemID":..,
+/// "itemCount":..,"treasureID":..,"eggID":..,"eggLevel":..,"eggSync":..}}]}
+/// </summary>
+public class AS_EnemyTable : AS_DataTable<AS_EnemyTable>
+{
+	private Dictionary<long, AS_EnemyDefine> enemyMap;
+
+	public static AS_EnemyTable Instance {
+		get { return GetTable (); }
+	}
+
+	protected override string FileName {
+		get { return "AS_EnemyTable"; }
+	}
+
+	protected override void Reset ()
+	{
+		enemyMap = new Dictionary<long, AS_EnemyDefine> ();
+	}
+
+	static long Key (int charID, int level)
+	{
+		return ((long)charID << 32) | (uint)level;
+	}
+
+	protected override void Parse (JSONObject jsonObject)
+	{
+		foreach (KeyValuePair<string,JSONValue> entry in jsonObject) {
+			if (string.Compare (entry.Key, "enemy", true) != 0 || entry.Value.Type != JSONValueType.Array)
+				continue;
+			foreach (JSONValue item in entry.Value.Array) {
+				if (item.Type != JSONValueType.Object)
+					continue;
+				AS_EnemyDefine define = new AS_EnemyDefine ();
+				foreach (KeyValuePair<string,JSONValue> p in item.Obj) {
+					int n = (p.Value.Type == JSONValueType.Number) ? (int)p.Value.Number : 0;
+					switch (p.Key) {
+					case "id": define.ID = n; break;
+					case "level": define.level = n; break;
+					case "hp": define.hp = n; break;
+					case "atk": define.atk = n; break;
+					case "def": define.def = n; break;
+					case "hel": define.hel = n; break;
+					case "overKill": define.overKill = n; break;
+					case "scale": define.scale = (float)p.Value.Number; break;
+					case "deadDrop":
+						if (p.Value.Type == JSONValueType.Object)
+							define.deadDrop = ParseDeadDrop (p.Value.Obj);
+						break;
+					}
+				}
+				enemyMap [Key (define.ID, define.level)] = define;
+			}
+		}
+	}
+
+	AS_DeadDropDefine ParseDeadDrop (JSONObject jsonObject)
+	{
+		AS_DeadDropDefine drop = new AS_DeadDropDefine ();
+		foreach (KeyValuePair<string,JSONValue> p in jsonObject) {
+			int n = (p.Value.Type == JSONValueType.Number) ? (int)p.Value.Number : 0;
+			switch (p.Key) {
+			case "rate":
+				for (int i = 0; i < drop.rateTable.Length && i < p.Value.Array.Length; i++)
+					drop.rateTable [i] = (float)p.Value.Array [i].Number;
+				break;
+			case "itemID": drop.itemID = n; break;
+			case "itemCount": drop.itemCount = n; break;
+			case "treasureID": drop.treasureID = n; break;
+			case "eggID": drop.eggID = n; break;
+			case "eggLevel": drop.eggLevel = n; break;
+			case "eggSync": drop.eggSync = n; break;
+			}
+		}
+		return drop;
+	}
+
+	/// <summary>
+	/// Null when the table has no enemy with this ID at this level.
+	/// </summary>
+	public AS_EnemyDefine GetEnemyDefine (int charID, int level)
+	{
+		AS_EnemyDefine define;
+		return enemyMap.TryGetValue (Key (charID, level), out define) ? define : null;
+	}
+}
