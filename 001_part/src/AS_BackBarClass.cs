@@ -106,7 +106,7 @@ public class AS_BackBarClass : MonoBehaviour
 		}
 	}
 	
-	public static void ShowBattle(Action callBack, GameObject title)
+	public static void ShowBattle(Action callBack, GameObject title = null)
 	{
 		if(instance != null)
 		{

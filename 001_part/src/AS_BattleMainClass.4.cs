@@ -612,7 +612,7 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 		if (flag)
 		{
 			CheckCloseItemPanel();
-			EnablePlayerInput(enable: false);
+			EnablePlayerInput(false);
 			curBattleSectionIndex++;
 			// Both limits are checked, so a maxSection larger than the section list cannot index
 			// past its end.
@@ -648,7 +648,7 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 		if (flag)
 		{
 			CheckCloseItemPanel();
-			EnablePlayerInput(enable: false);
+			EnablePlayerInput(false);
 			battleState = AS_BattleState.BATTLE_PLAYER_SHOW_LOSE;
 			stateTime = 0f;
 			return true;

@@ -103,7 +103,7 @@ public class AS_Billing : MonoBehaviour {
 			AS_GlobalData.Instance.AddPurchaseLog(timestamp, AS_ShopGoogleClass.instance.GetActionID(), e.Receipt);
 			AS_ShopGoogleClass.instance.SetTimestamp(timestamp);
 			AS_ShopGoogleClass.instance.SetReceipt(e.Receipt);
-			AS_GlobalData.Instance.TotalExpense += item.price;
+			AS_GlobalData.Instance.TotalExpense += amount;
 			
 			// Runs only after the receipt and timestamp are set on the shop class.
 			DoSendClientAMS();

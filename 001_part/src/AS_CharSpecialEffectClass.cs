@@ -704,6 +704,7 @@ public class AS_CharSpecialEffectClass : MonoBehaviour
 		{
 			do
 			{
+				Vector3		scale;
 				// Holding skip jumps straight to TargetExp and draws the final level and bar once.
 				// The level-up banner is not played for the levels skipped.
 				if(isSkipClick == true)
@@ -723,7 +724,7 @@ public class AS_CharSpecialEffectClass : MonoBehaviour
 						expNext = AS_CharacterExpTable.instance.GetExp(CharDef.expTableID, Level + 1);
 						TextMeshExp.text = "" + (int)(expNext - Exp);
 						TextMeshLevel.text = "" + Level + "/" + CharDef.maxLevel;
-						Vector3	scale = new Vector3(1, 1, 1);
+						scale = new Vector3(1, 1, 1);
 						// The cover shrinks as exp grows. Example: expCur 100, expNext 200, Exp
 						// 150 gives scale 0.5; a negative value from a level mismatch is clamped
 						// to 0.
@@ -753,7 +754,7 @@ public class AS_CharSpecialEffectClass : MonoBehaviour
 				{
 					Exp = TargetExp;
 				}
-				Vector3		scale = new Vector3(1, 1, 1);
+				scale = new Vector3(1, 1, 1);
 				TextMeshExp.text = "" + (int)(expNext - Exp);
 				scale.x = 1 - (Exp - expCur) / (expNext - expCur);
 				if(scale.x < 0)

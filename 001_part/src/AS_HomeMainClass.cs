@@ -73,7 +73,7 @@ public class AS_HomeMainClass : MonoBehaviour
     {
         AS_Log.Log("AS_HomeMainClass:Start() : Resources.UnloadUnusedAssets()");
         Resources.UnloadUnusedAssets();
-        AS_WWWSchedule.ForceReset();
+        AS_AssetsBundleLoaderClass.Count = 0;
 
         // With no next scene set, this scene was entered directly, so it goes back to the title
         // scene.

@@ -146,6 +146,10 @@ public partial class AS_ItemEditClass : MonoBehaviour {
 		BuildList();
 	}
 	
+	void BuildList(){
+		AS_ItemListClass.BuildList(scrollAreaClass,ItemButton,gameObject);
+	}
+	
 	public void ShowFromBattle(){
 		Show();
 		// Set after Show(), because Show resets the flag to false.

@@ -22,8 +22,8 @@ public class AS_ModifierIconClass : MonoBehaviour {
 			return;
 		}
 
-		// curTime is shared by every icon and never changes here, so this runs every frame and
-		// cycles the state each frame.
+		// curTime is shared by every icon; the battle main advances it and wraps it to 0 every
+		// STATE_TIME, so the icon moves to its next state once per STATE_TIME.
 		if (curTime == 0) {
 			FindNextState();
 		}

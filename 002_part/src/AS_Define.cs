@@ -90,4 +90,23 @@ public class AS_Define
 			return sb.ToString();
 		}
 	}
+
+	// Battle: layer of the battle sprites, seconds between two AI actions, and the distance a
+	// move of moveFrame frames covers (set by the battle from its slot positions).
+	public const int BATTLE_SPRITE_LAYER = 8;
+	public const float AI_TIME = 0.5f;
+	public static float BATTLE_MOVE_REF_DIST = 1f;
+
+	public static AS_Side GetOppositeSide(AS_Side side)
+	{
+		return side == AS_Side.PLAYER_SIDE ? AS_Side.ENEMY_SIDE : AS_Side.PLAYER_SIDE;
+	}
+
+	/// <summary>
+	/// Row of a battle slot: a slot is column * 3 + row.
+	/// </summary>
+	public static int FindRowBySlot(int slot)
+	{
+		return slot % 3;
+	}
 }

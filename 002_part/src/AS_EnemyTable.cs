@@ -4,7 +4,8 @@ using Boomlagoon.JSON;
 /// <summary>
 /// Enemy defines by character ID and level. JSON: {"enemy":[{"id":13,"level":1,"hp":..,"atk":..,
 /// "def":..,"hel":..,"overKill":..,"scale":..,"deadDrop":{"rate":[item,treasure,egg],"itemID":..,
-/// "itemCount":..,"treasureID":..,"eggID":..,"eggLevel":..,"eggSync":..}}]}
+/// "itemCount":..,"treasureID":..,"eggID":..,"eggLevel":..,"eggSync":..},"action":[AS_ActionRate ..],
+/// "actionCount":[AS_ActionCount ..],"hitDrop":ID,"sparkDrop":ID,"growth":{"hp":..,"atk":..,"def":..}}]}
 /// </summary>
 public class AS_EnemyTable : AS_DataTable<AS_EnemyTable>
 {
@@ -51,6 +52,24 @@ public class AS_EnemyTable : AS_DataTable<AS_EnemyTable>
 					case "deadDrop":
 						if (p.Value.Type == JSONValueType.Object)
 							define.deadDrop = ParseDeadDrop (p.Value.Obj);
+						break;
+					case "action":
+						define.actionArray = new List<AS_ActionRate> ();
+						foreach (JSONValue action in p.Value.Array)
+							define.actionArray.Add (AS_ActionRate.Parse (action.Obj, define.actionArray.Count));
+						break;
+					case "actionCount":
+						define.actionCountArray = new List<AS_ActionCount> ();
+						foreach (JSONValue count in p.Value.Array)
+							define.actionCountArray.Add (AS_ActionCount.Parse (count.Obj));
+						break;
+					case "hitDrop": define.hitDropID = n; break;
+					case "sparkDrop": define.sparkDropID = n; break;
+					case "growth":
+						define.statGrowth = new AS_EnemyStatGrowth ();
+						define.statGrowth.hp = (int)p.Value.Obj.GetNumber ("hp");
+						define.statGrowth.atk = (int)p.Value.Obj.GetNumber ("atk");
+						define.statGrowth.def = (int)p.Value.Obj.GetNumber ("def");
 						break;
 					}
 				}

@@ -223,9 +223,21 @@ public class AS_GlobalData : MonoBehaviour
 			instance = this;
 			Init ();
 			InitServerPath ();
+			InitFolders ();
 			Load ();
 			started = true;
 		}
+	}
+
+	/// <summary>
+	/// The downloads write their files straight into these folders, so they must exist first.
+	/// </summary>
+	void InitFolders ()
+	{
+		string[] folders = { "Image", "Data", "Event", "GameData", "CharFull", "CutIn", "CharBox", "BattleChar",
+			"QuestIcon", "QuestLayer", "BGM", "BattleBG", "ZoneMap", "Other", "Voice" };
+		foreach (string folder in folders)
+			System.IO.Directory.CreateDirectory (Application.persistentDataPath + "/" + folder);
 	}
 
 	/// <summary>

@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using Boomlagoon.JSON;
 
 /// <summary>
-/// Items by ID. JSON: {"item":[{"id":1,"name":"..","icon":1,"maxCarry":5}]}.
-/// The battle effect of an item (turns, modifiers, conditions) is left to the battle tables.
+/// Items by ID. JSON: {"item":[{"id":1,"name":"..","icon":1,"maxCarry":5}]}, plus the battle
+/// keys of AS_ItemDefine.ParseBattleValue (turns, modifiers, conditions).
 /// </summary>
 public class AS_ItemDataDefine : AS_DataTable<AS_ItemDataDefine>
 {
@@ -36,6 +36,7 @@ public class AS_ItemDataDefine : AS_DataTable<AS_ItemDataDefine>
 					case "name": define.name = p.Value.Str; break;
 					case "icon": define.icon = (int)p.Value.Number; break;
 					case "maxCarry": define.maxCarry = (int)p.Value.Number; break;
+					default: define.ParseBattleValue (p.Key, p.Value); break;
 					}
 				}
 				itemTable [define.ID] = define;

@@ -1,4 +1,113 @@
 using UnityEngine;
+using System.Collections.Generic;
+using System.Reflection;
+using Boomlagoon.JSON;
+
+/// <summary>
+/// One effect of a skill, item, terrain state or ability on a battle character. The state bits
+/// mark what a support instance carries (buff icons, clearing and resisting); the icon of bit n
+/// is spriteName[n].
+/// </summary>
+public abstract class AS_Modifier
+{
+	public const uint POISON = 1u << 0;
+	public const uint BLEED = 1u << 1;
+	public const uint PARALYSIS = 1u << 2;
+	public const uint STUN = 1u << 3;
+	public const uint SLEEP = 1u << 4;
+	public const uint STR_DOWN = 1u << 5;
+	public const uint DEF_DOWN = 1u << 6;
+	public const uint HEL_DOWN = 1u << 7;
+	public const uint HP_LIMIT_DOWN = 1u << 8;
+	public const uint HP_REGEN = 1u << 9;
+	public const uint DAMAGE_DOWN = 1u << 10;
+	public const uint DAMAGE_UP = 1u << 11;
+	public const uint CRITICAL_UP = 1u << 12;
+	public const uint CRITICAL_DOWN = 1u << 13;
+	public const uint RESIST_STR_DOWN = 1u << 14;
+	public const uint RESIST_DEF_DOWN = 1u << 15;
+	public const uint RESIST_HEL_DOWN = 1u << 16;
+	public const uint RESIST_POISON = 1u << 17;
+	public const uint RESIST_BLEED = 1u << 18;
+	public const uint RESIST_PARALYSIS = 1u << 19;
+	public const uint RESIST_STUN = 1u << 20;
+	public const uint RESIST_SLEEP = 1u << 21;
+	public const int MAX_STATE = 22;
+
+	// The states that can be cleared and resisted, and the resists of all of them.
+	public const uint ALL_NEGATIVE_STATE = POISON | BLEED | PARALYSIS | STUN | SLEEP | STR_DOWN | DEF_DOWN | HEL_DOWN;
+	public const uint ALL_RESIST_NEGATIVE_STATE = RESIST_POISON | RESIST_BLEED | RESIST_PARALYSIS | RESIST_STUN | RESIST_SLEEP | RESIST_STR_DOWN | RESIST_DEF_DOWN | RESIST_HEL_DOWN;
+
+	public static string[] spriteName = {
+		"state_poison", "state_bleed", "state_paralysis", "state_stun", "state_sleep",
+		"state_str_down", "state_def_down", "state_hel_down", "state_hp_limit_down", "state_hp_regen",
+		"state_damage_down", "state_damage_up", "state_critical_up", "state_critical_down",
+		"state_resist_str_down", "state_resist_def_down", "state_resist_hel_down", "state_resist_poison",
+		"state_resist_bleed", "state_resist_paralysis", "state_resist_stun", "state_resist_sleep",
+	};
+
+	public uint stateType = 0;
+	public AS_ModifierApplyTime applyTime = AS_ModifierApplyTime.ALWAYS;
+	public AS_ModifierProcessOrder processOrder = AS_ModifierProcessOrder.NORMAL;
+	public float modifyValue = 0;
+	// true: the instance holding this modifier ends with the battle section.
+	public bool isSectionExpired = false;
+
+	/// <summary>
+	/// sourceChar is the character whose skill it is; null for the terrain modifiers.
+	/// </summary>
+	public abstract void Apply(AS_BattleCharacterBaseClass sourceChar, AS_BattleCharacterBaseClass battleChar, float addPower);
+
+	/// <summary>
+	/// Builds a modifier from the data: {"type":"AS_PoisonModifier","value":[10]} names the class
+	/// and the arguments of its constructor; one number may stand without brackets, none may be
+	/// left out. null (logged) when the class or the argument count is unknown.
+	/// </summary>
+	public static AS_Modifier ParseModifierJSONObject(JSONObject jsonObject)
+	{
+		string typeName = jsonObject.GetString("type");
+		System.Type type = string.IsNullOrEmpty(typeName) ? null : System.Type.GetType(typeName);
+		if (type != null && type.IsSubclassOf(typeof(AS_Modifier)))
+		{
+			List<double> args = new List<double>();
+			JSONValue value = jsonObject.GetValue("value");
+			if (value != null && value.Type == JSONValueType.Array)
+			{
+				foreach (JSONValue arg in value.Array) args.Add(arg.Number);
+			}
+			else if (value != null && value.Type == JSONValueType.Number)
+			{
+				args.Add(value.Number);
+			}
+			foreach (ConstructorInfo ctor in type.GetConstructors())
+			{
+				ParameterInfo[] param = ctor.GetParameters();
+				if (param.Length != args.Count) continue;
+				object[] callArgs = new object[param.Length];
+				for (int i = 0; i < param.Length; i++)
+				{
+					callArgs[i] = System.Convert.ChangeType(args[i], param[i].ParameterType);
+				}
+				return (AS_Modifier)ctor.Invoke(callArgs);
+			}
+		}
+		AS_Log.Error("Invalid modifier: " + jsonObject.ToString());
+		return null;
+	}
+
+	/// <summary>
+	/// Adds the modifiers of a data array to the list, skipping the invalid ones.
+	/// </summary>
+	public static void ParseModifierList(List<AS_Modifier> list, JSONValue value)
+	{
+		if (value == null || value.Type != JSONValueType.Array) return;
+		foreach (JSONValue item in value.Array)
+		{
+			AS_Modifier modifier = (item.Type == JSONValueType.Object) ? ParseModifierJSONObject(item.Obj) : null;
+			if (modifier != null) list.Add(modifier);
+		}
+	}
+}
 
 /// <summary>
 /// Poison that deals a percentage of the source's current Atk each turn.

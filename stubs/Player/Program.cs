@@ -2,6 +2,8 @@
 // end of input. Time moves only when told (`wait`).
 using System;
 using System.Globalization;
+using System.IO;
+using System.Text.Json;
 using System.Linq;
 using UnityEngine;
 
@@ -10,12 +12,24 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		Scenes.Register();
+		using IDisposable server = StartServer();
 		Host.LoadScene(Scenes.First);
 		string line;
 		while (!Host.QuitRequested && (line = Console.ReadLine()) != null) {
 			if (!Run(line.Trim())) break;
 		}
 		return 0;
+	}
+
+	/// <summary>
+	/// Starts the game server stand-in where the game's settings file points (this machine), so the
+	/// game finds it as it would find its server.
+	/// </summary>
+	public static IDisposable StartServer()
+	{
+		string settings = File.ReadAllText(Path.Combine(Host.ProjectRoot, "Assets/StreamingAssets/AS_ServerSetting.json"));
+		Uri server = new Uri(JsonDocument.Parse(settings).RootElement.GetProperty("serverPath").GetString());
+		return GameServer.Start(server.Port, Path.Combine(Host.ProjectRoot, "stubs/GameServer"));
 	}
 
 	/// <summary>Runs one typed command; false on `quit`.</summary>
