@@ -664,7 +664,7 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 			if (charObject[0, i] != null)
 			{
 				AS_BattleCharacterClass component = charObject[0, i].GetComponent<AS_BattleCharacterClass>();
-				if (!(component == null) && component.state != AS_CharacterState.DEAD && component.state != AS_CharacterState.ESCAPE && !component.IsNoActionState())
+				if (!(component == null) && component.state != AS_CharacterState.CHAR_FINISH && component.state != AS_CharacterState.CHAR_DEAD && !component.IsNoActionState())
 				{
 					result = false;
 					break;
@@ -773,7 +773,7 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 			if (charObject[1, j] != null)
 			{
 				AS_BattleCharacterClass component2 = charObject[1, j].GetComponent<AS_BattleCharacterClass>();
-				if (!(component2 == null) && component2.state != AS_CharacterState.DEAD && component2.NotDead() && !component2.IsNoActionState())
+				if (!(component2 == null) && component2.state != AS_CharacterState.CHAR_FINISH && component2.NotDead() && !component2.IsNoActionState())
 				{
 					flag = false;
 					break;

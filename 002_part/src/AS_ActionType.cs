@@ -1,9 +1,8 @@
 /// <summary>
-/// Kind of an action, read from the action table as a number: an attack hits the other side,
-/// a support acts on its own side.
+/// Kind of an action, read from the action table as a number: 0 is an attack on the other side;
+/// any other value acts on the own side.
 /// </summary>
 public enum AS_ActionType
 {
 	ATTACK = 0,
-	SUPPORT = 1,
 }

@@ -15,7 +15,6 @@ public abstract class AS_BattleMainBaseClass : MonoBehaviour
 	public class EFFECT_TYPE
 	{
 		public const AS_EffectType ANIME_EFFECT = AS_EffectType.ANIME_EFFECT;
-		public const AS_EffectType PARTICLE_EFFECT = AS_EffectType.PARTICLE_EFFECT;
 	}
 
 	// Particle effects under Resources/BattleEffect.
@@ -84,8 +83,8 @@ public abstract class AS_BattleMainBaseClass : MonoBehaviour
 		}
 	}
 
-	public abstract void SaveSnapshot ( bool isDecode );
-	public abstract bool LoadSnapshot ();
+	public abstract void SaveSnapshot(bool isDecode);
+	public abstract bool LoadSnapshot();
 	public abstract void StartBattle();
 	public abstract void OnCharDisable(AS_BattleCharacterClass battleChar);
 	public abstract void OnCharEnable(AS_BattleCharacterClass battleChar);

@@ -1,6 +1,7 @@
 /// <summary>
-/// State of a battle character. DEAD, MOVING and SUPER_SKILL are the older names of the dead state
-/// and of the state while an action (and its move) runs.
+/// State of a battle character: waiting for its turn's action, acting, finished for the turn, dead,
+/// or entering the field. DEAD, MOVING and SUPER_SKILL are older names of the dead state and of the
+/// state while an action (and its move) runs.
 /// </summary>
 public enum AS_CharacterState
 {
@@ -12,5 +13,4 @@ public enum AS_CharacterState
 	CHAR_DEAD = 3,
 	DEAD = 3,
 	CHAR_ENTER = 4,
-	ESCAPE = 5,
 }

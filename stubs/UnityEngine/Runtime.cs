@@ -199,8 +199,10 @@ namespace UnityEngine
 						if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
 						if (f.GetValue(mb) != null) continue;
 						Type ft = f.FieldType;
-						if (ft == typeof(GameObject)) f.SetValue(mb, PlaceholderChild(mb.go._transform, f.Name).go);
-						else if (ft == typeof(Transform)) f.SetValue(mb, PlaceholderChild(mb.go._transform, f.Name));
+						// A field named after the object itself (a screen's layer on its prefab's root) is that object.
+						Transform placeholder = f.Name == mb.go.name ? mb.go._transform : null;
+						if (ft == typeof(GameObject)) f.SetValue(mb, (placeholder ?? PlaceholderChild(mb.go._transform, f.Name)).go);
+						else if (ft == typeof(Transform)) f.SetValue(mb, placeholder ?? PlaceholderChild(mb.go._transform, f.Name));
 						else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract)
 						{
 							GameObject child = PlaceholderChild(mb.go._transform, f.Name).go;
@@ -269,9 +271,11 @@ namespace UnityEngine
 			}
 		}
 		// An active object by name (first in hierarchy order) or by a path from a root; with makeMissing a placeholder when none.
+		static bool unloading;
 		internal static GameObject Find(string path, bool makeMissing)
 		{
 			if (string.IsNullOrEmpty(path)) return null;
+			makeMissing &= !unloading;
 			string p = path.TrimStart('/');
 			if (p.IndexOf('/') < 0)
 			{
@@ -457,8 +461,12 @@ namespace UnityEngine
 		static void LoadSceneNow(string name)
 		{
 			Host.LastRequestedScene = name;
-			DestroyQueued();
-			foreach (GameObject r in roots.ToArray()) if (!r.keepOnLoad) DestroyNow(r);
+			// While the old scene goes, its content is gone too: a Find from an OnDestroy makes no placeholder.
+			unloading = true;
+			try {
+				DestroyQueued();
+				foreach (GameObject r in roots.ToArray()) if (!r.keepOnLoad) DestroyNow(r);
+			} finally { unloading = false; }
 			Application.loadedLevelName = name;
 			Action create;
 			if (Host.SceneTable.TryGetValue(name, out create))
