@@ -29,7 +29,11 @@ public static class Program
 	{
 		string settings = File.ReadAllText(Path.Combine(Host.ProjectRoot, "Assets/StreamingAssets/AS_ServerSetting.json"));
 		Uri server = new Uri(JsonDocument.Parse(settings).RootElement.GetProperty("serverPath").GetString());
-		return GameServer.Start(server.Port, Path.Combine(Host.ProjectRoot, "stubs/GameServer"));
+		try { return GameServer.Start(server.Port, Path.Combine(Host.ProjectRoot, "stubs/GameServer")); }
+		catch (System.Net.HttpListenerException) {
+			Console.WriteLine("port " + server.Port + " is taken: the game talks to the server already there");
+			return null;
+		}
 	}
 
 	/// <summary>Runs one typed command; false on `quit`.</summary>

@@ -25,6 +25,8 @@ public static class Scenes
 		Host.SceneTable["AS_HomeScene"] = () => {
 			Host.CreateSceneObject("AssetsBundleManage", typeof(AS_AssetsBundleManageClass));
 			Host.CreateSceneObject("MainButtonBar", typeof(AS_MainButtonBarClass));
+			// The top bar looks for a scene quest list here; the list is a prefab made on demand, so the scene's object holds none.
+			Host.CreateSceneObject("BattleListMain");
 			Host.CreateSceneObject("TopBar", typeof(AS_TopBarClass));
 			Host.CreateSceneObject("BackBar", typeof(UIFadeInOut), typeof(AS_BackButtonClass), typeof(AS_BackBarClass));
 			Host.CreateSceneObject("Marquee", typeof(TextMesh), typeof(AS_Marquee));
