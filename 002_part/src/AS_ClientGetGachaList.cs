@@ -160,5 +160,5 @@ public class AS_GachaInfo
     public bool exTicketCheck = false;
     public int friendPointCount = 0;
     public bool is9Plus1 = false;
-    public AS_BannerDefine bannerCommand;
+    public AS_BannerDefine bannerCommand = new AS_BannerDefine();
 }

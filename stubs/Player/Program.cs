@@ -53,11 +53,14 @@ public static class Program
 			break;
 		}
 		case "send": {
-			string[] parts = rest.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
-			GameObject go = parts.Length > 1 ? Target(parts[0]) : null;
-			if (go == null) break;
-			if (parts.Length > 2) go.SendMessage(parts[1], Argument(parts[2]));
-			else go.SendMessage(parts[1]);
+			// A path may hold spaces ("Main Camera"): the longest run of leading words that names an object is the path.
+			string[] w = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			GameObject go = null;
+			int n = w.Length - 1;
+			while (n >= 1 && (go = Find(string.Join(" ", w, 0, n))) == null) n--;
+			if (go == null) { Console.WriteLine("no object " + rest); break; }
+			if (n + 1 < w.Length) go.SendMessage(w[n], Argument(string.Join(" ", w, n + 1, w.Length - n - 1)));
+			else go.SendMessage(w[n]);
 			break;
 		}
 		default: Console.WriteLine("unknown command: " + words[0]); break;
@@ -65,11 +68,27 @@ public static class Program
 		return true;
 	}
 
+	// NAME#n: the n-th active object of that name, in hierarchy order (rows of a list share a name).
+	static GameObject Find(string path)
+	{
+		int hash = path.LastIndexOf('#'), n;
+		if (hash > 0 && int.TryParse(path.Substring(hash + 1), out n))
+			return Host.Roots.SelectMany(r => Walk(r.transform)).Where(g => g.name == path.Substring(0, hash)).Skip(n - 1).FirstOrDefault();
+		return Host.Find(path);
+	}
+
 	static GameObject Target(string path)
 	{
-		GameObject go = Host.Find(path);
+		GameObject go = Find(path);
 		if (go == null) Console.WriteLine("no object " + path);
 		return go;
+	}
+
+	static System.Collections.Generic.IEnumerable<GameObject> Walk(Transform t)
+	{
+		if (!t.gameObject.activeSelf) yield break;
+		yield return t.gameObject;
+		for (int i = 0; i < t.childCount; i++) foreach (GameObject g in Walk(t.GetChild(i))) yield return g;
 	}
 
 	static object Argument(string text)

@@ -1,6 +1,6 @@
 // The host's part of the engine stand-in: the scene table. Each scene creates only its root
-// controllers, in the order their Awake finds each other; what the scene file would hold besides
-// them comes from the engine's placeholders.
+// controllers, in the order their Awake finds each other (the last script on a root is its controller);
+// what the scene file would hold besides them comes from the engine's placeholders.
 using System;
 using UnityEngine;
 
@@ -15,6 +15,8 @@ public static class Scenes
 			Host.CreateSceneObject("Data", typeof(AS_DataGroupPresistantClass), typeof(AS_StringTable));
 			Host.CreateSceneObject("TitleMainClass", typeof(AS_TitleClass));
 			Host.CreateSceneObject("RescueCode", typeof(AS_RescueCodeClass));
+			// The gacha lineup lives from the title on (its Start clears the list, so it must not start after a reply).
+			Host.CreateSceneObject("GachaList", typeof(AS_GachaList));
 		};
 		Host.SceneTable["AS_LoadingScene"] = () => {
 			Host.CreateSceneObject("LoadingMain", typeof(AS_LoadingClass));
@@ -30,9 +32,16 @@ public static class Scenes
 			Host.CreateSceneObject("TopBar", typeof(AS_TopBarClass));
 			Host.CreateSceneObject("BackBar", typeof(UIFadeInOut), typeof(AS_BackButtonClass), typeof(AS_BackBarClass));
 			Host.CreateSceneObject("Marquee", typeof(TextMesh), typeof(AS_Marquee));
+			Host.CreateSceneObject("Message", typeof(AS_MessageClass));
 			Host.CreateSceneObject("HomeMain", typeof(AS_BackButtonClass), typeof(AudioSource), typeof(AS_HomeMainClass));
 		};
-		Host.SceneTable["AS_BattleScene"] = () => Host.CreateSceneObject("Main Camera", typeof(AudioSource), typeof(AS_AssetsBundleBattleCharLoaderClass), typeof(AS_AssetsBundleBattleBGMClass), typeof(AS_BattleMainClass));
+		Host.SceneTable["AS_BattleScene"] = () => {
+			// The slot markers the battle reads its layout from (BattleCharBase01-09 the party, 11-19 the enemies): a 3x3 grid a side, facing each other.
+			for (int side = 0; side < 2; side++)
+				for (int slot = 0; slot < 9; slot++)
+					Host.CreateSceneObject("BattleCharBase" + (side * 10 + slot + 1).ToString("D2")).transform.position = new Vector3(slot % 3 * 3f - 3f, 0f, (side == 0 ? -1f : 1f) * (4f + slot / 3 * 2f));
+			Host.CreateSceneObject("Main Camera", typeof(AudioSource), typeof(AS_AssetsBundleBattleCharLoaderClass), typeof(AS_AssetsBundleBattleBGMClass), typeof(AS_BattleMainClass));
+		};
 		Host.SceneTable["AS_BattleResultScene"] = () => Host.CreateSceneObject("BattleResultMain", typeof(AS_BattleResultMainClass));
 	}
 }

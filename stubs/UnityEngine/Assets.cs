@@ -14,7 +14,8 @@ namespace UnityEngine
 	public class Material : Object
 	{
 		readonly Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
-		public Material(Shader shader) { this.shader = shader; name = "Material"; }
+		// A material always has a shader in Unity: a renderer's default one when none is given.
+		public Material(Shader shader) { this.shader = shader ?? Shader.Find("Diffuse"); name = "Material"; }
 		internal Material(Material source)
 		{
 			name = source.name; shader = source.shader; color = source.color; mainTexture = source.mainTexture;
@@ -138,6 +139,12 @@ namespace UnityEngine
 			{
 				GameObject g = Template(LastName(path), File.ReadAllLines(basePath + ".prefab"), 0, path);
 				return type == null || type == typeof(GameObject) ? (Object)g : g.GetComponent(type);
+			}
+			if ((type == null || typeof(Texture).IsAssignableFrom(type)) && File.Exists(basePath + ".png"))
+			{
+				Texture2D tex = new Texture2D(1, 1) { name = LastName(path) };
+				tex.LoadImage(File.ReadAllBytes(basePath + ".png"));
+				return tex;
 			}
 			if (type == null || type == typeof(TextAsset))
 				foreach (string ext in new[] { ".txt", ".json", ".bytes" })

@@ -9,7 +9,7 @@ namespace UnityEngine
 		internal List<Component> components = new List<Component>();
 		internal Transform _transform;
 		internal bool _active = true;
-		internal bool sceneContent, placeholder, assetRoot, keepOnLoad;
+		internal bool sceneContent, placeholder, assetRoot, keepOnLoad, wasActive;
 		string _tag = "Untagged";
 
 		public GameObject() : this("New Game Object") { }
@@ -67,7 +67,21 @@ namespace UnityEngine
 		public Component GetComponent(Type type)
 		{
 			Component c = Lookup(type);
-			if (c == null && placeholder && Runtime.CanAdd(type)) c = AddComponent(Runtime.Concrete(type));
+			if (c == null && placeholder && Runtime.CanAdd(type))
+			{
+				// The prefab's objects are not written: an object named after a game script that an ancestor holds stands for that one, not a second copy.
+				if (typeof(MonoBehaviour).IsAssignableFrom(type) && type.Assembly != typeof(GameObject).Assembly && type.Name.Contains(name))
+					for (Transform p = _transform._parent; p != null; p = p._parent)
+						if ((c = p.go.Lookup(type)) != null) return c;
+				// Nor does it hold a second kind of the script it has (a sibling class of the same game base): that one is absent.
+				if (typeof(MonoBehaviour).IsAssignableFrom(type) && type.Assembly != typeof(GameObject).Assembly)
+					foreach (Component had in components)
+						for (Type b = had.GetType().BaseType; b != null && b.Assembly == type.Assembly && b != typeof(MonoBehaviour); b = b.BaseType)
+							if (b.IsAssignableFrom(type)) return null;
+				c = AddComponent(Runtime.Concrete(type));
+				// It stands for a script that was on the object all along: awake already if the object has been active.
+				if (wasActive && !activeInHierarchy && c is MonoBehaviour) Runtime.Awaken((MonoBehaviour)c);
+			}
 			return c;
 		}
 		public T GetComponent<T>() where T : Component { return (T)GetComponent(typeof(T)); }

@@ -72,6 +72,8 @@ namespace UnityEngine
 		{
 			GameObject g = new GameObject(name, true);
 			g.sceneContent = true;
+			// The last script the scene table puts on a root is its controller.
+			if (scripts.Length > 0) Runtime.sceneControllers.Add(scripts[scripts.Length - 1]);
 			List<Component> added = new List<Component>();
 			foreach (Type t in scripts) added.Add(Runtime.AddComponent(g, t, false));
 			foreach (Component c in added) if (c is MonoBehaviour && g.activeInHierarchy) Runtime.Awaken((MonoBehaviour)c);

@@ -9,6 +9,7 @@ namespace UnityEngine
 	internal static class Runtime
 	{
 		internal static readonly List<GameObject> roots = new List<GameObject>();
+		internal static readonly HashSet<Type> sceneControllers = new HashSet<Type>();
 		internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
 		internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		internal static readonly List<Object> destroyQueue = new List<Object>();
@@ -169,6 +170,7 @@ namespace UnityEngine
 		internal static void Activated(GameObject g)
 		{
 			if (!g._active || g.destroyed) return;
+			g.wasActive = true;
 			foreach (Component c in g.components.ToArray()) if (c is MonoBehaviour) Awaken((MonoBehaviour)c);
 			foreach (Transform t in g._transform.children.ToArray()) Activated(t.go);
 		}
@@ -192,21 +194,48 @@ namespace UnityEngine
 			fillDepth++;
 			try
 			{
+				// On a prefab's root, when no field is named after it, its first ...Layer GameObject field is the root (the screen's layer).
+				FieldInfo rootLayer = null;
+				if (mb.go.assetRoot)
+					foreach (FieldInfo f in mb.GetType().GetFields(All))
+						if (f.FieldType == typeof(GameObject) && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)))
+						{
+							if (f.Name == mb.go.name) { rootLayer = null; break; }
+							if (rootLayer == null && f.Name.EndsWith("Layer")) rootLayer = f;
+						}
 				for (Type t = mb.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
 					foreach (FieldInfo f in t.GetFields(All))
 					{
 						if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) continue;
 						if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
+						// An inspector array of a set length holds an object in each place: placeholder children named after the field and the index.
+						if (f.FieldType.IsArray && f.FieldType.GetArrayRank() == 1 && IsRef(f.FieldType.GetElementType()) && f.GetValue(mb) is Array arr)
+						{
+							Type et = f.FieldType.GetElementType();
+							for (int i = 0; i < arr.Length; i++)
+								if (arr.GetValue(i) == null && (et == typeof(GameObject) || et == typeof(Transform) || CanAdd(et)))
+								{
+									Transform c = PlaceholderChild(mb.go._transform, f.Name + i);
+									arr.SetValue(et == typeof(GameObject) ? c.go : et == typeof(Transform) ? (object)c : c.go.Lookup(et) ?? c.go.AddComponent(Concrete(et)), i);
+								}
+							continue;
+						}
 						if (f.GetValue(mb) != null) continue;
 						Type ft = f.FieldType;
 						// A field named after the object itself (a screen's layer on its prefab's root) is that object.
-						Transform placeholder = f.Name == mb.go.name ? mb.go._transform : null;
+						Transform placeholder = f.Name == mb.go.name || f == rootLayer ? mb.go._transform : null;
 						if (ft == typeof(GameObject)) f.SetValue(mb, (placeholder ?? PlaceholderChild(mb.go._transform, f.Name)).go);
 						else if (ft == typeof(Transform)) f.SetValue(mb, placeholder ?? PlaceholderChild(mb.go._transform, f.Name));
 						else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract)
 						{
-							GameObject child = PlaceholderChild(mb.go._transform, f.Name).go;
-							f.SetValue(mb, child.Lookup(ft) ?? child.AddComponent(ft));
+							// A scene's root controller is no part of a prefab or placeholder (a prefab cannot refer to a scene object): the field stays null.
+							if (sceneControllers.Contains(ft)) continue;
+							// A field named after a game script that an ancestor holds is that one (the screen's own script), not a new copy.
+							Component own = null;
+							if (typeof(MonoBehaviour).IsAssignableFrom(ft) && ft.Assembly != typeof(GameObject).Assembly && ft.Name.Contains(f.Name))
+								for (Transform p = mb.go._transform._parent; p != null && own == null; p = p._parent) own = p.go.Lookup(ft);
+							GameObject child = own != null ? null : PlaceholderChild(mb.go._transform, f.Name).go;
+							f.SetValue(mb, own ?? child.Lookup(ft) ?? child.AddComponent(ft));
 						}
 						else if (ft.IsArray && IsRef(ft.GetElementType())) f.SetValue(mb, Array.CreateInstance(ft.GetElementType(), 0));
 						else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) && IsRef(ft.GetGenericArguments()[0])) f.SetValue(mb, Activator.CreateInstance(ft));
@@ -222,12 +251,14 @@ namespace UnityEngine
 			g.sceneContent = g.placeholder = true;
 			g._transform._parent = parent;
 			parent.children.Add(g._transform);
+			g.wasActive = g.activeInHierarchy;
 			return g._transform;
 		}
 		internal static GameObject PlaceholderRoot(string name)
 		{
 			GameObject g = new GameObject(name, true);
 			g.sceneContent = g.placeholder = true;
+			g.wasActive = true;
 			return g;
 		}
 		internal static Transform FindChild(Transform t, string path, bool makeMissing)
