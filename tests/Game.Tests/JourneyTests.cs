@@ -9,6 +9,14 @@ public class JourneyTests
 		foreach (string line in lines) Program.Run(line);
 	}
 
+	static void NewPlayerToHome()
+	{
+		Run("wait 4", "send TitleMainClass StarButtonClick", "wait 10", "send NewGameMain NameKeyboardClick", "type Hero", "wait 1",
+			"send NewGameMain NameOKButtonClick", "wait 2", "send NewGameMain Char0ButtonClick", "wait 2", "send NewGameMain OKButtonClick", "wait 3");
+		for (int page = 0; page < 3; page++)
+			Run("send DramaMain StoryButtonDown", "send DramaMain StoryButtonUp", "wait 4");
+	}
+
 	// A new player, driven with the Player's commands: title, tutorial download, name and first
 	// character, the drama, the loading scene's log-in, and the home screen's top bar.
 	[Fact]
@@ -27,6 +35,30 @@ public class JourneyTests
 			Assert.Equal("AS_HomeScene", Application.loadedLevelName);
 			Assert.Contains("TopBar/TextName: Hero", GameRun.Show());
 			Assert.Contains(AS_GlobalData.Instance.charData, c => c.ID == 3);
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// The quest job: from home to a stage, a helper, the party, the battle (on auto), the result
+	// and back home with the quest cleared and its stamina spent.
+	[Fact]
+	public void QuestIsPlayedFromHomeToTheResultAndBack()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			NewPlayerToHome();
+			Run("send MainButtonBar QuestButtonClick", "wait 3", "send BattleListLayer(Clone) ChapterButtonClick 1", "wait 3",
+				"send BattleListMap(Clone) ZoneButton00", "wait 3", "send 10101 ButtonClick", "wait 3",
+				"send tk2dCamera MainUI/Anchor (MiddleCenter)/AssistLayer(Clone)/ScrollableArea/contentContainer/Dummy(Clone) ButtonClick", "wait 3",
+				"send BattleListParty(Clone) BattleButtonClick", "wait 4");
+			for (int page = 0; page < 2; page++)
+				Run("send DramaMain StoryButtonDown", "send DramaMain StoryButtonUp", "wait 4");
+			Run("wait 1", "send Main Camera EnableAuto", "wait 68");
+			Assert.Equal("AS_BattleResultScene", Application.loadedLevelName);
+			Run("send PresentDialog(Clone) OKButtonClick", "wait 2", "send battleResultUI BackHome", "wait 8");
+			Assert.Equal("AS_HomeScene", Application.loadedLevelName);
+			Assert.True(AS_GlobalData.Instance.CheckQuestClear(10101));
+			Assert.Equal(15, (int)AS_GlobalData.Instance.playerData.stamina);
 			Assert.Empty(Host.Errors);
 		}
 	}
