@@ -457,21 +457,26 @@ namespace UnityEngine
 			}
 			else o.destroyed = true;
 		}
+		// Every OnDestroy of the tree runs before any of it is gone, so an OnDestroy still reaches the tree's other objects.
 		static void DestroyTree(GameObject g)
 		{
-			foreach (Transform t in g._transform.children.ToArray()) DestroyTree(t.go);
+			CallOnDestroy(g);
+			MarkDestroyed(g);
+		}
+		static void CallOnDestroy(GameObject g)
+		{
+			foreach (Transform t in g._transform.children.ToArray()) CallOnDestroy(t.go);
 			foreach (Component c in g.components.ToArray())
 			{
 				MonoBehaviour mb = c as MonoBehaviour;
-				if (mb != null)
+				if (mb != null && !c.destroyed)
 				{
 					StopCoroutines(mb, x => true);
 					if (mb.awoken) Call(mb, "OnDestroy");
 				}
-				c.destroyed = true;
 			}
-			g.destroyed = true;
 		}
+
 
 		// ---- scenes
 		internal static void RequestScene(string name, AsyncOperation op)

@@ -4,12 +4,12 @@ using Xunit;
 
 public class JourneyTests
 {
-	static void Run(params string[] lines)
+	internal static void Run(params string[] lines)
 	{
 		foreach (string line in lines) Program.Run(line);
 	}
 
-	static void NewPlayerToHome()
+	internal static void NewPlayerToHome()
 	{
 		Run("wait 4", "send TitleMainClass StarButtonClick", "wait 10", "send NewGameMain NameKeyboardClick", "type Hero", "wait 1",
 			"send NewGameMain NameOKButtonClick", "wait 2", "send NewGameMain Char0ButtonClick", "wait 2", "send NewGameMain OKButtonClick", "wait 3");

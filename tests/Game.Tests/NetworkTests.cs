@@ -64,7 +64,7 @@ public class NetworkTests
 		Assert.Equal(4242, data.playerData.UID);
 		Assert.Equal(10000, data.playerData.playerMoney);
 		Assert.Equal(30, data.playerData.maxCost);
-		Assert.Equal(3, data.partyData.Count);
+		Assert.Equal(AS_Define.MAX_PARTY, data.partyData.Count);
 		Assert.True(data.CheckQuestClear(1003));
 		Assert.NotEqual("AS_TitleScene", Host.LastRequestedScene);
 	}
