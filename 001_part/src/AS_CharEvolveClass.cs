@@ -153,13 +153,14 @@ public class AS_CharEvolveClass : MonoBehaviour
 	
 	public void StuffUIDSelectCallBack()
 	{
-		// On cancel the slot keeps its material.
+		// The layer is shown first, since LoadStuff starts the icon load on it. On cancel the slot
+		// keeps its material.
+		ShowLayer();
 		if(!CharListMain.CancelSelect)
 		{
 			AS_GlobalData.Instance.CharUIDsSelect[TargetSlot] = CharListMain.charUIDSelected;
 			LoadStuff(TargetSlot);
 		}
-		ShowLayer();
 	}
 	
 	public void EffectCallBack()

@@ -1697,7 +1697,7 @@ public class AS_MainButtonBarClass : MonoBehaviour
 
             Transform Button = null;
             int ActiveButtonCount = 0;
-            for (int i = 0; i <= Active.Length; i++)
+            for (int i = 0; i < Active.Length; i++)
             {
                 Button = transform.Find("SecondButtonBar1/" + string.Format("{0:D2} BasicButton", (i + 1)));
                 if (Button != null)
@@ -1778,7 +1778,7 @@ public class AS_MainButtonBarClass : MonoBehaviour
             bool[] Active = { true, Application.platform != RuntimePlatform.IPhonePlayer, true, true, false, true, true, true, true, true };
             Transform Button = null;
             int ActiveButtonCount = 0;
-            for (int i = 0; i <= Active.Length; i++)
+            for (int i = 0; i < Active.Length; i++)
             {
                 Button = transform.Find("SecondButtonBar2/" + string.Format("{0:D2} BasicButton", (i + 1)));
                 if (Button != null)

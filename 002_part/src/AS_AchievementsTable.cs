@@ -39,7 +39,6 @@ public class AS_AchievementsTable : MonoBehaviour
     private readonly string FILENAME = "AS_AchievementsDefine";
 
     public List<AS_AchievementValue> DailyList = new List<AS_AchievementValue>();
-    public List<AS_AchievementValue> LoginList = new List<AS_AchievementValue>();
     public List<AS_AchievementValue> LevelList = new List<AS_AchievementValue>();
     public List<AS_AchievementValue> CharList = new List<AS_AchievementValue>();
     public List<AS_AchievementValue> QuestList = new List<AS_AchievementValue>();
@@ -121,6 +120,8 @@ public class AS_AchievementsTable : MonoBehaviour
         {
             // AssetBundleを使用する。
             url = Application.persistentDataPath + "/GameData/" + FILENAME + ".unity3d";
+            // Until a patch brings the bundle, the table shipped in StreamingAssets is read.
+            if (!System.IO.File.Exists(url)) url = Application.streamingAssetsPath + "/Data/" + FILENAME + ".json";
             url = "file://" + url;
         }
         else
@@ -217,8 +218,8 @@ public class AS_AchievementsTable : MonoBehaviour
     }
 
     /// <summary>
-    /// Each section is read only when its key is present. This parser fills no DailyList or
-    /// KillList.
+    /// Each section is read only when its key is present. "Login" fills the daily login list that
+    /// the screen reads; no section fills KillList.
     /// </summary>
     private void ParseJSONObject(JSONObject JObj)
     {
@@ -226,7 +227,7 @@ public class AS_AchievementsTable : MonoBehaviour
 
         if ((value = JObj.GetValue("Login")) != null)
         {
-            ParseJSONObject(value, LoginList);
+            ParseJSONObject(value, DailyList);
         }
         if ((value = JObj.GetValue("Level")) != null)
         {
@@ -370,7 +371,7 @@ public class AS_AchievementsTable : MonoBehaviour
     public bool CompleteLogin(int TotalDay)
     {
         // ログイン系
-        foreach (AS_AchievementValue data in AS_AchievementsTable.instance.LoginList)
+        foreach (AS_AchievementValue data in AS_AchievementsTable.instance.DailyList)
         {
             if (data.gain == false)
             {

@@ -12,17 +12,23 @@ public static class Scenes
 	{
 		Host.SceneTable[First] = () => Host.CreateSceneObject("Logo", typeof(AS_LogoClass));
 		Host.SceneTable["AS_TitleScene"] = () => {
-			Host.CreateSceneObject("Data", typeof(AS_DataGroupPresistantClass), typeof(AS_StringTable));
+			Host.CreateSceneObject("Data", typeof(AS_DataGroupPresistantClass), typeof(AS_AchievementsTable), typeof(AS_StringTable));
 			Host.CreateSceneObject("TitleMainClass", typeof(AS_TitleClass));
-			Host.CreateSceneObject("RescueCode", typeof(AS_RescueCodeClass));
+			// The hidden rescue dialog starts closed; nine quick presses open it.
+			Host.CreateSceneObject("RescueCode", typeof(AS_RescueCodeClass)).transform.Find("Dialog").gameObject.SetActive(false);
 			// The gacha lineup lives from the title on (its Start clears the list, so it must not start after a reply).
 			Host.CreateSceneObject("GachaList", typeof(AS_GachaList));
+			// The store hooks live from the title on (a second copy destroys itself).
+			Host.CreateSceneObject("Billing", typeof(AS_Billing));
+			// The terms texts load from the title on, so the screens that show them find them read.
+			Host.CreateSceneObject("RegulationTable", typeof(AS_RegulationTable));
 		};
 		Host.SceneTable["AS_LoadingScene"] = () => {
 			Host.CreateSceneObject("LoadingMain", typeof(AS_LoadingClass));
 			Host.CreateSceneObject("Tips", typeof(TextureLoaderClass), typeof(AS_TipsClass));
 		};
 		Host.SceneTable["AS_DownPatchTutorialScene"] = () => Host.CreateSceneObject("DownLoadPatchTutorial", typeof(AS_DownLoadPatchTutorialClass));
+		Host.SceneTable["AS_DownPatchScene"] = () => Host.CreateSceneObject("DownLoadPatch", typeof(AS_DownLoadPatchClass));
 		Host.SceneTable["AS_NewGameScene"] = () => Host.CreateSceneObject("NewGameMain", typeof(AS_NewGameMainClass));
 		Host.SceneTable["AS_HomeScene"] = () => {
 			Host.CreateSceneObject("AssetsBundleManage", typeof(AS_AssetsBundleManageClass));

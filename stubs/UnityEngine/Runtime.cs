@@ -510,6 +510,8 @@ namespace UnityEngine
 				try { create(); } catch (Exception e) { LogException(e); }
 			}
 			else Host.Output.WriteLine("scene " + name + " is not in the scene table");
+			// As in Unity, what a scene object destroys in its Awake (a duplicate singleton) is gone before any Start.
+			DestroyQueued();
 			if (pendingScene != null) return;
 			foreach (AsyncOperation op in pendingOps) op._done = true;
 			pendingOps.Clear();
