@@ -103,21 +103,15 @@ public static class Program
 	{
 		var sb = new System.Text.StringBuilder();
 		sb.AppendLine("scene: " + Application.loadedLevelName);
-		foreach (GameObject root in Host.Roots.ToList()) Show(root.transform, sb);
+		foreach (GameObject g in Host.Roots.ToList().SelectMany(r => Walk(r.transform))) {
+			// GetComponents, not GetComponent: the latter would add the component to a placeholder.
+			Component[] parts = g.GetComponents<Component>();
+			TextMesh text = parts.OfType<TextMesh>().FirstOrDefault();
+			tk2dTextMesh text2d = parts.OfType<tk2dTextMesh>().FirstOrDefault();
+			string shown = text2d != null ? text2d.text : text != null ? text.text : null;
+			if (string.IsNullOrEmpty(shown) && parts.OfType<tk2dBaseSprite>().Any()) shown = "[sprite]";
+			if (shown != null) sb.AppendLine(Host.PathOf(g) + ": " + shown);
+		}
 		return sb.ToString();
-	}
-
-	static void Show(Transform t, System.Text.StringBuilder sb)
-	{
-		if (t == null || !t.gameObject.activeSelf) return;
-		// GetComponents, not GetComponent: the latter would add the component to a placeholder.
-		Component[] parts = t.GetComponents<Component>();
-		TextMesh text = parts.OfType<TextMesh>().FirstOrDefault();
-		tk2dTextMesh text2d = parts.OfType<tk2dTextMesh>().FirstOrDefault();
-		tk2dBaseSprite sprite = parts.OfType<tk2dBaseSprite>().FirstOrDefault();
-		string shown = text2d != null ? text2d.text : text != null ? text.text : null;
-		if (string.IsNullOrEmpty(shown) && sprite != null) shown = "[sprite]";
-		if (shown != null) sb.AppendLine(Host.PathOf(t.gameObject) + ": " + shown);
-		for (int i = 0; i < t.childCount; i++) Show(t.GetChild(i), sb);
 	}
 }
