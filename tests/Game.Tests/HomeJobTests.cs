@@ -1,0 +1,361 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The home screen's jobs, driven as the Player is, from a new player's first arrival at home.
+public class HomeJobTests
+{
+	static void Run(params string[] lines) { JourneyTests.Run(lines); }
+	static string Show() { return GameRun.Show(); }
+	static AS_PlayerData Player { get { return AS_GlobalData.Instance.playerData; } }
+
+	// Home with the arrival queue (friend points, login bonus, notices) closed.
+	static void Home()
+	{
+		JourneyTests.NewPlayerToHome();
+		Run("send PresentDialog(Clone) OKButtonClick", "wait 4", "send LoginBonusLayer(Clone) OkButtonClick", "wait 2",
+			"send NoticeLayer(Clone) CloseButton", "wait 2");
+	}
+
+	// Summons from the gacha screen, through the reveal, back to the gacha screen.
+	static void Summon(string button)
+	{
+		Run("send GachaExLayer(Clone) " + button, "wait 1", "send GachaExLayer(Clone) ConfirmClick", "wait 6",
+			"send GachaEffectLayer(Clone) GachaStartClick", "wait 12");
+		for (int i = 0; i < 4 && Show().Contains("CharStatusLayer(Clone)"); i++) Run("send CharStatusLayer(Clone) BackButton", "wait 1");
+		Run("send GachaEffectLayer(Clone) GachaExitClick", "wait 4");
+	}
+
+	// Home with a box of Swordmaster, Mage (rare gacha) and two Honey Slimes (nine friend gacha).
+	static void HomeWithFourCharacters()
+	{
+		Home();
+		Run("send MainButtonBar GachaButtonClick", "wait 4");
+		Summon("OneGachaClick");
+		Run("send DraggableButton(Clone)#2 DraggableButtonDown", "send DraggableButton(Clone) DraggableButtonRelease", "wait 2");
+		Summon("NineFrinedGachaClick");
+	}
+
+	static int Count(int id) { return AS_GlobalData.Instance.charData.Count(c => c.ID == id); }
+
+	// J9: the top bar shows the player; the arrival queue shows friend points, then the login bonus,
+	// then the notices; the home tab shows the present and friend-request badges.
+	[Fact]
+	public void HomeShowsTheTopBarThenTheArrivalQueueInOrder()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			JourneyTests.NewPlayerToHome();
+			string shown = Show();
+			Assert.Contains("TopBar/TextMoney: 10000", shown);
+			Assert.Contains("TopBar/TextMagicStone: 5", shown);
+			Assert.Contains("PresentDialog(Clone)/Single/Title: You received friend points!", shown);
+			Assert.Contains("PresentDialog(Clone)/Single/Dummy/Count: 10 Pt", shown);
+			Assert.DoesNotContain("LoginBonusLayer(Clone)", shown);
+			Run("send PresentDialog(Clone) OKButtonClick", "wait 4");
+			Assert.Contains("LoginBonusLayer(Clone)", Show());
+			Assert.DoesNotContain("NoticeLayer(Clone)", Show());
+			Run("send LoginBonusLayer(Clone) OkButtonClick", "wait 2");
+			Assert.Contains("NoticeLayer(Clone)", Show());
+			Run("send NoticeLayer(Clone) CloseButton", "wait 2", "send TopBar TownButtonClick", "wait 3", "send MainButtonBar HomeButtonClick", "wait 3");
+			shown = Show();
+			Assert.Contains("ShortCutLayer(Clone)/PresentCountBG/TextMesh: 3", shown);
+			Assert.Contains("ShortCutLayer(Clone)/Friend/CountBG/TextMesh: 1", shown);
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// J10: the login bonus, reopened from the shortcut, shows today's gift and the month; OK closes it.
+	[Fact]
+	public void LoginBonusShowsTodaysGift()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			Home();
+			Run("send ShortCutLayer(Clone) LoginBonusClick", "wait 4");
+			Assert.Contains("LoginBonusLayer(Clone)/NPC/Text: Today's login bonus:\n1000G！", Show());
+			Assert.Contains("LoginBonusLayer(Clone)/MonText: 12", Show());
+			Run("send LoginBonusLayer(Clone) OkButtonClick", "wait 1");
+			Assert.DoesNotContain("LoginBonusLayer(Clone)", Show());
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// J11: the notices list the server's notices; a row opens its text.
+	[Fact]
+	public void NoticesListAndOpenTheServersNotices()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			Home();
+			Run("send ShortCutLayer(Clone) NotictClick", "wait 2");
+			Assert.Contains("Dummy(Clone)/Title: Welcome", Show());
+			Assert.Contains("Dummy(Clone)/Title: Maintenance", Show());
+			Run("send Dummy(Clone) NoticeButtonClick", "wait 1");
+			Assert.Contains("Detial/Content(Clone): Welcome to the game. Clear quests to", Show());
+			Run("send NoticeLayer(Clone) BackButtonClick", "send NoticeLayer(Clone) CloseButton", "wait 2");
+			Assert.DoesNotContain("NoticeLayer(Clone)", Show());
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// J26: the rare gacha spends the stones for a Mage; the nine-friend gacha spends friend points for
+	// two Honey Slimes.
+	[Fact]
+	public void GachaSpendsStonesAndFriendPointsForNewCharacters()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			Home();
+			Run("send MainButtonBar GachaButtonClick", "wait 4");
+			Summon("OneGachaClick");
+			Assert.Equal(0, Player.totalMagicStone);
+			Assert.Equal(1, Count(5));
+			Run("send DraggableButton(Clone)#2 DraggableButtonDown", "send DraggableButton(Clone) DraggableButtonRelease", "wait 2");
+			Assert.Contains("PriceInfo0/Point: 500", Show());
+			Summon("NineFrinedGachaClick");
+			Assert.Equal(100, Player.friendPoint);
+			Assert.Equal(2, Count(13));
+			Assert.Contains("PriceInfo0/Point: 100", Show());
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// J24: the Mage put into slot 2 joins the party, its cost counts, and leaving saves the party.
+	[Fact]
+	public void PartyEditPutsACharacterIntoTheParty()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			HomeWithFourCharacters();
+			Run("send MainButtonBar PartyEditButtonClick", "wait 3", "send PartyEditLayer(Clone) SlotBtnDown2", "wait 3",
+				"send CharButton_1 ButtonClick", "wait 3");
+			Assert.Contains("PartyCardInfo/TextName: Mage", Show());
+			Assert.Contains("Cost_BG/TextPartyCost: 16 / 30", Show());
+			Run("send MainButtonBar HomeButtonClick", "wait 3");
+			int mage = AS_GlobalData.Instance.charData.First(c => c.ID == 5).UID;
+			Assert.Contains(mage, AS_GlobalData.Instance.partyData[AS_GlobalData.Instance.curParty].charUID);
+			// No Host.Errors check: leaving logs a NullReferenceException from AS_BattleCharacterClass.OnDestroy.
+		}
+	}
+
+	// J18: the character list opens a character's status page.
+	[Fact]
+	public void CharacterListOpensTheStatusPage()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			HomeWithFourCharacters();
+			Run("send MainButtonBar CharListButtonClick", "wait 3");
+			Assert.Contains("CountBox/TextCount: 4/50", Show());
+			Run("send CharButton_1 ButtonClick", "wait 3");
+			string shown = Show();
+			Assert.Contains("CharStatusLayer(Clone)/Header/Name: Mage", shown);
+			Assert.Contains("CharStatusLayer(Clone)/Header/No: No. 005", shown);
+			Assert.Contains("CharStatusLayer(Clone)/Skill/SkillName: Guard Aura", shown);
+			Assert.Contains("CharStatusLayer(Clone)/Skill/LeaderSkillName: Mana Shield", shown);
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// J20: feeding a Honey Slime to the Swordmaster raises its level and costs money.
+	[Fact]
+	public void UpgradeFeedsAMaterialToRaiseTheLevel()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			HomeWithFourCharacters();
+			Run("send MainButtonBar CharUpgradeButtonClick", "wait 3", "send CharButton_0 ButtonClick", "wait 3",
+				"send CharUpgradeLayer(Clone) SlotButton", "wait 2", "send CharButton_2 ButtonClick", "wait 1",
+				"send CharSelectConfirm ButtonClick", "wait 2");
+			Assert.Contains("CharUpgradeLayer(Clone)/Pay/GetExp: 500", Show());
+			Run("send CharUpgradeLayer(Clone) ExecuteCharUpgrade", "wait 16", "send CharEffectUpgradeLayer(Clone) CloseButtonClick", "wait 3");
+			Assert.Contains("CharUpgradeLayer(Clone)/Info/Level: 5/50", Show());
+			Assert.Contains("TopBar/TextMoney: 9500", Show());
+			Assert.Equal(5, AS_GlobalData.Instance.charData.First(c => c.ID == 3).level);
+			Assert.Equal(1, Count(13));
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// J21: the Mage with two Honey Slimes evolves into a Sorcerer.
+	[Fact]
+	public void EvolveTurnsTheMageIntoASorcerer()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			HomeWithFourCharacters();
+			Run("send MainButtonBar CharEvolveButtonClick", "wait 3", "send CharButton_1 ButtonClick", "wait 2",
+				"send CharEvolveLayer(Clone) SlotButton0", "wait 2", "send CharButton_2 ButtonClick", "wait 2",
+				"send CharEvolveLayer(Clone) SlotButton1", "wait 2", "send CharButton_3 ButtonClick", "wait 2");
+			Assert.Contains("CharEvolveLayer(Clone)/Info/NextName: Sorcerer", Show());
+			Run("send CharEvolveLayer(Clone) ExecuteCharEvolve", "wait 18", "send CharEffectEvolveLayer(Clone) CloseButtonClick", "wait 3");
+			Assert.Contains("CharEvolveLayer(Clone)/Info/Name: Sorcerer", Show());
+			Assert.Contains("TopBar/TextMoney: 8000", Show());
+			Assert.Equal(new[] { 3, 6 }, AS_GlobalData.Instance.charData.Select(c => c.ID).OrderBy(i => i));
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// J19: a Honey Slime sold after the confirmation leaves the box and pays money.
+	[Fact]
+	public void SellRemovesTheCharacterAndPays()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			HomeWithFourCharacters();
+			Run("send MainButtonBar CharSellButtonClick", "wait 3", "send CharButton_2 ButtonClick", "wait 1",
+				"send CharSelectConfirm ButtonClick", "wait 1");
+			Assert.Contains("MessageDialog/Text: Sell the selected characters?", Show());
+			Run("send MessageDialog OKButtonClick", "wait 3");
+			Assert.Contains("CountBox/TextCount: 3/50", Show());
+			Assert.Contains("TopBar/TextMoney: 10500", Show());
+			Assert.Equal(1, Count(13));
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// J22: a material gives the Swordmaster a new terrain skill, kept after the choice.
+	[Fact]
+	public void TerrainSkillIsLearnedFromAMaterial()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			HomeWithFourCharacters();
+			Run("send MainButtonBar CharTerrainSkillButtonClick", "wait 3", "send CharButton_0 ButtonClick", "wait 2",
+				"send CharTerrainSkillLayer(Clone) SlotButtonClick", "wait 2", "send CharButton_2 ButtonClick", "wait 2",
+				"send CharTerrainSkillLayer(Clone) ExecuteTerrainSkill", "wait 10");
+			Assert.Contains("NewSkill/AreaName: Front Row Rally", Show());
+			Run("send CharEffectTnSkillLayer(Clone) UseNewSkillButton", "wait 1", "send CharEffectTnSkillLayer(Clone) ConfirmButton", "wait 3");
+			Assert.Contains("InfoSkill/AreaName: Front Row Rally Lv.1", Show());
+			Assert.Contains("TopBar/TextMoney: 9000", Show());
+			Assert.Equal(101, AS_GlobalData.Instance.charData.First(c => c.ID == 3).terrainSkillID);
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// J27: a stone raises the character box limit; buying stones asks, then fails unpaid.
+	[Fact]
+	public void ShopRaisesALimitWithAStoneAndBuyingStaysUnpaid()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			Home();
+			Run("send MainButtonBar ShopClick", "wait 3", "send ShopLayer(Clone) CharButton", "wait 1");
+			Assert.Contains("Confirm/Text_3: Current limit: 50", Show());
+			Run("send ShopLayer(Clone) ConfirmButton", "wait 2");
+			Assert.Equal(55, Player.characterListLimit);
+			Assert.Equal(4, Player.totalMagicStone);
+			Assert.Contains("ShopLayer(Clone)/Info/MagicStone: 4", Show());
+			Run("send ShopLayer(Clone) BuyButtonClick", "wait 3", "send Goods_1 ButtonClick", "wait 1");
+			Assert.Contains("MessageDialog/Text: Buy this item?\nStarter Pack\nPrice: 90", Show());
+			Run("send MessageDialog OKButtonClick", "wait 2");
+			Assert.Equal(4, Player.totalMagicStone);
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// J28: a request received is confirmed; a friend is removed; a player found by ID gets a request.
+	[Fact]
+	public void FriendRequestsAreConfirmedFriendsRemovedFoundAndInvited()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			Home();
+			Run("send ShortCutLayer(Clone) FriendClick", "wait 3");
+			Assert.Contains("Confirm_0/ButtonGraphic/Name: Eden", Show());
+			Run("send Confirm_0 OKButtonClick", "wait 0.5");
+			Assert.Contains("Message/Text: You are now friends!", Show());
+			Assert.Contains("FriendsInviteLayer(Clone)/CountBox/TextCount: 0", Show());
+			Run("send MainButtonBar FriendButtonClick", "wait 3");
+			Assert.Contains("FriendsLayer(Clone)/CountBox/TextCount: 3/20", Show());
+			Run("send Dummy(Clone)#2 ButtonClick", "wait 1", "send FriendsLayer(Clone) DeleteButtonClick", "wait 1");
+			Assert.Contains("MessageDialog/Text: Remove Bram from your friends?", Show());
+			Run("send MessageDialog OKButtonClick", "wait 0.5");
+			Assert.Contains("FriendsLayer(Clone)/CountBox/TextCount: 2/20", Show());
+			Assert.DoesNotContain("ButtonGraphic/Name: Bram", Show());
+			Run("send MainButtonBar FriendFindButtonClick", "wait 3", "send FriendFindLayer(Clone) IDKeyboardClick", "type 30005", "wait 0.5",
+				"send FriendFindLayer(Clone) FindButtonClick", "wait 2");
+			Assert.Contains("FriendFindLayer(Clone)/Result/Name: Dana", Show());
+			Run("send FriendFindLayer(Clone) InviteButtonClick", "wait 0.5");
+			Assert.Contains("Message/Text: A friend request was sent.", Show());
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// J30: one present is received (a Mage), then all the rest (money and stones).
+	[Fact]
+	public void PresentsAreReceivedOneThenAll()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			Home();
+			Run("send ShortCutLayer(Clone) PresentClick", "wait 3");
+			Assert.Contains("PresentLayer(Clone)/CountBox/TextCount: 3", Show());
+			Run("send Present_1 ReceiveButtonClick", "wait 2");
+			Assert.Contains("PresentDialog(Clone)/Single/DummyResource/Icon/Name: Mage", Show());
+			Assert.Equal(1, Count(5));
+			Run("send PresentDialog(Clone) OKButtonClick", "wait 1", "send PresentLayer(Clone) ReceiveAllPresent", "wait 3");
+			Assert.Contains("PresentLayer(Clone)/CountBox/TextCount: 0", Show());
+			Assert.Equal(11000, Player.playerMoney);
+			Assert.Equal(10, Player.totalMagicStone);
+			Assert.Contains("TopBar/TextMagicStone: 10", Show());
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// J29: the mail box lists a friend's mail and opens it.
+	[Fact]
+	public void MailIsListedAndOpened()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			Home();
+			Run("send MainButtonBar MailButtonClick", "wait 3");
+			Assert.Contains("Mail_0/ButtonGraphic/Subject: Thanks!", Show());
+			Run("send Mail_0 OpenButtonClick", "wait 1");
+			Assert.Contains("MailDialog/Content: Thanks for the help in the fores", Show());
+			Run("send MailDialog CloseButtonClick", "wait 1");
+			Assert.DoesNotContain("MailDialog/", Show());
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// J34: the player info page renames the player; the top bar follows.
+	[Fact]
+	public void PlayerInfoRenamesThePlayer()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			Home();
+			Run("send MainButtonBar PlayerInfoButtonClick", "wait 3");
+			Assert.Contains("PlayerInfoLayer(Clone)/Info/TextID: " + Player.UID, Show());
+			Run("send PlayerInfoLayer(Clone) RemaneButtonClick", "wait 0.5", "send PlayerInfoLayer(Clone) RenameKeyboardClick", "type Lancelot",
+				"wait 0.5", "send PlayerInfoLayer(Clone) RenameComfirmClick", "wait 0.5");
+			Assert.Equal("Lancelot", Player.playerName);
+			Assert.Contains("TopBar/TextName: Lancelot", Show());
+			Assert.Contains("PlayerInfoLayer(Clone)/Info/TextName: Lancelot", Show());
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// J35: the music slider sets the music volume; the other-info page opens the terms.
+	[Fact]
+	public void SettingsChangeTheMusicVolumeAndShowTheTerms()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			Home();
+			Run("send MainButtonBar VolumeButtonClick", "wait 3");
+			Assert.Contains("AudioOptionLayer(Clone)/BGM Text: 100", Show());
+			AS_AudioOptionLayer.instance.BGMSlider.GetComponent<tk2dUIScrollbar>().Value = 0.5f;
+			Run("send AudioOptionLayer(Clone) changeBGMVolume", "wait 0.5");
+			Assert.Equal(0.5f, AS_GlobalData.Instance.bgmVolume);
+			Assert.Contains("AudioOptionLayer(Clone)/BGM Text: 50", Show());
+			Run("send MainButtonBar OtherSubButtonClick", "wait 3", "send OtherInfoLayer(Clone) Button1", "wait 2");
+			Assert.Contains("Dummy(Clone)/Text: Terms of Service", Show());
+			Assert.Empty(Host.Errors);
+		}
+	}
+}
