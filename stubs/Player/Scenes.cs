@@ -35,6 +35,8 @@ public static class Scenes
 			Host.CreateSceneObject("MainButtonBar", typeof(AS_MainButtonBarClass));
 			// The top bar looks for a scene quest list here; the list is a prefab made on demand, so the scene's object holds none.
 			Host.CreateSceneObject("BattleListMain");
+			// Likewise its town screen, a relic of the town design: none here, so no stray alchemy screen claims AS_AlchemyClass.instance.
+			Host.CreateSceneObject("TownMainClass");
 			Host.CreateSceneObject("TopBar", typeof(AS_TopBarClass));
 			Host.CreateSceneObject("BackBar", typeof(UIFadeInOut), typeof(AS_BackButtonClass), typeof(AS_BackBarClass));
 			Host.CreateSceneObject("Marquee", typeof(TextMesh), typeof(AS_Marquee));

@@ -109,7 +109,8 @@ namespace UnityEngine
 			TextAsset text = new TextAsset { name = name, data = bytes };
 			string[] lines = text.text.Split('\n');
 			if (lines[0].Trim() != "GameObject") return new AssetBundle { name = name, main = text };
-			GameObject g = Resources.Template(name, lines, 1, name);
+			// A bundle's prefab is built art: its scripts' links are set by the code that loads it, so none are filled here.
+			GameObject g = Resources.Template(name, lines, 1, name, false);
 			g.placeholder = true;
 			return new AssetBundle { name = name, main = g };
 		}
@@ -153,11 +154,11 @@ namespace UnityEngine
 		}
 		static string LastName(string path) { int i = path.LastIndexOf('/'); return i < 0 ? path : path.Substring(i + 1); }
 		// A GameObject template (an asset, not in the scene) with the scripts named on lines[first..].
-		internal static GameObject Template(string name, string[] lines = null, int first = 0, string source = null)
+		internal static GameObject Template(string name, string[] lines = null, int first = 0, string source = null, bool links = true)
 		{
 			GameObject g = new GameObject(name, false);
 			g.assetRoot = true;
-			g.sceneContent = true;
+			g.sceneContent = links;
 			for (int i = first; lines != null && i < lines.Length; i++)
 			{
 				string n = lines[i].Trim();
@@ -166,6 +167,7 @@ namespace UnityEngine
 				if (t == null) Host.Output.WriteLine(source + ": no script named " + n);
 				else Runtime.AddComponent(g, t, false);
 			}
+			g.sceneContent = true;
 			return g;
 		}
 		// A blank placeholder of the requested type: missing art is never null.

@@ -136,7 +136,7 @@ public class HomeJobTests
 			Run("send MainButtonBar HomeButtonClick", "wait 3");
 			int mage = AS_GlobalData.Instance.charData.First(c => c.ID == 5).UID;
 			Assert.Contains(mage, AS_GlobalData.Instance.partyData[AS_GlobalData.Instance.curParty].charUID);
-			// No Host.Errors check: leaving logs a NullReferenceException from AS_BattleCharacterClass.OnDestroy.
+			Assert.Empty(Host.Errors);
 		}
 	}
 

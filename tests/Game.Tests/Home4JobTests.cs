@@ -1,0 +1,48 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+// The album and the item screens, reached from the home screen as the Player does.
+public class Home4JobTests
+{
+	static void Run(params string[] lines) { JourneyTests.Run(lines); }
+
+	static void ToHome()
+	{
+		JourneyTests.NewPlayerToHome();
+		Run("send PresentDialog(Clone) OKButtonClick", "wait 1", "send LoginBonusLayer(Clone) OkButtonClick", "wait 1");
+	}
+
+	// J23: the album marks the characters the server says were gained; one opens its status page.
+	[Fact]
+	public void AlbumShowsGainedCharactersAndOpensTheirStatus()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			ToHome();
+			Run("send MainButtonBar CharOmakeButtonClick", "wait 3");
+			Assert.Contains("CharButton_3/ButtonGraphic/Info_Number(Clone): 003", GameRun.Show());
+			Run("send CharButton_3 ButtonClick", "wait 2");
+			Assert.Contains("CharStatusLayer(Clone)/Header/Name: Swordmaster", GameRun.Show());
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// J25: from alchemy, an owned item is put in a carry slot, and the item list shows its description.
+	[Fact]
+	public void AlchemyCarriesAnItemAndListsItsDescription()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			ToHome();
+			Run("send MainButtonBar AlchemyButtonClick", "wait 3", "send AlchemyLayer(Clone) AlchemyButton01", "wait 3",
+				"send ItemEditLayer(Clone) SlotSelect0", "wait 1", "send Item_1 EditButtonClick", "wait 2");
+			Assert.Contains("Equip/Slot0/Name: Elixir", GameRun.Show());
+			Assert.Equal(2, AS_GlobalData.Instance.itemCarryID[0]);
+			Run("send ItemEditLayer(Clone) BackButton", "wait 3", "send AlchemyLayer(Clone) AlchemyButton02", "wait 3",
+				"send Item_0 SellButtonClick", "wait 1");
+			Assert.Contains("ItemInfo/BGFrame/Dec: Restores 30% of one ally's HP.", GameRun.Show());
+			Assert.Empty(Host.Errors);
+		}
+	}
+}
