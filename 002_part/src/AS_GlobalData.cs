@@ -311,7 +311,7 @@ public class AS_GlobalData : MonoBehaviour
 
 	public void Save ()
 	{
-		WriteFile (Application.persistentDataPath + SAVE_FILENAME, BuildSaveJSON ().ToString ());
+		File.WriteAllText (Application.persistentDataPath + SAVE_FILENAME, BuildSaveJSON ().ToString ());
 	}
 
 	/// <summary>
@@ -319,7 +319,7 @@ public class AS_GlobalData : MonoBehaviour
 	/// </summary>
 	public void BackupSave ()
 	{
-		WriteFile (Application.persistentDataPath + BACKUP_FILENAME, BuildSaveJSON ().ToString ());
+		File.WriteAllText (Application.persistentDataPath + BACKUP_FILENAME, BuildSaveJSON ().ToString ());
 	}
 
 	public string GetBaseDataPath ()
@@ -336,7 +336,7 @@ public class AS_GlobalData : MonoBehaviour
 		obj.Add ("UID", playerData.UID);
 		obj.Add ("creationTime", playerData.creationTime);
 		obj.Add ("checksum", playerData.checksum);
-		WriteFile (path, obj.ToString ());
+		File.WriteAllText (path, obj.ToString ());
 	}
 
 	/// <summary>
@@ -354,11 +354,6 @@ public class AS_GlobalData : MonoBehaviour
 			ParsePlayerJSONObject (baseObj);
 		}
 		baseLoaded = (playerData.UID != 0);
-	}
-
-	static void WriteFile (string path, string text)
-	{
-		File.WriteAllText (path, text);
 	}
 
 	/// <summary>

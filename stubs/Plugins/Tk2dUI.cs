@@ -122,8 +122,6 @@ public class tk2dUIAudioManager : MonoBehaviour
 		}
 	}
 
-	public float CurrentVolume { get { return volume; } }
-
 	// The volume of the UI sounds.
 	public void Volume(float value) { volume = value; }
 }

@@ -89,12 +89,4 @@ public static class Unibiller
 	// Test hooks: only a test may add store items or mark the next purchase of an id as paid.
 	public static void AddItemForTest(PurchasableItem item) { items.Add(item); }
 	public static void MarkPaidForTest(string id) { paidForTest.Add(id); }
-
-	// Test hook: forgets items, payments, counts, handlers and initialisation.
-	public static void ResetForTest()
-	{
-		items.Clear(); paidForTest.Clear(); purchaseCounts.Clear();
-		onBillerReady = null; onTransactionsRestored = null; onPurchaseFailed = null; onPurchaseCompleteEvent = null;
-		Initialised = false;
-	}
 }
