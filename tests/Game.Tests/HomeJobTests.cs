@@ -256,6 +256,22 @@ public class HomeJobTests
 		}
 	}
 
+	// J27, the store's paid branch: a purchase the store completes is sent to the server, and the
+	// stones it returns are the player's.
+	[Fact]
+	public void PaidPurchaseAddsTheStonesTheServerReturns()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			Home();
+			Unibiller.MarkPaidForTest("as.stone.starter");
+			Run("send MainButtonBar ShopClick", "wait 3", "send ShopLayer(Clone) BuyButtonClick", "wait 3", "send Goods_1 ButtonClick", "wait 1",
+				"send MessageDialog OKButtonClick", "wait 3");
+			Assert.Equal(15, Player.totalMagicStone);
+			Assert.Empty(Host.Errors);
+		}
+	}
+
 	// J28: a request received is confirmed; a friend is removed; a player found by ID gets a request.
 	[Fact]
 	public void FriendRequestsAreConfirmedFriendsRemovedFoundAndInvited()
