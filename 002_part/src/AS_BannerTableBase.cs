@@ -6,66 +6,24 @@ using Boomlagoon.JSON;
 
 /// <summary>
 /// What the downloaded banner tables share (AS_BannerTable, AS_GachaBannerDefine,
-/// AS_ShopBannerDefine): the banner list read from persistentDataPath/Data/&lt;FileName&gt; in the
-/// shape of AS_EntertainBannerDefine.json, {"Banner":[{type,title,name,value,startTime,endTime}]},
-/// and the md5 of that file, which the loading scene compares with the server's to decide on a
-/// new download.
+/// AS_ShopBannerDefine): the banner list of their local copy in persistentDataPath/Data, in the
+/// shape of AS_EntertainBannerDefine.json, {"Banner":[{type,title,name,value,startTime,endTime}]}.
 /// </summary>
-public abstract class AS_BannerTableBase : MonoBehaviour
+public abstract class AS_BannerTableBase : AS_DownloadedDataTable
 {
     public List<AS_BannerDefine> BannerList = new List<AS_BannerDefine>();
-    public string md5 = "";
-    public bool loaded = false;
-    public bool notExist = false;
 
-    protected abstract string FileName { get; }
-
-    public void LoadData()
+    // A missing file leaves the list empty and md5 "", so the server's md5 differs and the file
+    // is downloaded.
+    protected override void Clear()
     {
-        loaded = false;
-        notExist = false;
-        StartCoroutine(GetJSONUpdate());
+        BannerList.Clear();
+        md5 = "";
     }
 
-    private IEnumerator GetJSONUpdate()
+    protected override void ParseLocalCopy(JSONObject jsonObject)
     {
-        string url = "file://" + Application.persistentDataPath + "/Data/" + FileName;
-        WWW www = new WWW(url);
-        float elapsedTime = 0.0f;
-        while (!www.isDone)
-        {
-            elapsedTime += Time.deltaTime;
-            if (elapsedTime > AS_Define.DEFAULT_READ_TIMEOUT) break;
-            yield return null;
-        }
-
-        // A missing file leaves the list empty and md5 "", so the server's md5 differs and the
-        // file is downloaded.
-        if (!www.isDone || !String.IsNullOrEmpty(www.error))
-        {
-            BannerList.Clear();
-            md5 = "";
-            notExist = true;
-            loaded = true;
-            yield break;
-        }
-
-        md5 = AS_Define.CalculateMD5(www.bytes);
-        try
-        {
-            JSONObject jsonObject = JSONObject.Parse(www.text);
-            if (jsonObject != null)
-                ParseBannerJSONObject(jsonObject);
-            else
-                notExist = true;
-        }
-        catch (Exception e)
-        {
-            AS_Log.Error("ERROR: Data parsing error. File:" + FileName);
-            AS_Log.Error("Exception:" + e.ToString());
-        }
-
-        loaded = true;
+        ParseBannerJSONObject(jsonObject);
     }
 
     public void ParseBannerJSONObject(JSONObject JObj)

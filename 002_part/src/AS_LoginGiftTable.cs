@@ -13,7 +13,7 @@ using Boomlagoon.JSON;
 /// with one gift object per day, day 1 first, keyed like the event gifts
 /// (m, f, s, c, i, gacha, stamina, continue, gachaEx, count).
 /// </summary>
-public class AS_LoginGiftTable : MonoBehaviour
+public class AS_LoginGiftTable : AS_DownloadedDataTable
 {
     public class MonthGift
     {
@@ -24,13 +24,9 @@ public class AS_LoginGiftTable : MonoBehaviour
         public AS_LoginGiftInfo[] gift = new AS_LoginGiftInfo[1];
     }
 
-    private const string FILENAME = "/Data/AS_LoginGiftTable.json";
     private static AS_LoginGiftTable instance;
 
     public MonthGift loginGift = new MonthGift();
-    public string md5 = "";
-    public bool loaded = false;
-    public bool notExist = false;
 
     public static AS_LoginGiftTable Instance
     {
@@ -62,47 +58,21 @@ public class AS_LoginGiftTable : MonoBehaviour
         LoadData();
     }
 
-    public void LoadData()
+    protected override string FileName { get { return "AS_LoginGiftTable.json"; } }
+
+    // No local copy: year, month and md5 stay empty, so the loading scene asks the server.
+    protected override void Clear()
     {
-        loaded = false;
-        notExist = false;
-        StartCoroutine(GetJSONUpdate());
     }
 
-    private IEnumerator GetJSONUpdate()
+    // The md5 is the server's, kept in the copy itself.
+    protected override void ReadMd5(byte[] bytes)
     {
-        WWW www = new WWW("file://" + Application.persistentDataPath + FILENAME);
-        float elapsedTime = 0.0f;
-        while (!www.isDone)
-        {
-            elapsedTime += Time.deltaTime;
-            if (elapsedTime > AS_Define.DEFAULT_READ_TIMEOUT) break;
-            yield return null;
-        }
+    }
 
-        // No local copy: year, month and md5 stay empty, so the loading scene asks the server.
-        if (!www.isDone || !String.IsNullOrEmpty(www.error))
-        {
-            notExist = true;
-            loaded = true;
-            yield break;
-        }
-
-        try
-        {
-            JSONObject jsonObject = JSONObject.Parse(www.text);
-            if (jsonObject != null)
-                ParseLoginGift(jsonObject);
-            else
-                notExist = true;
-        }
-        catch (Exception e)
-        {
-            AS_Log.Error("ERROR: Data parsing error. File:" + FILENAME);
-            AS_Log.Error("Exception:" + e.ToString());
-        }
-
-        loaded = true;
+    protected override void ParseLocalCopy(JSONObject jsonObject)
+    {
+        ParseLoginGift(jsonObject);
     }
 
     /// <summary>
@@ -114,7 +84,7 @@ public class AS_LoginGiftTable : MonoBehaviour
         try
         {
             Directory.CreateDirectory(Application.persistentDataPath + "/Data");
-            File.WriteAllText(Application.persistentDataPath + FILENAME, jsonObject.ToString());
+            File.WriteAllText(Application.persistentDataPath + "/Data/" + FileName, jsonObject.ToString());
         }
         catch (Exception e)
         {

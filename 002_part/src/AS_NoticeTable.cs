@@ -8,17 +8,12 @@ using Boomlagoon.JSON;
 /// Singleton with the notices downloaded to persistentDataPath/Data/AS_NoticeTable.json:
 /// {"Notice":[{id,type,title,content,summary,image,value,platform,startTime,endTime,isNew}]}.
 /// md5 is the md5 of that file; the loading scene downloads a new copy when the server's differs.
-/// Callers poll loaded, then check notExist.
 /// </summary>
-public class AS_NoticeTable : MonoBehaviour
+public class AS_NoticeTable : AS_DownloadedDataTable
 {
-    private const string FILENAME = "/Data/AS_NoticeTable.json";
     private static AS_NoticeTable instance;
 
     public List<AS_Notice> noticeMap = new List<AS_Notice>();
-    public string md5 = "";
-    public bool loaded = false;
-    public bool notExist = false;
 
     public static AS_NoticeTable Instance
     {
@@ -50,50 +45,18 @@ public class AS_NoticeTable : MonoBehaviour
         LoadData();
     }
 
-    public void LoadData()
+    protected override string FileName { get { return "AS_NoticeTable.json"; } }
+
+    // No local copy: an empty list and md5 "", so the loading scene downloads the file.
+    protected override void Clear()
     {
-        loaded = false;
-        notExist = false;
-        StartCoroutine(GetJSONUpdate());
+        noticeMap.Clear();
+        md5 = "";
     }
 
-    private IEnumerator GetJSONUpdate()
+    protected override void ParseLocalCopy(JSONObject jsonObject)
     {
-        WWW www = new WWW("file://" + Application.persistentDataPath + FILENAME);
-        float elapsedTime = 0.0f;
-        while (!www.isDone)
-        {
-            elapsedTime += Time.deltaTime;
-            if (elapsedTime > AS_Define.DEFAULT_READ_TIMEOUT) break;
-            yield return null;
-        }
-
-        // No local copy: an empty list and md5 "", so the loading scene downloads the file.
-        if (!www.isDone || !String.IsNullOrEmpty(www.error))
-        {
-            noticeMap.Clear();
-            md5 = "";
-            notExist = true;
-            loaded = true;
-            yield break;
-        }
-
-        md5 = AS_Define.CalculateMD5(www.bytes);
-        try
-        {
-            JSONObject jsonObject = JSONObject.Parse(www.text);
-            if (jsonObject != null)
-                ParseNoticeJSONObject(jsonObject);
-            else
-                notExist = true;
-        }
-        catch (Exception e)
-        {
-            AS_Log.Error("ERROR: Data parsing error. File:" + FILENAME);
-            AS_Log.Error("Exception:" + e.ToString());
-        }
-
-        loaded = true;
+        ParseNoticeJSONObject(jsonObject);
     }
 
     /// <summary>
