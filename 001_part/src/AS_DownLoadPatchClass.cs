@@ -166,7 +166,7 @@ public class AS_DownLoadPatchClass : MonoBehaviour {
 
 		// New game data replaces the tables read so far.
 		if (gameDataChanged) {
-			ReloadGameData ();
+			AS_DownLoadPatchTutorialClass.ReloadGameData ();
 			while (!AS_CharacterTable.Instance.loaded || !AS_ActionTable.Instance.loaded || !AS_StringTable.Instance.loaded || !AS_CharacterFullPosTable.Instance.loaded ||
 			       !AS_EnemyTable.Instance.loaded || !AS_QuestInfoTable.Instance.loaded || !AS_LevelTable.Instance.loaded || !AS_SkillTable.Instance.loaded ||
 			       !AS_SyncRateTable.instance.loaded || !AS_EvolveTable.instance.loaded || !AS_ShopDefine.instance.loaded || !AS_ItemDataDefine.GetInstance().loaded) {
@@ -177,29 +177,6 @@ public class AS_DownLoadPatchClass : MonoBehaviour {
 		Screen.sleepTimeout = SleepTimeout.SystemSetting;
 		Application.runInBackground = false;
 		Application.LoadLevel ("AS_HomeScene");
-	}
-
-	void ReloadGameData(){
-		AS_CharacterTable.Instance.Reload();
-		AS_ActionTable.Instance.Reload();
-		AS_StringTable.Instance.Reload();
-		AS_CharacterFullPosTable.Instance.Reload();
-		AS_EnemyTable.Instance.Reload();
-		AS_QuestInfoTable.Instance.Reload();
-		AS_PointEventTableClass.Instance.Reset();
-		AS_RaidEventTableClass.Instance.Reset();
-		AS_LevelTable.Instance.Reload();
-		AS_SkillTable.Instance.Reload();
-		AS_SyncRateTable.instance.Reload();
-		AS_EvolveTable.instance.Reload();
-		AS_ShopDefine.instance.Reload();
-		AS_ItemDataDefine.GetInstance().Reload();
-		AS_SkillTerrainExchangeTable.instance.Reload();
-		AS_ChainSkillFactorTable.Instance.Reload();
-		AS_BattleBodyEffectTable.Instance.Reload();
-		AS_AbilityTable.Instance.Reload();
-		AS_AlchemyDefine.Instance.Reload();
-		AS_PlayerRankTable.Instance.Reload();
 	}
 
 	void UpdateCount(){

@@ -862,7 +862,7 @@ public class AS_DownLoadPatchTutorialClass : MonoBehaviour {
 		Application.LoadLevel ("AS_TitleScene");
 	}
 
-	void ReloadGameData(){
+	public static void ReloadGameData(){
 
 		AS_Log.Log ("===== Reload of Game Data =====");
 		
