@@ -3,7 +3,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Text.Json;
 using System.Linq;
 using UnityEngine;
 
@@ -27,8 +26,7 @@ public static class Program
 	/// </summary>
 	public static IDisposable StartServer()
 	{
-		string settings = File.ReadAllText(Path.Combine(Host.ProjectRoot, "Assets/StreamingAssets/AS_ServerSetting.json"));
-		Uri server = new Uri(JsonDocument.Parse(settings).RootElement.GetProperty("serverPath").GetString());
+		Uri server = new Uri(Scenes.Settings("serverPath"));
 		try { return GameServer.Start(server.Port, Path.Combine(Host.ProjectRoot, "stubs/GameServer")); }
 		catch (System.Net.HttpListenerException) {
 			Console.WriteLine("port " + server.Port + " is taken: the game talks to the server already there");
@@ -59,13 +57,39 @@ public static class Program
 			int n = w.Length - 1;
 			while (n >= 1 && (go = Find(string.Join(" ", w, 0, n))) == null) n--;
 			if (go == null) { Console.WriteLine("no object " + rest); break; }
-			if (n + 1 < w.Length) go.SendMessage(w[n], Argument(string.Join(" ", w, n + 1, w.Length - n - 1)));
-			else go.SendMessage(w[n]);
+			object arg = n + 1 < w.Length ? Argument(string.Join(" ", w, n + 1, w.Length - n - 1)) : null;
+			if (!Host.Send(go, w[n], arg)) Console.WriteLine("SendMessage " + w[n] + " has no receiver on " + Host.PathOf(go));
 			break;
 		}
+		case "touch": Touch(rest); break;
+		case "key": Host.Key((KeyCode)Enum.Parse(typeof(KeyCode), rest)); break;
+		case "pause": Host.Pause(float.Parse(rest, CultureInfo.InvariantCulture)); break;
 		default: Console.WriteLine("unknown command: " + words[0]); break;
 		}
 		return true;
+	}
+
+	// touch PATH [DY]: the finger goes down where the object's collider shows on the screen, moves DY
+	// screen units up (down when negative) over a few frames, and lifts.
+	static void Touch(string rest)
+	{
+		int space = rest.LastIndexOf(' ');
+		float dy = 0f;
+		string path = space > 0 && float.TryParse(rest.Substring(space + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out dy) ? rest.Substring(0, space) : rest;
+		GameObject go = Target(path);
+		if (go == null) return;
+		Collider collider = go.GetComponent<Collider>();
+		// The camera whose view shows the object first at that point: the one whose ray there hits it.
+		Camera camera = null;
+		Vector3 at = Vector3.zero;
+		RaycastHit hit;
+		foreach (Camera c in Host.Roots.ToList().SelectMany(r => Walk(r.transform)).SelectMany(g => g.GetComponents<Camera>()))
+			if (collider != null && Physics.Raycast(c.ScreenPointToRay(at = c.WorldToScreenPoint(collider.bounds.center)), out hit, float.PositiveInfinity, 1 << go.layer) && hit.collider == collider) { camera = c; break; }
+		if (camera == null) { Console.WriteLine("nothing to touch on " + path); return; }
+		const int moves = 4;
+		for (int i = 0; i <= moves; i++) { Host.Press(at + new Vector3(0f, dy * i / moves, 0f)); Host.Frame(); }
+		Host.Lift();
+		Host.Frame();
 	}
 
 	// NAME#n: the n-th active object of that name, in hierarchy order (rows of a list share a name).

@@ -2,20 +2,42 @@
 // controllers, in the order their Awake finds each other (the last script on a root is its controller);
 // what the scene file would hold besides them comes from the engine's placeholders.
 using System;
+using System.IO;
+using System.Text.Json;
 using UnityEngine;
 
 public static class Scenes
 {
 	public const string First = "AS_LogoScene";
 
+	// A value of the game's settings file (Assets/StreamingAssets/AS_ServerSetting.json), or null.
+	public static string Settings(string key)
+	{
+		JsonElement value;
+		JsonElement root = JsonDocument.Parse(File.ReadAllText(Path.Combine(Host.ProjectRoot, "Assets/StreamingAssets/AS_ServerSetting.json"))).RootElement;
+		return root.TryGetProperty(key, out value) ? value.GetString() : null;
+	}
+
+	// Children that the scene holds hidden until the game's code shows them.
+	static void Hide(GameObject root, params string[] paths)
+	{
+		foreach (string path in paths) root.transform.Find(path).gameObject.SetActive(false);
+	}
+
 	public static void Register()
 	{
 		Host.SceneTable[First] = () => Host.CreateSceneObject("Logo", typeof(AS_LogoClass));
 		Host.SceneTable["AS_TitleScene"] = () => {
-			Host.CreateSceneObject("Data", typeof(AS_DataGroupPresistantClass), typeof(AS_AchievementsTable), typeof(AS_StringTable));
+			GameObject data = Host.CreateSceneObject("Data", typeof(AS_DataGroupPresistantClass), typeof(AS_AchievementsTable), typeof(AS_StaffTable), typeof(AS_StringTable));
+			// The build's settings object on Data: its localization, where the settings file names one (a Japanese build: "JAPANESE").
+			GameObject setting = new GameObject("ProjectSetting");
+			setting.transform.parent = data.transform;
+			AS_ProjectSetting project = setting.AddComponent<AS_ProjectSetting>();
+			string localization = Settings("localization");
+			if (localization != null) project.localization = (AS_Localization)Enum.Parse(typeof(AS_Localization), localization);
 			Host.CreateSceneObject("TitleMainClass", typeof(AS_TitleClass));
 			// The hidden rescue dialog starts closed; nine quick presses open it.
-			Host.CreateSceneObject("RescueCode", typeof(AS_RescueCodeClass)).transform.Find("Dialog").gameObject.SetActive(false);
+			Hide(Host.CreateSceneObject("RescueCode", typeof(AS_RescueCodeClass)), "Dialog");
 			// The gacha lineup lives from the title on (its Start clears the list, so it must not start after a reply).
 			Host.CreateSceneObject("GachaList", typeof(AS_GachaList));
 			// The store hooks live from the title on (a second copy destroys itself).
@@ -27,8 +49,9 @@ public static class Scenes
 			Host.CreateSceneObject("LoadingMain", typeof(AS_LoadingClass));
 			Host.CreateSceneObject("Tips", typeof(TextureLoaderClass), typeof(AS_TipsClass));
 		};
-		Host.SceneTable["AS_DownPatchTutorialScene"] = () => Host.CreateSceneObject("DownLoadPatchTutorial", typeof(AS_DownLoadPatchTutorialClass));
-		Host.SceneTable["AS_DownPatchScene"] = () => Host.CreateSceneObject("DownLoadPatch", typeof(AS_DownLoadPatchClass));
+		// The download scenes hold their complete layer hidden.
+		Host.SceneTable["AS_DownPatchTutorialScene"] = () => Hide(Host.CreateSceneObject("DownLoadPatchTutorial", typeof(AS_DownLoadPatchTutorialClass)), "CompleteLayer");
+		Host.SceneTable["AS_DownPatchScene"] = () => Hide(Host.CreateSceneObject("DownLoadPatch", typeof(AS_DownLoadPatchClass)), "CompleteLayer");
 		Host.SceneTable["AS_NewGameScene"] = () => Host.CreateSceneObject("NewGameMain", typeof(AS_NewGameMainClass));
 		Host.SceneTable["AS_HomeScene"] = () => {
 			Host.CreateSceneObject("AssetsBundleManage", typeof(AS_AssetsBundleManageClass));
@@ -48,7 +71,11 @@ public static class Scenes
 			for (int side = 0; side < 2; side++)
 				for (int slot = 0; slot < 9; slot++)
 					Host.CreateSceneObject("BattleCharBase" + (side * 10 + slot + 1).ToString("D2")).transform.position = new Vector3(slot % 3 * 3f - 3f, 0f, (side == 0 ? -1f : 1f) * (4f + slot / 3 * 2f));
-			Host.CreateSceneObject("Main Camera", typeof(AudioSource), typeof(AS_AssetsBundleBattleCharLoaderClass), typeof(AS_AssetsBundleBattleBGMClass), typeof(AS_BattleMainClass));
+			// The character buttons' base points (CharButtonBase1-9), a 3x3 grid low on the screen, apart so that a touch finds one.
+			for (int slot = 0; slot < 9; slot++)
+				Host.CreateSceneObject("CharButtonBase" + (slot + 1)).transform.position = new Vector3(slot % 3 * 300f - 300f, -500f - slot / 3 * 160f, 0f);
+			// Its revive and confirm dialogs start hidden.
+			Hide(Host.CreateSceneObject("Main Camera", typeof(AudioSource), typeof(AS_AssetsBundleBattleCharLoaderClass), typeof(AS_AssetsBundleBattleBGMClass), typeof(AS_BattleMainClass)), "ReviveDialog", "ConfirmLayer");
 		};
 		Host.SceneTable["AS_BattleResultScene"] = () => Host.CreateSceneObject("BattleResultMain", typeof(AS_BattleResultMainClass));
 	}

@@ -153,7 +153,8 @@ namespace UnityEngine
 			return null;
 		}
 		static string LastName(string path) { int i = path.LastIndexOf('/'); return i < 0 ? path : path.Substring(i + 1); }
-		// A GameObject template (an asset, not in the scene) with the scripts named on lines[first..].
+		// A GameObject template (an asset, not in the scene) with the scripts named on lines[first..]; a line
+		// "hidden PATH" names a child that the prefab holds hidden until the game's code shows it.
 		internal static GameObject Template(string name, string[] lines = null, int first = 0, string source = null, bool links = true)
 		{
 			GameObject g = new GameObject(name, false);
@@ -163,6 +164,7 @@ namespace UnityEngine
 			{
 				string n = lines[i].Trim();
 				if (n.Length == 0) continue;
+				if (n.StartsWith("hidden ")) { Runtime.FindChild(g._transform, n.Substring(7), true).go.SetActive(false); continue; }
 				Type t = Runtime.ResolveType(n);
 				if (t == null) Host.Output.WriteLine(source + ": no script named " + n);
 				else Runtime.AddComponent(g, t, false);

@@ -35,7 +35,7 @@ namespace UnityEngine
 	public class Collider : Component
 	{
 		public bool enabled { get; set; } = true;
-		public Bounds bounds { get { BoxCollider b = this as BoxCollider; return b == null ? new Bounds(transform.position, Vector3.zero) : new Bounds(transform.position + b.center, b.size); } }
+		public Bounds bounds { get { BoxCollider b = this as BoxCollider; return b == null ? new Bounds(transform.position, Vector3.one) : new Bounds(transform.position + b.center, b.size); } }
 	}
 	public class BoxCollider : Collider
 	{
@@ -44,7 +44,8 @@ namespace UnityEngine
 	}
 	public class SphereCollider : Collider { }
 
-	// A plain camera on the stand-in's 960x640 screen: orthographic, looking along +z, 100 screen pixels a world unit.
+	// A plain camera on the stand-in's screen: orthographic, looking along +z, a screen pixel a world unit (as a tk2d camera draws);
+	// its rays start half its far clip plane behind it, so that what a placeholder camera sits among lies before them.
 	public class Camera : Behaviour
 	{
 		public static Camera main
@@ -61,12 +62,12 @@ namespace UnityEngine
 		public float farClipPlane { get; set; } = 1000f;
 		public Ray ScreenPointToRay(Vector3 p)
 		{
-			return new Ray(transform.position + new Vector3((p.x - pixelWidth / 2) / 100f, (p.y - pixelHeight / 2) / 100f, 0), Vector3.forward);
+			return new Ray(transform.position + new Vector3(p.x - pixelWidth / 2, p.y - pixelHeight / 2, -farClipPlane / 2), Vector3.forward);
 		}
 		public Vector3 WorldToScreenPoint(Vector3 w)
 		{
 			Vector3 d = w - transform.position;
-			return new Vector3(d.x * 100f + pixelWidth / 2, d.y * 100f + pixelHeight / 2, d.z);
+			return new Vector3(d.x + pixelWidth / 2, d.y + pixelHeight / 2, d.z);
 		}
 	}
 

@@ -51,6 +51,8 @@ namespace UnityEngine
 			Resources.ClearCache();
 			Application.loadedLevelName = "";
 			TouchScreenKeyboard.opened = null;
+			Input.pressed = Input.wasPressed = false;
+			Input.nextKeys.Clear();
 			LastRequestedScene = null;
 			QuitRequested = false;
 			errors.Clear();
@@ -68,6 +70,18 @@ namespace UnityEngine
 				if (Runtime.timeScale > 0 ? Runtime.time >= end : i + 1 >= frames) break;
 			}
 		}
+		// The finger: down (or moved) at a screen point, then lifted; a key down for the next frame.
+		public static void Press(Vector3 screenPoint) { Input.finger = screenPoint; Input.pressed = true; }
+		public static void Lift() { Input.pressed = false; }
+		public static void Key(KeyCode key) { Input.nextKeys.Add(key); }
+		// The app goes to the background for that many seconds of real time, with no frames, and comes back.
+		public static void Pause(float seconds)
+		{
+			foreach (GameObject g in Runtime.ActiveObjects()) Runtime.SendMessage(g, "OnApplicationPause", true, SendMessageOptions.DontRequireReceiver);
+			System.Threading.Thread.Sleep(TimeSpan.FromSeconds(seconds));
+			Runtime.realtime += seconds;
+			foreach (GameObject g in Runtime.ActiveObjects()) Runtime.SendMessage(g, "OnApplicationPause", false, SendMessageOptions.DontRequireReceiver);
+		}
 		public static GameObject CreateSceneObject(string name, params Type[] scripts)
 		{
 			GameObject g = new GameObject(name, true);
@@ -83,6 +97,8 @@ namespace UnityEngine
 		{
 			get { foreach (GameObject g in Runtime.roots.ToArray()) if (!g.destroyed) yield return g; }
 		}
+		// SendMessage as a button wired in a prefab sends it; false when no script on the object has the method.
+		public static bool Send(GameObject go, string method, object value) { return Runtime.SendMessage(go, method, value, SendMessageOptions.DontRequireReceiver); }
 		public static GameObject Find(string path) { return Runtime.Find(path, false); }
 		public static string PathOf(GameObject go) { return Runtime.PathOf(go); }
 	}

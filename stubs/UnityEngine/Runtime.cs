@@ -103,10 +103,10 @@ namespace UnityEngine
 			}
 			catch (Exception e) { LogException(e); }
 		}
-		internal static void SendMessage(GameObject g, string name, object value, SendMessageOptions options)
+		internal static bool SendMessage(GameObject g, string name, object value, SendMessageOptions options)
 		{
 			bool found = false;
-			if (!g.activeInHierarchy) return;
+			if (!g.activeInHierarchy) return false;
 			foreach (Component c in g.components.ToArray())
 			{
 				MonoBehaviour mb = c as MonoBehaviour;
@@ -126,6 +126,7 @@ namespace UnityEngine
 				catch (Exception e) { LogException(e); }
 			}
 			if (!found && options == SendMessageOptions.RequireReceiver) Verbose("SendMessage " + name + " has no receiver on " + g.name);
+			return found;
 		}
 
 		// Whether a message's value can go to a parameter of type t (numbers and strings are converted).
@@ -394,6 +395,7 @@ namespace UnityEngine
 				frameCount++;
 				realtime += 1.0 / 60.0;
 				time += Time.deltaTime;
+				Input.BeginFrame();
 				behaviours.RemoveAll(b => b.destroyed);
 				MonoBehaviour[] snap = behaviours.ToArray();
 				foreach (MonoBehaviour mb in snap) if (!mb.started && Eligible(mb)) { mb.started = true; Call(mb, "Start"); }
@@ -401,6 +403,8 @@ namespace UnityEngine
 				foreach (MonoBehaviour mb in snap) if (mb.started && Eligible(mb)) Call(mb, "Update");
 				ResumeCoroutines();
 				foreach (MonoBehaviour mb in snap) if (mb.started && Eligible(mb)) Call(mb, "LateUpdate");
+				Input.EndFrame();
+				TouchScreenKeyboard.EndFrame();
 				EndOfFrame();
 			}
 			finally { inFrame = false; }

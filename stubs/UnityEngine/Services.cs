@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: engine services (Application, Time, Debug, Input, Screen, Caching, TouchScreenKeyboard, Physics, GUI...), enums and attributes.
 using System;
 using System.IO;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -66,23 +67,32 @@ namespace UnityEngine
 		public Vector2 position { get; set; }
 	}
 
-	// No input device here: the mouse and touches are plain, keys are never down.
+	// The input device is the host's: one finger (the mouse, button 0) and keys, as Host.Press, Host.Lift
+	// and Host.Key give them; a press is down for its first frame, a lift up for the frame after it, a key
+	// down for one frame. Touches stay plain.
 	public static class Input
 	{
-		public static Vector3 mousePosition { get { return Vector3.zero; } }
-		public static bool GetMouseButtonDown(int button) { return false; }
-		public static bool GetMouseButton(int button) { return false; }
-		public static bool GetMouseButtonUp(int button) { return false; }
-		public static bool GetKeyDown(KeyCode key) { return false; }
+		internal static Vector3 finger;
+		internal static bool pressed, wasPressed;
+		internal static readonly System.Collections.Generic.HashSet<KeyCode> keys = new System.Collections.Generic.HashSet<KeyCode>(), nextKeys = new System.Collections.Generic.HashSet<KeyCode>();
+		public static Vector3 mousePosition { get { return finger; } }
+		public static bool GetMouseButtonDown(int button) { return button == 0 && pressed && !wasPressed; }
+		public static bool GetMouseButton(int button) { return button == 0 && pressed; }
+		public static bool GetMouseButtonUp(int button) { return button == 0 && !pressed && wasPressed; }
+		public static bool GetKeyDown(KeyCode key) { return keys.Contains(key); }
 		public static int touchCount { get { return 0; } }
 		public static Touch GetTouch(int index) { return new Touch(); }
 		public static IMECompositionMode imeCompositionMode { get; set; }
+		// The frame's start and end: keys given since the last frame are down in this one only.
+		internal static void BeginFrame() { keys.Clear(); keys.UnionWith(nextKeys); nextKeys.Clear(); }
+		internal static void EndFrame() { wasPressed = pressed; }
 	}
 
 	public static class Screen
 	{
-		public static int width { get { return 960; } }
-		public static int height { get { return 640; } }
+		// A portrait phone screen, the 1080x1920 layout the game is made for.
+		public static int width { get { return 1080; } }
+		public static int height { get { return 1920; } }
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 	}
 
@@ -99,6 +109,7 @@ namespace UnityEngine
 		public string text { get; set; }
 		public bool active { get; set; }
 		public bool done { get; private set; }
+		bool typed;
 		public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType, bool autocorrection = true, bool multiline = false, bool secure = false, bool alert = false)
 		{
 			opened = new TouchScreenKeyboard { text = text ?? "", active = true };
@@ -106,12 +117,18 @@ namespace UnityEngine
 		}
 		// The host's side: the open keyboard, or null.
 		public static TouchScreenKeyboard Opened { get { return opened; } }
-		// The host's side: the open keyboard gets the text and closes done; then no keyboard is open.
+		// The host's side: the open keyboard gets the text, keeps it open for the next frame, then closes done.
 		public static void Type(string text)
 		{
 			TouchScreenKeyboard k = opened;
 			if (k == null) { Host.Output.WriteLine("no keyboard is open"); return; }
-			k.text = text; k.done = true; k.active = false;
+			k.text = text; k.typed = true;
+		}
+		internal static void EndFrame()
+		{
+			TouchScreenKeyboard k = opened;
+			if (k == null || !k.typed) return;
+			k.done = true; k.active = false;
 			opened = null;
 		}
 	}
@@ -128,10 +145,42 @@ namespace UnityEngine
 		public static string deviceModel { get { return "Stand-in Device"; } }
 	}
 
+	// Rays hit the nearest enabled collider of an active object on the masked layers, by its bounds.
 	public static class Physics
 	{
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance) { hitInfo = new RaycastHit(); return false; }
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance, int layerMask) { hitInfo = new RaycastHit(); return false; }
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance) { return Raycast(ray, out hitInfo, distance, -1); }
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance, int layerMask)
+		{
+			hitInfo = new RaycastHit();
+			float nearest = distance;
+			foreach (GameObject g in Runtime.ActiveObjects())
+			{
+				if ((layerMask & (1 << g.layer)) == 0) continue;
+				foreach (Component c in g.components.ToArray())
+				{
+					Collider col = c as Collider;
+					float t;
+					if (col != null && col.enabled && Hits(ray, col.bounds, out t) && t <= nearest) { nearest = t; hitInfo = new RaycastHit { collider = col }; }
+				}
+			}
+			return hitInfo.collider != null;
+		}
+		// The slab test: where the ray enters the box, if it does.
+		internal static bool Hits(Ray ray, Bounds b, out float enter)
+		{
+			float near = 0f, far = float.PositiveInfinity;
+			Vector3 o = ray.origin, d = ray.direction, min = b.min, max = b.max;
+			float[] os = { o.x, o.y, o.z }, ds = { d.x, d.y, d.z }, mins = { min.x, min.y, min.z }, maxs = { max.x, max.y, max.z };
+			for (int i = 0; i < 3; i++)
+			{
+				if (Math.Abs(ds[i]) < 1e-9f) { if (os[i] < mins[i] || os[i] > maxs[i]) { enter = 0f; return false; } continue; }
+				float t1 = (mins[i] - os[i]) / ds[i], t2 = (maxs[i] - os[i]) / ds[i];
+				near = Math.Max(near, Math.Min(t1, t2));
+				far = Math.Min(far, Math.Max(t1, t2));
+			}
+			enter = near;
+			return near <= far;
+		}
 	}
 
 	// Immediate-mode GUI: nothing is drawn, buttons are never pressed.
