@@ -155,6 +155,7 @@ public class HomeJobTests
 			Assert.Contains("CharStatusLayer(Clone)/Header/No: No. 005", shown);
 			Assert.Contains("CharStatusLayer(Clone)/Skill/SkillName: Guard Aura", shown);
 			Assert.Contains("CharStatusLayer(Clone)/Skill/LeaderSkillName: Mana Shield", shown);
+			Assert.Contains("DesSync/TextSync: Sync Bonus", shown);
 			Assert.Empty(Host.Errors);
 		}
 	}
