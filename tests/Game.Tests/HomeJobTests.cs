@@ -321,9 +321,11 @@ public class HomeJobTests
 		}
 	}
 
-	// J29: the mail box lists a friend's mail and opens it.
+	// J29: the mail box lists a friend's mail and opens it; a mail is written to a friend (an empty
+	// text is refused unposted; the stand-in refuses Bram's, echoing it) and sent; reopened, the box
+	// lists each mail once.
 	[Fact]
-	public void MailIsListedAndOpened()
+	public void MailIsListedOpenedAndSent()
 	{
 		GameRun.Start();
 		using (IDisposable server = Program.StartServer()) {
@@ -334,6 +336,18 @@ public class HomeJobTests
 			Assert.Contains("MailDialog/Content: Thanks for the help in the fores", Show());
 			Run("send MailDialog CloseButtonClick", "wait 1");
 			Assert.DoesNotContain("MailDialog/", Show());
+			Run("send MainButtonBar FriendButtonClick", "wait 3", "send Dummy(Clone)#2 ButtonClick", "wait 1", "send FriendsLayer(Clone) MailButtonClick",
+				"wait 1", "send MailDialog SendButtonClick", "wait 1");
+			Assert.Contains("MailDialog/Name: Bram", Show());
+			Assert.DoesNotContain("MessageDialog/", Show());
+			Run("send MailDialog SubjectKeyboardClick", "type Hi", "wait 0.5", "send MailDialog ContentKeyboardClick", "type See you", "wait 0.5",
+				"send MailDialog SendButtonClick", "wait 1");
+			Assert.Contains("MessageDialog/Text: Box of 20002 full: Hi, See you", Show());
+			Run("send MessageDialog OKButtonClick", "send MailDialog CloseButtonClick", "send Dummy(Clone)#1 ButtonClick", "wait 1", "send FriendsLayer(Clone) MailButtonClick",
+				"wait 1", "send MailDialog ContentKeyboardClick", "type Thanks", "wait 0.5", "send MailDialog SendButtonClick", "wait 1");
+			Assert.DoesNotContain("MailDialog/", Show());
+			Run("send MainButtonBar MailButtonClick", "wait 3");
+			Assert.Contains("MailLayer(Clone)/CountBox/TextCount: 1", Show());
 			Assert.Empty(Host.Errors);
 		}
 	}
