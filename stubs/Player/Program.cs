@@ -79,12 +79,12 @@ public static class Program
 		GameObject go = Target(path);
 		if (go == null) return;
 		Collider collider = go.GetComponent<Collider>();
-		// The camera whose view shows the object first at that point: the one whose ray there hits it.
+		// The first camera that draws the object's layer and whose ray at that point hits it.
 		Camera camera = null;
 		Vector3 at = Vector3.zero;
 		RaycastHit hit;
 		foreach (Camera c in Host.Roots.ToList().SelectMany(r => Walk(r.transform)).SelectMany(g => g.GetComponents<Camera>()))
-			if (collider != null && Physics.Raycast(c.ScreenPointToRay(at = c.WorldToScreenPoint(collider.bounds.center)), out hit, float.PositiveInfinity, 1 << go.layer) && hit.collider == collider) { camera = c; break; }
+			if (collider != null && (c.cullingMask & (1 << go.layer)) != 0 && Physics.Raycast(c.ScreenPointToRay(at = c.WorldToScreenPoint(collider.bounds.center)), out hit, float.PositiveInfinity, 1 << go.layer) && hit.collider == collider) { camera = c; break; }
 		if (camera == null) { Console.WriteLine("nothing to touch on " + path); return; }
 		const int moves = 4;
 		for (int i = 0; i <= moves; i++) { Host.Press(at + new Vector3(0f, dy * i / moves, 0f)); Host.Frame(); }

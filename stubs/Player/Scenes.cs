@@ -71,6 +71,10 @@ public static class Scenes
 			for (int side = 0; side < 2; side++)
 				for (int slot = 0; slot < 9; slot++)
 					Host.CreateSceneObject("BattleCharBase" + (side * 10 + slot + 1).ToString("D2")).transform.position = new Vector3(slot % 3 * 3f - 3f, 0f, (side == 0 ? -1f : 1f) * (4f + slot / 3 * 2f));
+			// The 3D cameras: the characters' draws their layer only, the background's draw no layer that takes touches; the UI camera draws the rest.
+			string[] cameras = { "CharCamera", "3DBGCamera", "3DBGCameraFront" };
+			foreach (string name in cameras)
+				Host.CreateSceneObject(name, typeof(Camera), typeof(AS_3DCameraClass)).GetComponent<Camera>().cullingMask = name == cameras[0] ? 1 << AS_Define.BATTLE_SPRITE_LAYER : 0;
 			// The character buttons' base points (CharButtonBase1-9), a 3x3 grid low on the screen, apart so that a touch finds one.
 			for (int slot = 0; slot < 9; slot++)
 				Host.CreateSceneObject("CharButtonBase" + (slot + 1)).transform.position = new Vector3(slot % 3 * 300f - 300f, -500f - slot / 3 * 160f, 0f);

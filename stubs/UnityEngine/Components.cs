@@ -60,6 +60,7 @@ namespace UnityEngine
 		public float pixelWidth { get { return rect.width * Screen.width; } }
 		public float pixelHeight { get { return rect.height * Screen.height; } }
 		public float farClipPlane { get; set; } = 1000f;
+		public int cullingMask { get; set; } = -1;
 		public Ray ScreenPointToRay(Vector3 p)
 		{
 			return new Ray(transform.position + new Vector3(p.x - pixelWidth / 2, p.y - pixelHeight / 2, -farClipPlane / 2), Vector3.forward);

@@ -77,6 +77,23 @@ public class Home3JobTests
 		}
 	}
 
+	// J3: a Japanese build asks a new player to accept the terms declaration before the game starts.
+	[Fact]
+	public void JapaneseBuildAsksForTheTermsDeclarationFirst()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			Run("wait 4");
+			AS_ProjectSetting.Instance.localization = AS_Localization.JAPANESE; // the build's setting, as the settings file's "localization" gives it
+			Run("send TitleMainClass StarButtonClick", "wait 1");
+			Assert.Contains("DeclareDialogLayer(Clone)/ConfirmText: Age Declaration", GameRun.Show());
+			Assert.Equal("AS_TitleScene", Application.loadedLevelName);
+			Run("send DeclareDialogLayer(Clone) OkButton", "wait 10");
+			Assert.Equal("AS_NewGameScene", Application.loadedLevelName);
+			Assert.Empty(Host.Errors);
+		}
+	}
+
 	// J4: a transfer code issued from home goes to the Google Play saved game, and the title takes
 	// the account over from it.
 	[Fact]

@@ -13,7 +13,8 @@ public class Home4JobTests
 		Run("send PresentDialog(Clone) OKButtonClick", "wait 1", "send LoginBonusLayer(Clone) OkButtonClick", "wait 1");
 	}
 
-	// J23: the album marks the characters the server says were gained; one opens its status page.
+	// J23: the album marks the characters the server says were gained; one opens its status page,
+	// which shares it with a caption.
 	[Fact]
 	public void AlbumShowsGainedCharactersAndOpensTheirStatus()
 	{
@@ -24,6 +25,13 @@ public class Home4JobTests
 			Assert.Contains("CharButton_3/ButtonGraphic/Info_Number(Clone): 003", GameRun.Show());
 			Run("send CharButton_3 ButtonClick", "wait 2");
 			Assert.Contains("CharStatusLayer(Clone)/Header/Name: Swordmaster", GameRun.Show());
+			Assert.DoesNotContain("FBCaption", GameRun.Show());
+			// Shared: the caption typed on the keyboard is what is posted.
+			Run("send CharStatusLayer(Clone) ShareToFB", "wait 1", "send MessageDialog OKButtonClick", "wait 3", "type My Swordmaster", "wait 0.1");
+			Assert.Contains("FBCaption/CaptionText: My Swordmaster", GameRun.Show());
+			Run("send CharStatusLayer(Clone) FBOKButton", "wait 2");
+			Assert.DoesNotContain("FBCaption", GameRun.Show());
+			Assert.Contains("MessageDialog/Text: The picture was shared.", GameRun.Show());
 			Assert.Empty(Host.Errors);
 		}
 	}

@@ -66,6 +66,21 @@ public class HomeJobTests
 		}
 	}
 
+	// The back key at home asks whether to quit; yes quits the game.
+	[Fact]
+	public void BackKeyAtHomeAsksToQuit()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			Home();
+			Run("key Escape", "wait 1");
+			Assert.Contains("MessageDialog/Text: Quit the game?", Show());
+			Run("send MessageDialog OKButtonClick", "wait 1");
+			Assert.True(Host.QuitRequested);
+			Assert.Empty(Host.Errors);
+		}
+	}
+
 	// J10: the login bonus, reopened from the shortcut, shows today's gift and the month; OK closes it.
 	[Fact]
 	public void LoginBonusShowsTodaysGift()

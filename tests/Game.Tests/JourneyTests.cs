@@ -39,7 +39,7 @@ public class JourneyTests
 		}
 	}
 
-	// The quest job: from home to a stage, a helper, the party, the battle (on auto), the result
+	// The quest job: from home to a stage, a helper, the party, the battle (by touch), the result
 	// and back home with the quest cleared and its stamina spent.
 	[Fact]
 	public void QuestIsPlayedFromHomeToTheResultAndBack()
@@ -53,7 +53,15 @@ public class JourneyTests
 				"send BattleListParty(Clone) BattleButtonClick", "wait 4");
 			for (int page = 0; page < 2; page++)
 				Run("send DramaMain StoryButtonDown", "send DramaMain StoryButtonUp", "wait 4");
-			Run("wait 1", "send Main Camera EnableAuto", "wait 68");
+			// Played by touch: a touch on an enemy makes it the target; a flick up fires a full-SP skill; presses attack.
+			Run("wait 1", "touch BattleChar13");
+			Assert.Contains("Main Camera/enemyNameText: Honey Slime", GameRun.Show());
+			AS_BattleCharacterClass swordmaster = GameObject.Find("BattleChar01").GetComponent<AS_BattleCharacterClass>();
+			swordmaster.AddSP(swordmaster.MaxSP); // the sparks of a long fight
+			Run("touch CharButton_0 200", "wait 3");
+			Assert.Equal(0, swordmaster.SP);
+			for (int turn = 0; turn < 30 && Application.loadedLevelName == "AS_BattleScene"; turn++)
+				Run("touch CharButton_0", "wait 1.5", "touch CharButton_8", "wait 3");
 			Assert.Equal("AS_BattleResultScene", Application.loadedLevelName);
 			Run("send PresentDialog(Clone) OKButtonClick", "wait 2", "send battleResultUI BackHome", "wait 8");
 			Assert.Equal("AS_HomeScene", Application.loadedLevelName);
