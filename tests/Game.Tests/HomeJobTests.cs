@@ -300,6 +300,21 @@ public class HomeJobTests
 		}
 	}
 
+	// J28, a harmless mistake: an ID that is no player's finds nobody.
+	[Fact]
+	public void FriendFindByAnUnknownIDFindsNobody()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			Home();
+			Run("send MainButtonBar FriendFindButtonClick", "wait 3", "send FriendFindLayer(Clone) IDKeyboardClick", "type 99999", "wait 0.5",
+				"send FriendFindLayer(Clone) FindButtonClick", "wait 0.5");
+			Assert.Contains("Message/Text: No player has that ID.", Show());
+			Assert.DoesNotContain("Result/Name:", Show());
+			Assert.Empty(Host.Errors);
+		}
+	}
+
 	// J30: one present is received (a Mage), then all the rest (money and stones).
 	[Fact]
 	public void PresentsAreReceivedOneThenAll()
