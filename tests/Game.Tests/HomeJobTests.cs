@@ -11,9 +11,9 @@ public class HomeJobTests
 	static AS_PlayerData Player { get { return AS_GlobalData.Instance.playerData; } }
 
 	// Home with the arrival queue (friend points, login bonus, notices) closed.
-	static void Home()
+	static void Home(string name = "Hero")
 	{
-		JourneyTests.NewPlayerToHome();
+		JourneyTests.NewPlayerToHome(name);
 		Run("send PresentDialog(Clone) OKButtonClick", "wait 4", "send LoginBonusLayer(Clone) OkButtonClick", "wait 2",
 			"send NoticeLayer(Clone) CloseButton", "wait 2");
 	}
@@ -118,6 +118,38 @@ public class HomeJobTests
 			Assert.Equal(100, Player.friendPoint);
 			Assert.Equal(2, Count(13));
 			Assert.Contains("PriceInfo0/Point: 100", Show());
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// J26, the nine-draw: the stand-in's "Veteran" has the 45 stones, and nine characters come.
+	[Fact]
+	public void NineDrawBringsNineCharacters()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			Home("Veteran");
+			Run("send MainButtonBar GachaButtonClick", "wait 4");
+			Summon("NineGachaClick");
+			Assert.Equal(10, AS_GlobalData.Instance.charData.Count);
+			Assert.Equal(5, Player.totalMagicStone);
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// J26, the old gacha screen (the log-in's newGachaEnabled 0, the stand-in's "OldGacha"): a stone
+	// draw brings a Mage.
+	[Fact]
+	public void OldGachaScreenDrawsAMageForStones()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			Home("OldGacha");
+			Run("send MainButtonBar GachaButtonClick", "wait 4", "send GachaLayer(Clone) NormalConfirmButtonClick", "wait 1",
+				"send GachaLayer(Clone) OneGachaClick", "wait 6", "send GachaEffectLayer(Clone) GachaStartClick", "wait 12");
+			Assert.Contains("CharStatusLayer(Clone)/Header/Name: Mage", Show());
+			Assert.Equal(1, Count(5));
+			Assert.Equal(0, Player.totalMagicStone);
 			Assert.Empty(Host.Errors);
 		}
 	}
@@ -268,6 +300,22 @@ public class HomeJobTests
 			Run("send MainButtonBar ShopClick", "wait 3", "send ShopLayer(Clone) BuyButtonClick", "wait 3", "send Goods_1 ButtonClick", "wait 1",
 				"send MessageDialog OKButtonClick", "wait 3");
 			Assert.Equal(15, Player.totalMagicStone);
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// J27, the quest shop: the stand-in's rank-30 "Veteran" buys a quest for a stone.
+	[Fact]
+	public void QuestShopSellsAQuestToARank30Player()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			Home("Veteran");
+			Run("send MainButtonBar ShopClick", "wait 3", "send ShopLayer(Clone) BuyQuestButton", "wait 3", "send Dummy(Clone) ButtonClick", "wait 1");
+			Assert.Contains("Confirm/UsePoint: 1", Show());
+			Run("send ShopQuestListLayer(Clone) ConfirmBuyButton", "wait 0.5");
+			Assert.Contains("ButtonGraphic/TextCount: 2", Show());
+			Assert.Equal(49, Player.totalMagicStone);
 			Assert.Empty(Host.Errors);
 		}
 	}

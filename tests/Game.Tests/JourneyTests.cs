@@ -9,9 +9,10 @@ public class JourneyTests
 		foreach (string line in lines) Program.Run(line);
 	}
 
-	internal static void NewPlayerToHome()
+	// The server stand-in gives some names their own log-in (see the README).
+	internal static void NewPlayerToHome(string name = "Hero")
 	{
-		Run("wait 4", "send TitleMainClass StarButtonClick", "wait 10", "send NewGameMain NameKeyboardClick", "type Hero", "wait 1",
+		Run("wait 4", "send TitleMainClass StarButtonClick", "wait 10", "send NewGameMain NameKeyboardClick", "type " + name, "wait 1",
 			"send NewGameMain NameOKButtonClick", "wait 2", "send NewGameMain Char0ButtonClick", "wait 2", "send NewGameMain OKButtonClick", "wait 3");
 		for (int page = 0; page < 3; page++)
 			Run("send DramaMain StoryButtonDown", "send DramaMain StoryButtonUp", "wait 4");
