@@ -18,6 +18,18 @@ public class JourneyTests
 			Run("send DramaMain StoryButtonDown", "send DramaMain StoryButtonUp", "wait 4");
 	}
 
+	// From a stage list, a stage is played to its result: a helper, the party, the stage's story
+	// pages, the battle on auto, then the first-clear reward closed.
+	internal static void PlayStage(string stage, int storyPages = 0)
+	{
+		Run("send " + stage + " ButtonClick", "wait 3",
+			"send tk2dCamera MainUI/Anchor (MiddleCenter)/AssistLayer(Clone)/ScrollableArea/contentContainer/Dummy(Clone) ButtonClick", "wait 3",
+			"send BattleListParty(Clone) BattleButtonClick", "wait 4");
+		for (int page = 0; page < storyPages; page++)
+			Run("send DramaMain StoryButtonDown", "send DramaMain StoryButtonUp", "wait 4");
+		Run("wait 1", "send Main Camera EnableAuto", "wait 68", "send PresentDialog(Clone) OKButtonClick", "wait 2");
+	}
+
 	// A new player, driven with the Player's commands: title, tutorial download, name and first
 	// character, the drama, the loading scene's log-in, and the home screen's top bar.
 	[Fact]
@@ -60,6 +72,27 @@ public class JourneyTests
 			Assert.Equal("AS_HomeScene", Application.loadedLevelName);
 			Assert.True(AS_GlobalData.Instance.CheckQuestClear(10101));
 			Assert.Equal(15, (int)AS_GlobalData.Instance.playerData.stamina);
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// J13, too little stamina: after Forest Path, Forest Depths leaves 2 stamina (the stand-in's reply),
+	// so Forest Guardian (4) opens the stamina dialog from the stage list; a ticket refills it.
+	[Fact]
+	public void TooLittleStaminaOpensTheStaminaDialogFromTheStageList()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			NewPlayerToHome();
+			Run("send MainButtonBar QuestButtonClick", "wait 3", "send BattleListLayer(Clone) ChapterButtonClick 1", "wait 3",
+				"send BattleListMap(Clone) ZoneButton00", "wait 3");
+			PlayStage("10101", 2);
+			Run("send battleResultUI BackHome", "wait 8");
+			PlayStage("10102");
+			Run("send battleResultUI BackHome", "wait 8", "send 10112 ButtonClick", "wait 1");
+			Assert.Contains("UseItemDialog/ItemButton/ButtonGraphic/Count: (1)", GameRun.Show());
+			Run("send BattleListStage(Clone) StaminaUseItem", "wait 1", "send MessageDialog OKButtonClick", "wait 2");
+			Assert.Equal(20, (int)AS_GlobalData.Instance.playerData.stamina);
 			Assert.Empty(Host.Errors);
 		}
 	}
