@@ -42,6 +42,22 @@ public class Home3JobTests
 		}
 	}
 
+	// J32, the event result: clearing the event stage adds points, shown with the new total and rank.
+	[Fact]
+	public void EventStageClearShowsThePointsGained()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			JourneyTests.NewPlayerToHome();
+			Run("send MainButtonBar QuestButtonClick", "wait 3", "send WorldBar NextButton", "wait 3",
+				"send BattleListLayer(Clone) ChapterButtonClick 50", "wait 3", "send BattleListMap(Clone) ZoneButton00", "wait 3");
+			JourneyTests.PlayStage("50101");
+			Assert.Contains("PointEventResult/Get: +150", GameRun.Show());
+			Assert.Contains("PointEventResult/Total: 1350", GameRun.Show());
+			Assert.Empty(Host.Errors);
+		}
+	}
+
 	// J33: a gift code typed on the item-code screen is redeemed and its money arrives.
 	[Fact]
 	public void GiftCodeIsRedeemed()

@@ -96,4 +96,24 @@ public class JourneyTests
 			Assert.Empty(Host.Errors);
 		}
 	}
+
+	// J13, the day change: the stand-in's "Midnight" logs in five seconds before midnight UTC, so a
+	// quest's result comes on the next day and asks to reconnect instead of offering home.
+	[Fact]
+	public void AResultOnTheNextDayAsksToReconnect()
+	{
+		Environment.SetEnvironmentVariable("TZ", "UTC");
+		TimeZoneInfo.ClearCachedData();
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			NewPlayerToHome("Midnight");
+			Run("send MainButtonBar QuestButtonClick", "wait 3", "send BattleListLayer(Clone) ChapterButtonClick 1", "wait 3",
+				"send BattleListMap(Clone) ZoneButton00", "wait 3");
+			PlayStage("10101", 2);
+			Assert.Contains("MessageDialog/Text: The date has changed.", GameRun.Show());
+			Run("send MessageDialog CloseButtonClick", "wait 8");
+			Assert.Equal("AS_HomeScene", Application.loadedLevelName);
+			Assert.Empty(Host.Errors);
+		}
+	}
 }
