@@ -191,7 +191,8 @@ public class HomeJobTests
 		}
 	}
 
-	// J20: feeding a Honey Slime to the Swordmaster raises its level and costs money.
+	// J20: feeding a Honey Slime (500 exp) to the Swordmaster raises it to level 6, as the exp table
+	// puts it, in the effect and on the panel, and costs money.
 	[Fact]
 	public void UpgradeFeedsAMaterialToRaiseTheLevel()
 	{
@@ -202,10 +203,12 @@ public class HomeJobTests
 				"send CharUpgradeLayer(Clone) SlotButton", "wait 2", "send CharButton_2 ButtonClick", "wait 1",
 				"send CharSelectConfirm ButtonClick", "wait 2");
 			Assert.Contains("CharUpgradeLayer(Clone)/Pay/GetExp: 500", Show());
-			Run("send CharUpgradeLayer(Clone) ExecuteCharUpgrade", "wait 16", "send CharEffectUpgradeLayer(Clone) CloseButtonClick", "wait 3");
-			Assert.Contains("CharUpgradeLayer(Clone)/Info/Level: 5/50", Show());
+			Run("send CharUpgradeLayer(Clone) ExecuteCharUpgrade", "wait 8", "send CharEffectUpgradeLayer(Clone) SkipButtonDown", "wait 8");
+			Assert.Contains("Success/Exp/Level: 6/50", Show());
+			Run("send CharEffectUpgradeLayer(Clone) CloseButtonClick", "wait 3");
+			Assert.Contains("CharUpgradeLayer(Clone)/Info/Level: 6/50", Show());
 			Assert.Contains("TopBar/TextMoney: 9500", Show());
-			Assert.Equal(5, AS_GlobalData.Instance.charData.First(c => c.ID == 3).level);
+			Assert.Equal(6, AS_GlobalData.Instance.charData.First(c => c.ID == 3).level);
 			Assert.Equal(1, Count(13));
 			Assert.Empty(Host.Errors);
 		}
