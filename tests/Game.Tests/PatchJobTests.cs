@@ -5,8 +5,8 @@ using Xunit;
 
 public class PatchJobTests
 {
-	// J7: the server's patch list names a bundle the new player lacks, so the log-in goes through the
-	// full patch download and then home, with every listed bundle on disk.
+	// J7: the server's patch list names bundles the new player lacks, so the log-in goes through the
+	// full patch download (the tables' bundles reloaded) and then home, with every listed bundle on disk.
 	[Fact]
 	public void FullPatchIsDownloadedBeforeHome()
 	{
@@ -15,6 +15,7 @@ public class PatchJobTests
 			JourneyTests.NewPlayerToHome();
 			Assert.Equal("AS_HomeScene", Application.loadedLevelName);
 			Assert.True(File.Exists(Application.persistentDataPath + "/CharFull/Mon_0013_n.unity3d"));
+			Assert.True(File.Exists(Application.persistentDataPath + "/GameData/AS_CharacterDefine.unity3d"));
 			Assert.True(AS_PatchCheckClass.PatchExist());
 			Assert.Empty(Host.Errors);
 		}
