@@ -66,6 +66,19 @@ public class HomeJobTests
 		}
 	}
 
+	// J9, the banner carousel: a tap on the first banner opens its target, the gacha screen.
+	[Fact]
+	public void BannerTapOpensItsTarget()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			Home();
+			Run("send tk2dCamera MainUI/Anchor (LowerCenter)/BannerLayer(Clone)/ScrollAreaPage ButtonClick", "wait 4");
+			Assert.Contains("GachaExLayer(Clone)/", Show());
+			Assert.Empty(Host.Errors);
+		}
+	}
+
 	// J10: the login bonus, reopened from the shortcut, shows today's gift and the month; OK closes it.
 	[Fact]
 	public void LoginBonusShowsTodaysGift()
@@ -92,7 +105,7 @@ public class HomeJobTests
 			Run("send ShortCutLayer(Clone) NotictClick", "wait 2");
 			Assert.Contains("Dummy(Clone)/Title: Welcome", Show());
 			Assert.Contains("Dummy(Clone)/Title: Maintenance", Show());
-			Run("send Dummy(Clone) NoticeButtonClick", "wait 1");
+			Run("send tk2dCamera MainUI/Anchor (MiddleCenter)/NoticeLayer(Clone)/ScrollableArea/contentContainer/Dummy(Clone) NoticeButtonClick", "wait 1");
 			Assert.Contains("Detial/Content(Clone): Welcome to the game. Clear quests to", Show());
 			Run("send NoticeLayer(Clone) BackButtonClick", "send NoticeLayer(Clone) CloseButton", "wait 2");
 			Assert.DoesNotContain("NoticeLayer(Clone)", Show());
@@ -314,7 +327,8 @@ public class HomeJobTests
 		GameRun.Start();
 		using (IDisposable server = Program.StartServer()) {
 			Home("Veteran");
-			Run("send MainButtonBar ShopClick", "wait 3", "send ShopLayer(Clone) BuyQuestButton", "wait 3", "send Dummy(Clone) ButtonClick", "wait 1");
+			Run("send MainButtonBar ShopClick", "wait 3", "send ShopLayer(Clone) BuyQuestButton", "wait 3",
+				"send tk2dCamera MainUI/Anchor (UpperCenter)/ShopQuestListLayer(Clone)/ScrollableArea/contentContainer/Dummy(Clone) ButtonClick", "wait 1");
 			Assert.Contains("Confirm/UsePoint: 1", Show());
 			Run("send ShopQuestListLayer(Clone) ConfirmBuyButton", "wait 0.5");
 			Assert.Contains("ButtonGraphic/TextCount: 2", Show());
