@@ -11,9 +11,9 @@ public class HomeJobTests
 	static AS_PlayerData Player { get { return AS_GlobalData.Instance.playerData; } }
 
 	// Home with the arrival queue (friend points, login bonus, notices) closed.
-	static void Home()
+	static void Home(string name = "Hero")
 	{
-		JourneyTests.NewPlayerToHome();
+		JourneyTests.NewPlayerToHome(name);
 		Run("send PresentDialog(Clone) OKButtonClick", "wait 4", "send LoginBonusLayer(Clone) OkButtonClick", "wait 2",
 			"send NoticeLayer(Clone) CloseButton", "wait 2");
 	}
@@ -81,6 +81,19 @@ public class HomeJobTests
 		}
 	}
 
+	// J9, the banner carousel: a tap on the first banner opens its target, the gacha screen.
+	[Fact]
+	public void BannerTapOpensItsTarget()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			Home();
+			Run("send tk2dCamera MainUI/Anchor (LowerCenter)/BannerLayer(Clone)/ScrollAreaPage ButtonClick", "wait 4");
+			Assert.Contains("GachaExLayer(Clone)/", Show());
+			Assert.Empty(Host.Errors);
+		}
+	}
+
 	// J10: the login bonus, reopened from the shortcut, shows today's gift and the month; OK closes it.
 	[Fact]
 	public void LoginBonusShowsTodaysGift()
@@ -107,7 +120,7 @@ public class HomeJobTests
 			Run("send ShortCutLayer(Clone) NotictClick", "wait 2");
 			Assert.Contains("Dummy(Clone)/Title: Welcome", Show());
 			Assert.Contains("Dummy(Clone)/Title: Maintenance", Show());
-			Run("send Dummy(Clone) NoticeButtonClick", "wait 1");
+			Run("send tk2dCamera MainUI/Anchor (MiddleCenter)/NoticeLayer(Clone)/ScrollableArea/contentContainer/Dummy(Clone) NoticeButtonClick", "wait 1");
 			Assert.Contains("Detial/Content(Clone): Welcome to the game. Clear quests to", Show());
 			Run("send NoticeLayer(Clone) BackButtonClick", "send NoticeLayer(Clone) CloseButton", "wait 2");
 			Assert.DoesNotContain("NoticeLayer(Clone)", Show());
@@ -133,6 +146,38 @@ public class HomeJobTests
 			Assert.Equal(100, Player.friendPoint);
 			Assert.Equal(2, Count(13));
 			Assert.Contains("PriceInfo0/Point: 100", Show());
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// J26, the nine-draw: the stand-in's "Veteran" has the 45 stones, and nine characters come.
+	[Fact]
+	public void NineDrawBringsNineCharacters()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			Home("Veteran");
+			Run("send MainButtonBar GachaButtonClick", "wait 4");
+			Summon("NineGachaClick");
+			Assert.Equal(10, AS_GlobalData.Instance.charData.Count);
+			Assert.Equal(5, Player.totalMagicStone);
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// J26, the old gacha screen (the log-in's newGachaEnabled 0, the stand-in's "OldGacha"): a stone
+	// draw brings a Mage.
+	[Fact]
+	public void OldGachaScreenDrawsAMageForStones()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			Home("OldGacha");
+			Run("send MainButtonBar GachaButtonClick", "wait 4", "send GachaLayer(Clone) NormalConfirmButtonClick", "wait 1",
+				"send GachaLayer(Clone) OneGachaClick", "wait 6", "send GachaEffectLayer(Clone) GachaStartClick", "wait 12");
+			Assert.Contains("CharStatusLayer(Clone)/Header/Name: Mage", Show());
+			Assert.Equal(1, Count(5));
+			Assert.Equal(0, Player.totalMagicStone);
 			Assert.Empty(Host.Errors);
 		}
 	}
@@ -175,7 +220,8 @@ public class HomeJobTests
 		}
 	}
 
-	// J20: feeding a Honey Slime to the Swordmaster raises its level and costs money.
+	// J20: feeding a Honey Slime (500 exp) to the Swordmaster raises it to level 6, as the exp table
+	// puts it, in the effect and on the panel, and costs money.
 	[Fact]
 	public void UpgradeFeedsAMaterialToRaiseTheLevel()
 	{
@@ -186,10 +232,12 @@ public class HomeJobTests
 				"send CharUpgradeLayer(Clone) SlotButton", "wait 2", "send CharButton_2 ButtonClick", "wait 1",
 				"send CharSelectConfirm ButtonClick", "wait 2");
 			Assert.Contains("CharUpgradeLayer(Clone)/Pay/GetExp: 500", Show());
-			Run("send CharUpgradeLayer(Clone) ExecuteCharUpgrade", "wait 16", "send CharEffectUpgradeLayer(Clone) CloseButtonClick", "wait 3");
-			Assert.Contains("CharUpgradeLayer(Clone)/Info/Level: 5/50", Show());
+			Run("send CharUpgradeLayer(Clone) ExecuteCharUpgrade", "wait 8", "send CharEffectUpgradeLayer(Clone) SkipButtonDown", "wait 8");
+			Assert.Contains("Success/Exp/Level: 6/50", Show());
+			Run("send CharEffectUpgradeLayer(Clone) CloseButtonClick", "wait 3");
+			Assert.Contains("CharUpgradeLayer(Clone)/Info/Level: 6/50", Show());
 			Assert.Contains("TopBar/TextMoney: 9500", Show());
-			Assert.Equal(5, AS_GlobalData.Instance.charData.First(c => c.ID == 3).level);
+			Assert.Equal(6, AS_GlobalData.Instance.charData.First(c => c.ID == 3).level);
 			Assert.Equal(1, Count(13));
 			Assert.Empty(Host.Errors);
 		}
@@ -288,6 +336,23 @@ public class HomeJobTests
 		}
 	}
 
+	// J27, the quest shop: the stand-in's rank-30 "Veteran" buys a quest for a stone.
+	[Fact]
+	public void QuestShopSellsAQuestToARank30Player()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			Home("Veteran");
+			Run("send MainButtonBar ShopClick", "wait 3", "send ShopLayer(Clone) BuyQuestButton", "wait 3",
+				"send tk2dCamera MainUI/Anchor (UpperCenter)/ShopQuestListLayer(Clone)/ScrollableArea/contentContainer/Dummy(Clone) ButtonClick", "wait 1");
+			Assert.Contains("Confirm/UsePoint: 1", Show());
+			Run("send ShopQuestListLayer(Clone) ConfirmBuyButton", "wait 0.5");
+			Assert.Contains("ButtonGraphic/TextCount: 2", Show());
+			Assert.Equal(49, Player.totalMagicStone);
+			Assert.Empty(Host.Errors);
+		}
+	}
+
 	// J28: a request received is confirmed; a friend is removed; a player found by ID gets a request.
 	[Fact]
 	public void FriendRequestsAreConfirmedFriendsRemovedFoundAndInvited()
@@ -312,6 +377,21 @@ public class HomeJobTests
 			Assert.Contains("FriendFindLayer(Clone)/Result/Name: Dana", Show());
 			Run("send FriendFindLayer(Clone) InviteButtonClick", "wait 0.5");
 			Assert.Contains("Message/Text: A friend request was sent.", Show());
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// J28, a harmless mistake: an ID that is no player's finds nobody.
+	[Fact]
+	public void FriendFindByAnUnknownIDFindsNobody()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			Home();
+			Run("send MainButtonBar FriendFindButtonClick", "wait 3", "send FriendFindLayer(Clone) IDKeyboardClick", "type 99999", "wait 0.5",
+				"send FriendFindLayer(Clone) FindButtonClick", "wait 0.5");
+			Assert.Contains("Message/Text: No player has that ID.", Show());
+			Assert.DoesNotContain("Result/Name:", Show());
 			Assert.Empty(Host.Errors);
 		}
 	}

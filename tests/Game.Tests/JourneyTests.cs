@@ -9,12 +9,25 @@ public class JourneyTests
 		foreach (string line in lines) Program.Run(line);
 	}
 
-	internal static void NewPlayerToHome()
+	// The server stand-in gives some names their own log-in (see the README).
+	internal static void NewPlayerToHome(string name = "Hero")
 	{
-		Run("wait 4", "send TitleMainClass StarButtonClick", "wait 10", "send NewGameMain NameKeyboardClick", "type Hero", "wait 1",
+		Run("wait 4", "send TitleMainClass StarButtonClick", "wait 10", "send NewGameMain NameKeyboardClick", "type " + name, "wait 1",
 			"send NewGameMain NameOKButtonClick", "wait 2", "send NewGameMain Char0ButtonClick", "wait 2", "send NewGameMain OKButtonClick", "wait 3");
 		for (int page = 0; page < 3; page++)
 			Run("send DramaMain StoryButtonDown", "send DramaMain StoryButtonUp", "wait 4");
+	}
+
+	// From a stage list, a stage is played to its result: a helper, the party, the stage's story
+	// pages, the battle on auto, then the first-clear reward closed.
+	internal static void PlayStage(string stage, int storyPages = 0)
+	{
+		Run("send " + stage + " ButtonClick", "wait 3",
+			"send tk2dCamera MainUI/Anchor (MiddleCenter)/AssistLayer(Clone)/ScrollableArea/contentContainer/Dummy(Clone) ButtonClick", "wait 3",
+			"send BattleListParty(Clone) BattleButtonClick", "wait 4");
+		for (int page = 0; page < storyPages; page++)
+			Run("send DramaMain StoryButtonDown", "send DramaMain StoryButtonUp", "wait 4");
+		Run("wait 1", "send Main Camera EnableAuto", "wait 68", "send PresentDialog(Clone) OKButtonClick", "wait 2");
 	}
 
 	// A new player, driven with the Player's commands: title, tutorial download, name and first
@@ -67,6 +80,47 @@ public class JourneyTests
 			Assert.Equal("AS_HomeScene", Application.loadedLevelName);
 			Assert.True(AS_GlobalData.Instance.CheckQuestClear(10101));
 			Assert.Equal(15, (int)AS_GlobalData.Instance.playerData.stamina);
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// J13, too little stamina: after Forest Path, Forest Depths leaves 2 stamina (the stand-in's reply),
+	// so Forest Guardian (4) opens the stamina dialog from the stage list; a ticket refills it.
+	[Fact]
+	public void TooLittleStaminaOpensTheStaminaDialogFromTheStageList()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			NewPlayerToHome();
+			Run("send MainButtonBar QuestButtonClick", "wait 3", "send BattleListLayer(Clone) ChapterButtonClick 1", "wait 3",
+				"send BattleListMap(Clone) ZoneButton00", "wait 3");
+			PlayStage("10101", 2);
+			Run("send battleResultUI BackHome", "wait 8");
+			PlayStage("10102");
+			Run("send battleResultUI BackHome", "wait 8", "send 10112 ButtonClick", "wait 1");
+			Assert.Contains("UseItemDialog/ItemButton/ButtonGraphic/Count: (1)", GameRun.Show());
+			Run("send BattleListStage(Clone) StaminaUseItem", "wait 1", "send MessageDialog OKButtonClick", "wait 2");
+			Assert.Equal(20, (int)AS_GlobalData.Instance.playerData.stamina);
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// J13, the day change: the stand-in's "Midnight" logs in five seconds before midnight UTC, so a
+	// quest's result comes on the next day and asks to reconnect instead of offering home.
+	[Fact]
+	public void AResultOnTheNextDayAsksToReconnect()
+	{
+		Environment.SetEnvironmentVariable("TZ", "UTC");
+		TimeZoneInfo.ClearCachedData();
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			NewPlayerToHome("Midnight");
+			Run("send MainButtonBar QuestButtonClick", "wait 3", "send BattleListLayer(Clone) ChapterButtonClick 1", "wait 3",
+				"send BattleListMap(Clone) ZoneButton00", "wait 3");
+			PlayStage("10101", 2);
+			Assert.Contains("MessageDialog/Text: The date has changed.", GameRun.Show());
+			Run("send MessageDialog CloseButtonClick", "wait 8");
+			Assert.Equal("AS_HomeScene", Application.loadedLevelName);
 			Assert.Empty(Host.Errors);
 		}
 	}
