@@ -5,11 +5,14 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>Starts the game as the Player does, on a fresh engine and a temporary persistent folder.</summary>
+/// <summary>Starts the game as the Player does, on a fresh engine and a temporary persistent folder, in UTC: the
+/// server stand-in's days (its "Midnight" log-in) turn at midnight UTC, on any machine.</summary>
 public static class GameRun
 {
 	public static void Start(string scene = Scenes.First)
 	{
+		Environment.SetEnvironmentVariable("TZ", "UTC");
+		TimeZoneInfo.ClearCachedData();
 		Host.Reset();
 		Host.PersistentDataPath = Path.Combine(Path.GetTempPath(), "as-tests-" + Guid.NewGuid().ToString("N"));
 		Scenes.Register();

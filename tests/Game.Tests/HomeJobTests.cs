@@ -81,6 +81,23 @@ public class HomeJobTests
 		}
 	}
 
+	// The day change: back from a pause across midnight (the stand-in's "Midnight" logs in five
+	// seconds before it), home asks to reconnect.
+	[Fact]
+	public void ResumingOnTheNextDayAsksToReconnect()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			Home("Midnight");
+			Assert.DoesNotContain("MessageDialog/Text", Show());
+			Run("pause 6", "wait 1");
+			Assert.Contains("MessageDialog/Text: The date has changed.", Show());
+			Run("send MessageDialog CloseButtonClick", "wait 8");
+			Assert.Equal("AS_HomeScene", Application.loadedLevelName);
+			Assert.Empty(Host.Errors);
+		}
+	}
+
 	// J9, the banner carousel: a tap on the first banner opens its target, the gacha screen.
 	[Fact]
 	public void BannerTapOpensItsTarget()

@@ -110,8 +110,6 @@ public class JourneyTests
 	[Fact]
 	public void AResultOnTheNextDayAsksToReconnect()
 	{
-		Environment.SetEnvironmentVariable("TZ", "UTC");
-		TimeZoneInfo.ClearCachedData();
 		GameRun.Start();
 		using (IDisposable server = Program.StartServer()) {
 			NewPlayerToHome("Midnight");
