@@ -331,6 +331,28 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 	#region item panel
 
 	/// <summary>
+	/// The item button: opens the item panel when the menu could open (the character buttons slide
+	/// up to show the carried items under them); pressed again, it closes the panel.
+	/// </summary>
+	public void ItemButton()
+	{
+		if (isItemPanelOpened)
+		{
+			CheckCloseItemPanel();
+			RestorePlayerInput();
+			return;
+		}
+		if (!CanOpenMenu())
+		{
+			return;
+		}
+		isItemPanelOpened = true;
+		SetItemOverlay();
+		Vector3 pos = charButtonPanel.transform.position;
+		charButtonPanel.transform.position = new Vector3(pos.x, PANEL_OPEN_Y, pos.z);
+	}
+
+	/// <summary>
 	/// Closes the item panel if it is open: the selection is dropped and the buttons slide back.
 	/// </summary>
 	void CheckCloseItemPanel()
@@ -344,6 +366,7 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 		{
 			itemButtonSelected.Reset();
 			itemButtonSelected = null;
+			HideItemInfo();
 		}
 		UnsetItemOverlay();
 		Vector3 pos = charButtonPanel.transform.position;
