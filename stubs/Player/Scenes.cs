@@ -50,6 +50,10 @@ public static class Scenes
 					Host.CreateSceneObject("BattleCharBase" + (side * 10 + slot + 1).ToString("D2")).transform.position = new Vector3(slot % 3 * 3f - 3f, 0f, (side == 0 ? -1f : 1f) * (4f + slot / 3 * 2f));
 			Host.CreateSceneObject("Main Camera", typeof(AudioSource), typeof(AS_AssetsBundleBattleCharLoaderClass), typeof(AS_AssetsBundleBattleBGMClass), typeof(AS_BattleMainClass));
 		};
-		Host.SceneTable["AS_BattleResultScene"] = () => Host.CreateSceneObject("BattleResultMain", typeof(AS_BattleResultMainClass));
+		Host.SceneTable["AS_BattleResultScene"] = () => {
+			// The icons of the characters hatched from dropped eggs load through the scene's bundle manager.
+			Host.CreateSceneObject("AssetsBundleManage", typeof(AS_AssetsBundleManageClass));
+			Host.CreateSceneObject("BattleResultMain", typeof(AS_BattleResultMainClass));
+		};
 	}
 }

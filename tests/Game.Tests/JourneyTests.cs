@@ -55,10 +55,12 @@ public class JourneyTests
 				Run("send DramaMain StoryButtonDown", "send DramaMain StoryButtonUp", "wait 4");
 			Run("wait 1", "send Main Camera EnableAuto", "wait 68");
 			Assert.Equal("AS_BattleResultScene", Application.loadedLevelName);
+			Assert.Contains("battleResultUI/ItemButton_0/Name: Healing Herb", GameRun.Show());
 			Run("send PresentDialog(Clone) OKButtonClick", "wait 2", "send battleResultUI BackHome", "wait 8");
 			Assert.Equal("AS_HomeScene", Application.loadedLevelName);
 			Assert.True(AS_GlobalData.Instance.CheckQuestClear(10101));
 			Assert.Equal(15, (int)AS_GlobalData.Instance.playerData.stamina);
+			Assert.Contains(AS_GlobalData.Instance.charData, c => c.ID == 13);
 			Assert.Empty(Host.Errors);
 		}
 	}
