@@ -48,7 +48,9 @@ public static class Scenes
 			for (int side = 0; side < 2; side++)
 				for (int slot = 0; slot < 9; slot++)
 					Host.CreateSceneObject("BattleCharBase" + (side * 10 + slot + 1).ToString("D2")).transform.position = new Vector3(slot % 3 * 3f - 3f, 0f, (side == 0 ? -1f : 1f) * (4f + slot / 3 * 2f));
-			Host.CreateSceneObject("Main Camera", typeof(AudioSource), typeof(AS_AssetsBundleBattleCharLoaderClass), typeof(AS_AssetsBundleBattleBGMClass), typeof(AS_BattleMainClass));
+			AS_BattleMainClass battle = Host.CreateSceneObject("Main Camera", typeof(AudioSource), typeof(AS_AssetsBundleBattleCharLoaderClass), typeof(AS_AssetsBundleBattleBGMClass), typeof(AS_BattleMainClass)).GetComponent<AS_BattleMainClass>();
+			// The revive dialog starts closed; losing opens it.
+			battle.ReviveDialog.SetActive(false);
 		};
 		Host.SceneTable["AS_BattleResultScene"] = () => {
 			// The icons of the characters hatched from dropped eggs load through the scene's bundle manager.

@@ -17,6 +17,17 @@ public class JourneyTests
 			Run("send DramaMain StoryButtonDown", "send DramaMain StoryButtonUp", "wait 4");
 	}
 
+	// From home to the battle of a stage of the first zone, with the first helper; the party screen's
+	// own steps (an item edit) run before the battle button.
+	internal static void ToBattle(int questID, params string[] partySteps)
+	{
+		Run("send MainButtonBar QuestButtonClick", "wait 3", "send BattleListLayer(Clone) ChapterButtonClick 1", "wait 3",
+			"send BattleListMap(Clone) ZoneButton00", "wait 3", "send " + questID + " ButtonClick", "wait 3",
+			"send tk2dCamera MainUI/Anchor (MiddleCenter)/AssistLayer(Clone)/ScrollableArea/contentContainer/Dummy(Clone) ButtonClick", "wait 3");
+		Run(partySteps);
+		Run("send BattleListParty(Clone) BattleButtonClick", "wait 4");
+	}
+
 	// A new player, driven with the Player's commands: title, tutorial download, name and first
 	// character, the drama, the loading scene's log-in, and the home screen's top bar.
 	[Fact]
@@ -61,6 +72,28 @@ public class JourneyTests
 			Assert.True(AS_GlobalData.Instance.CheckQuestClear(10101));
 			Assert.Equal(15, (int)AS_GlobalData.Instance.playerData.stamina);
 			Assert.Contains(AS_GlobalData.Instance.charData, c => c.ID == 13);
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// Losing: a stage whose enemy beats a new player's party offers the revive; a stone brings
+	// the party back at full strength to fight on.
+	[Fact]
+	public void LostBattleOffersTheReviveAndAStoneRevives()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			NewPlayerToHome();
+			ToBattle(10103);
+			Run("wait 1", "send Main Camera EnableAuto", "wait 30");
+			string shown = GameRun.Show();
+			Assert.Contains("CharButton_0/textHP: 0/440", shown);
+			Assert.Contains("ReviveDialog/MagicStoneButton/ButtonGraphic/Count: (5)", shown);
+			Run("send Main Camera UseMagicStoneButtonClick", "wait 1");
+			shown = GameRun.Show();
+			Assert.DoesNotContain("ReviveDialog", shown);
+			Assert.Contains("CharButton_0/textHP: 440/440", shown);
+			Assert.Equal(4, AS_GlobalData.Instance.playerData.totalMagicStone);
 			Assert.Empty(Host.Errors);
 		}
 	}
