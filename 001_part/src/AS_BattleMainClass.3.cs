@@ -209,9 +209,13 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 			{
 				// Assist fields are written into the existing AS_GlobalData.Instance.curAssist
 				// object, not into a new one, so any field missing from the snapshot keeps its
-				// current value.
+				// current value. After a restart there is none yet, so one is made.
 				if ( item.Value.Type == JSONValueType.Object )
 				{
+					if ( AS_GlobalData.Instance.curAssist == null )
+					{
+						AS_GlobalData.Instance.curAssist = new AS_AssistData();
+					}
 					JSONObject obj = item.Value.Obj;
 					foreach ( var item2 in obj )
 					{

@@ -366,7 +366,8 @@ public class AS_LoadingClass : MonoBehaviour
 				    AS_ActionTable.Instance.loaded &&
 				    AS_BattleBodyEffectTable.Instance.loaded &&
 				    AS_EnemyTable.Instance.loaded &&
-				    AS_SkillTable.Instance.loaded ) 
+				    AS_SkillTable.Instance.loaded &&
+				    AS_ItemDataDefine.GetInstance().loaded ) 
 				{
 					AS_Log.Log("### WaitDataAndStart - AS_NextScene.BATTLE loaded");
 					break;

@@ -406,6 +406,7 @@ public class AS_GlobalData : MonoBehaviour
 		obj.Add ("AgeConfirm", AgeConfirm);
 		obj.Add ("tutorialState", tutorialState);
 		obj.Add ("firstLoginAfterTutorial", firstLoginAfterTutorial);
+		obj.Add ("battleSnapshotEnabled", battleSnapshotEnabled);
 		JSONArray logs = new JSONArray ();
 		foreach (AS_PurchaseLog l in purchaseLogList) {
 			JSONObject log = new JSONObject ();
@@ -485,6 +486,7 @@ public class AS_GlobalData : MonoBehaviour
 			case "AgeConfirm": AgeConfirm = (int)p.Value.Number; break;
 			case "tutorialState": tutorialState = (int)p.Value.Number; break;
 			case "firstLoginAfterTutorial": firstLoginAfterTutorial = p.Value.Boolean; break;
+			case "battleSnapshotEnabled": battleSnapshotEnabled = p.Value.Boolean; break;
 			case "purchaseLogList":
 				foreach (JSONValue v in p.Value.Array) {
 					AS_PurchaseLog log = new AS_PurchaseLog ();

@@ -49,6 +49,9 @@ public static class Scenes
 				for (int slot = 0; slot < 9; slot++)
 					Host.CreateSceneObject("BattleCharBase" + (side * 10 + slot + 1).ToString("D2")).transform.position = new Vector3(slot % 3 * 3f - 3f, 0f, (side == 0 ? -1f : 1f) * (4f + slot / 3 * 2f));
 			AS_BattleMainClass battle = Host.CreateSceneObject("Main Camera", typeof(AudioSource), typeof(AS_AssetsBundleBattleCharLoaderClass), typeof(AS_AssetsBundleBattleBGMClass), typeof(AS_BattleMainClass)).GetComponent<AS_BattleMainClass>();
+			// The battle snapshot's key and IV, set in the scene's inspector: those the prediction file is written with.
+			battle.debug3 = AS_QuestPrediction.Instance.SAVE_KEY;
+			battle.debug4 = AS_QuestPrediction.Instance.SAVE_IV;
 			// The revive dialog starts closed; losing opens it.
 			battle.ReviveDialog.SetActive(false);
 		};

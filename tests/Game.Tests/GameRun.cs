@@ -5,13 +5,13 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>Starts the game as the Player does, on a fresh engine and a temporary persistent folder.</summary>
+/// <summary>Starts the game as the Player does, on a fresh engine and a temporary persistent folder (or the given one, to start again).</summary>
 public static class GameRun
 {
-	public static void Start(string scene = Scenes.First)
+	public static void Start(string scene = Scenes.First, string persistentDataPath = null)
 	{
 		Host.Reset();
-		Host.PersistentDataPath = Path.Combine(Path.GetTempPath(), "as-tests-" + Guid.NewGuid().ToString("N"));
+		Host.PersistentDataPath = persistentDataPath ?? Path.Combine(Path.GetTempPath(), "as-tests-" + Guid.NewGuid().ToString("N"));
 		Scenes.Register();
 		Host.LoadScene(scene);
 	}

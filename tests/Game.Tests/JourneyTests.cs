@@ -28,6 +28,11 @@ public class JourneyTests
 		Run("send BattleListParty(Clone) BattleButtonClick", "wait 4");
 	}
 
+	static string Lines(string shown, string part)
+	{
+		return string.Join("\n", Array.FindAll(shown.Split('\n'), l => l.Contains(part)));
+	}
+
 	// A new player, driven with the Player's commands: title, tutorial download, name and first
 	// character, the drama, the loading scene's log-in, and the home screen's top bar.
 	[Fact]
@@ -94,6 +99,35 @@ public class JourneyTests
 			Assert.DoesNotContain("ReviveDialog", shown);
 			Assert.Contains("CharButton_0/textHP: 440/440", shown);
 			Assert.Equal(4, AS_GlobalData.Instance.playerData.totalMagicStone);
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// Quitting mid-battle and starting again with the same save folder: the title offers the saved
+	// quest, which goes on at the saved section with the party's HP and the helper.
+	[Fact]
+	public void BattleQuitMidwayResumesAfterARestart()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			NewPlayerToHome();
+			ToBattle(10101, "send BattleListParty(Clone) EditButton", "wait 3", "send ItemEditLayer(Clone) SlotSelect0", "wait 1",
+				"send Item_1 EditButtonClick", "wait 2", "send ItemEditLayer(Clone) BackButton", "wait 3");
+			for (int page = 0; page < 2; page++)
+				Run("send DramaMain StoryButtonDown", "send DramaMain StoryButtonUp", "wait 4");
+			Run("wait 1", "send Main Camera EnableAuto", "wait 9", "send Main Camera EnableAuto", "wait 8", "send Main Camera MenuButton", "wait 1");
+			string before = GameRun.Show();
+			int helper = AS_GlobalData.Instance.curAssist.data.UID;
+			GameRun.Start(persistentDataPath: Host.PersistentDataPath);
+			Run("wait 4", "send MessageDialog OKButtonClick", "wait 11", "send Main Camera MenuButton", "wait 1");
+			string after = GameRun.Show();
+			Assert.Equal("AS_BattleScene", Application.loadedLevelName);
+			Assert.Contains("Stage/Count: 2 / 3", before);
+			Assert.Equal(Lines(before, "Stage/Count"), Lines(after, "Stage/Count"));
+			Assert.Equal(Lines(before, "textHP"), Lines(after, "textHP"));
+			Assert.Contains("CharButton_8/textHP", after);
+			Assert.Contains("BattleItemButton(Clone)/textName: Elixir", after);
+			Assert.Equal(helper, AS_GlobalData.Instance.curAssist.data.UID);
 			Assert.Empty(Host.Errors);
 		}
 	}
