@@ -19,9 +19,10 @@ public static class Scenes
 	}
 
 	// Children that the scene holds hidden until the game's code shows them.
-	static void Hide(GameObject root, params string[] paths)
+	static GameObject Hide(GameObject root, params string[] paths)
 	{
 		foreach (string path in paths) root.transform.Find(path).gameObject.SetActive(false);
+		return root;
 	}
 
 	public static void Register()
@@ -79,8 +80,16 @@ public static class Scenes
 			for (int slot = 0; slot < 9; slot++)
 				Host.CreateSceneObject("CharButtonBase" + (slot + 1)).transform.position = new Vector3(slot % 3 * 300f - 300f, -500f - slot / 3 * 160f, 0f);
 			// Its revive and confirm dialogs start hidden.
-			Hide(Host.CreateSceneObject("Main Camera", typeof(AudioSource), typeof(AS_AssetsBundleBattleCharLoaderClass), typeof(AS_AssetsBundleBattleBGMClass), typeof(AS_BattleMainClass)), "ReviveDialog", "ConfirmLayer");
+			GameObject main = Hide(Host.CreateSceneObject("Main Camera", typeof(AudioSource), typeof(AS_AssetsBundleBattleCharLoaderClass), typeof(AS_AssetsBundleBattleBGMClass), typeof(AS_BattleMainClass)), "ReviveDialog", "ConfirmLayer");
+			// The battle snapshot's key and IV, set in the scene's inspector: those the prediction file is written with.
+			AS_BattleMainClass battle = main.GetComponent<AS_BattleMainClass>();
+			battle.debug3 = AS_QuestPrediction.Instance.SAVE_KEY;
+			battle.debug4 = AS_QuestPrediction.Instance.SAVE_IV;
 		};
-		Host.SceneTable["AS_BattleResultScene"] = () => Host.CreateSceneObject("BattleResultMain", typeof(AS_BattleResultMainClass));
+		Host.SceneTable["AS_BattleResultScene"] = () => {
+			// The icons of the characters hatched from dropped eggs load through the scene's bundle manager.
+			Host.CreateSceneObject("AssetsBundleManage", typeof(AS_AssetsBundleManageClass));
+			Host.CreateSceneObject("BattleResultMain", typeof(AS_BattleResultMainClass));
+		};
 	}
 }

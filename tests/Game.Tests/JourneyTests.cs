@@ -30,6 +30,22 @@ public class JourneyTests
 		Run("wait 1", "send Main Camera EnableAuto", "wait 68", "send PresentDialog(Clone) OKButtonClick", "wait 2");
 	}
 
+	// From home to the battle of a stage of the first zone, with the first helper; the party screen's
+	// own steps (an item edit) run before the battle button.
+	internal static void ToBattle(int questID, params string[] partySteps)
+	{
+		Run("send MainButtonBar QuestButtonClick", "wait 3", "send BattleListLayer(Clone) ChapterButtonClick 1", "wait 3",
+			"send BattleListMap(Clone) ZoneButton00", "wait 3", "send " + questID + " ButtonClick", "wait 3",
+			"send tk2dCamera MainUI/Anchor (MiddleCenter)/AssistLayer(Clone)/ScrollableArea/contentContainer/Dummy(Clone) ButtonClick", "wait 3");
+		Run(partySteps);
+		Run("send BattleListParty(Clone) BattleButtonClick", "wait 4");
+	}
+
+	static string Lines(string shown, string part)
+	{
+		return string.Join("\n", Array.FindAll(shown.Split('\n'), l => l.Contains(part)));
+	}
+
 	// A new player, driven with the Player's commands: title, tutorial download, name and first
 	// character, the drama, the loading scene's log-in, and the home screen's top bar.
 	[Fact]
@@ -76,10 +92,63 @@ public class JourneyTests
 			for (int turn = 0; turn < 30 && Application.loadedLevelName == "AS_BattleScene"; turn++)
 				Run("touch CharButton_0", "wait 1.5", "touch CharButton_8", "wait 3");
 			Assert.Equal("AS_BattleResultScene", Application.loadedLevelName);
+			Assert.Contains("battleResultUI/ItemButton_0/Name: Healing Herb", GameRun.Show());
 			Run("send PresentDialog(Clone) OKButtonClick", "wait 2", "send battleResultUI BackHome", "wait 8");
 			Assert.Equal("AS_HomeScene", Application.loadedLevelName);
 			Assert.True(AS_GlobalData.Instance.CheckQuestClear(10101));
 			Assert.Equal(15, (int)AS_GlobalData.Instance.playerData.stamina);
+			Assert.Contains(AS_GlobalData.Instance.charData, c => c.ID == 13);
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// Losing: a stage whose enemy beats a new player's party offers the revive; a stone brings
+	// the party back at full strength to fight on.
+	[Fact]
+	public void LostBattleOffersTheReviveAndAStoneRevives()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			NewPlayerToHome();
+			ToBattle(10103);
+			Run("wait 1", "send Main Camera EnableAuto", "wait 30");
+			string shown = GameRun.Show();
+			Assert.Contains("CharButton_0/textHP: 0/440", shown);
+			Assert.Contains("ReviveDialog/MagicStoneButton/ButtonGraphic/Count: (5)", shown);
+			Run("send Main Camera UseMagicStoneButtonClick", "wait 1");
+			shown = GameRun.Show();
+			Assert.DoesNotContain("ReviveDialog", shown);
+			Assert.Contains("CharButton_0/textHP: 440/440", shown);
+			Assert.Equal(4, AS_GlobalData.Instance.playerData.totalMagicStone);
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// Quitting mid-battle and starting again with the same save folder: the title offers the saved
+	// quest, which goes on at the saved section with the party's HP and the helper.
+	[Fact]
+	public void BattleQuitMidwayResumesAfterARestart()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			NewPlayerToHome();
+			ToBattle(10101, "send BattleListParty(Clone) EditButton", "wait 3", "send ItemEditLayer(Clone) SlotSelect0", "wait 1",
+				"send Item_1 EditButtonClick", "wait 2", "send ItemEditLayer(Clone) BackButton", "wait 3");
+			for (int page = 0; page < 2; page++)
+				Run("send DramaMain StoryButtonDown", "send DramaMain StoryButtonUp", "wait 4");
+			Run("wait 1", "send Main Camera EnableAuto", "wait 9", "send Main Camera EnableAuto", "wait 8", "send Main Camera MenuButton", "wait 1");
+			string before = GameRun.Show();
+			int helper = AS_GlobalData.Instance.curAssist.data.UID;
+			GameRun.Start(persistentDataPath: Host.PersistentDataPath);
+			Run("wait 4", "send MessageDialog OKButtonClick", "wait 11", "send Main Camera MenuButton", "wait 1");
+			string after = GameRun.Show();
+			Assert.Equal("AS_BattleScene", Application.loadedLevelName);
+			Assert.Contains("Stage/Count: 2 / 3", before);
+			Assert.Equal(Lines(before, "Stage/Count"), Lines(after, "Stage/Count"));
+			Assert.Equal(Lines(before, "textHP"), Lines(after, "textHP"));
+			Assert.Contains("CharButton_8/textHP", after);
+			Assert.Contains("BattleItemButton(Clone)/textName: Elixir", after);
+			Assert.Equal(helper, AS_GlobalData.Instance.curAssist.data.UID);
 			Assert.Empty(Host.Errors);
 		}
 	}
