@@ -41,6 +41,10 @@ public class JourneyTests
 		Run("send BattleListParty(Clone) BattleButtonClick", "wait 4");
 	}
 
+	// The party screen's item edit: an Elixir goes into the first carry slot.
+	static readonly string[] CarryAnElixir = { "send BattleListParty(Clone) EditButton", "wait 3", "send ItemEditLayer(Clone) SlotSelect0", "wait 1",
+		"send Item_1 EditButtonClick", "wait 2", "send ItemEditLayer(Clone) BackButton", "wait 3" };
+
 	static string Lines(string shown, string part)
 	{
 		return string.Join("\n", Array.FindAll(shown.Split('\n'), l => l.Contains(part)));
@@ -68,7 +72,7 @@ public class JourneyTests
 		}
 	}
 
-	// The quest job: from home to a stage, a helper, the party, the battle (by touch), the result
+	// The quest job: from home to a stage, a helper, the party with an item carried, the battle (by touch), the result
 	// and back home with the quest cleared and its stamina spent.
 	[Fact]
 	public void QuestIsPlayedFromHomeToTheResultAndBack()
@@ -76,10 +80,7 @@ public class JourneyTests
 		GameRun.Start();
 		using (IDisposable server = Program.StartServer()) {
 			NewPlayerToHome();
-			Run("send MainButtonBar QuestButtonClick", "wait 3", "send BattleListLayer(Clone) ChapterButtonClick 1", "wait 3",
-				"send BattleListMap(Clone) ZoneButton00", "wait 3", "send 10101 ButtonClick", "wait 3",
-				"send tk2dCamera MainUI/Anchor (MiddleCenter)/AssistLayer(Clone)/ScrollableArea/contentContainer/Dummy(Clone) ButtonClick", "wait 3",
-				"send BattleListParty(Clone) BattleButtonClick", "wait 4");
+			ToBattle(10101, CarryAnElixir);
 			for (int page = 0; page < 2; page++)
 				Run("send DramaMain StoryButtonDown", "send DramaMain StoryButtonUp", "wait 4");
 			// Played by touch: a touch on an enemy makes it the target; a flick up fires a full-SP skill; presses attack.
@@ -89,6 +90,12 @@ public class JourneyTests
 			swordmaster.AddSP(swordmaster.MaxSP); // the sparks of a long fight
 			Run("touch CharButton_0 200", "wait 3");
 			Assert.Equal(0, swordmaster.SP);
+			// The Elixir carried in: the item button opens the panel, a touch picks it, a touch on a character uses it.
+			swordmaster.AddHP(-200); // a hit past the barrier
+			Run("send Main Camera ItemButton", "wait 1", "touch BattleItemButton(Clone)", "wait 0.5", "touch CharButton_0", "wait 1");
+			Assert.Contains("BattleItemButton(Clone)/textCount: 0", GameRun.Show());
+			Assert.Contains("CharButton_0/textHP: 440/440", GameRun.Show());
+			Run("send Main Camera ItemButton", "wait 1");
 			for (int turn = 0; turn < 30 && Application.loadedLevelName == "AS_BattleScene"; turn++)
 				Run("touch CharButton_0", "wait 1.5", "touch CharButton_8", "wait 3");
 			Assert.Equal("AS_BattleResultScene", Application.loadedLevelName);
@@ -132,8 +139,7 @@ public class JourneyTests
 		GameRun.Start();
 		using (IDisposable server = Program.StartServer()) {
 			NewPlayerToHome();
-			ToBattle(10101, "send BattleListParty(Clone) EditButton", "wait 3", "send ItemEditLayer(Clone) SlotSelect0", "wait 1",
-				"send Item_1 EditButtonClick", "wait 2", "send ItemEditLayer(Clone) BackButton", "wait 3");
+			ToBattle(10101, CarryAnElixir);
 			for (int page = 0; page < 2; page++)
 				Run("send DramaMain StoryButtonDown", "send DramaMain StoryButtonUp", "wait 4");
 			Run("wait 1", "send Main Camera EnableAuto", "wait 9", "send Main Camera EnableAuto", "wait 8", "send Main Camera MenuButton", "wait 1");
