@@ -18,27 +18,38 @@ public class JourneyTests
 			Run("send DramaMain StoryButtonDown", "send DramaMain StoryButtonUp", "wait 4");
 	}
 
-	// From a stage list, a stage is played to its result: a helper, the party, the stage's story
-	// pages, the battle on auto, then the first-clear reward closed.
-	internal static void PlayStage(string stage, int storyPages = 0)
-	{
-		Run("send " + stage + " ButtonClick", "wait 3",
-			"send tk2dCamera MainUI/Anchor (MiddleCenter)/AssistLayer(Clone)/ScrollableArea/contentContainer/Dummy(Clone) ButtonClick", "wait 3",
-			"send BattleListParty(Clone) BattleButtonClick", "wait 4");
-		for (int page = 0; page < storyPages; page++)
-			Run("send DramaMain StoryButtonDown", "send DramaMain StoryButtonUp", "wait 4");
-		Run("wait 1", "send Main Camera EnableAuto", "wait 68", "send PresentDialog(Clone) OKButtonClick", "wait 2");
-	}
-
-	// From home to the battle of a stage of the first zone, with the first helper; the party screen's
-	// own steps (an item edit) run before the battle button.
-	internal static void ToBattle(int questID, params string[] partySteps)
+	// From home to the first zone's stage list.
+	internal static void ToFirstZone()
 	{
 		Run("send MainButtonBar QuestButtonClick", "wait 3", "send BattleListLayer(Clone) ChapterButtonClick 1", "wait 3",
-			"send BattleListMap(Clone) ZoneButton00", "wait 3", "send " + questID + " ButtonClick", "wait 3",
+			"send BattleListMap(Clone) ZoneButton00", "wait 3");
+	}
+
+	// From a stage list to the stage's battle, with the first helper; the party screen's own steps
+	// (an item edit) run before the battle button.
+	internal static void StageToBattle(string stage, params string[] partySteps)
+	{
+		Run("send " + stage + " ButtonClick", "wait 3",
 			"send tk2dCamera MainUI/Anchor (MiddleCenter)/AssistLayer(Clone)/ScrollableArea/contentContainer/Dummy(Clone) ButtonClick", "wait 3");
 		Run(partySteps);
 		Run("send BattleListParty(Clone) BattleButtonClick", "wait 4");
+	}
+
+	// From home to the battle of a stage of the first zone.
+	internal static void ToBattle(int questID, params string[] partySteps)
+	{
+		ToFirstZone();
+		StageToBattle(questID.ToString(), partySteps);
+	}
+
+	// From a stage list, a stage is played to its result: the stage's story pages, the battle on
+	// auto, then the first-clear reward closed.
+	internal static void PlayStage(string stage, int storyPages = 0)
+	{
+		StageToBattle(stage);
+		for (int page = 0; page < storyPages; page++)
+			Run("send DramaMain StoryButtonDown", "send DramaMain StoryButtonUp", "wait 4");
+		Run("wait 1", "send Main Camera EnableAuto", "wait 68", "send PresentDialog(Clone) OKButtonClick", "wait 2");
 	}
 
 	// The party screen's item edit: an Elixir goes into the first carry slot.
@@ -167,8 +178,7 @@ public class JourneyTests
 		GameRun.Start();
 		using (IDisposable server = Program.StartServer()) {
 			NewPlayerToHome();
-			Run("send MainButtonBar QuestButtonClick", "wait 3", "send BattleListLayer(Clone) ChapterButtonClick 1", "wait 3",
-				"send BattleListMap(Clone) ZoneButton00", "wait 3");
+			ToFirstZone();
 			PlayStage("10101", 2);
 			Run("send battleResultUI BackHome", "wait 8");
 			PlayStage("10102");
@@ -188,8 +198,7 @@ public class JourneyTests
 		GameRun.Start();
 		using (IDisposable server = Program.StartServer()) {
 			NewPlayerToHome("Midnight");
-			Run("send MainButtonBar QuestButtonClick", "wait 3", "send BattleListLayer(Clone) ChapterButtonClick 1", "wait 3",
-				"send BattleListMap(Clone) ZoneButton00", "wait 3");
+			ToFirstZone();
 			PlayStage("10101", 2);
 			Assert.Contains("MessageDialog/Text: The date has changed.", GameRun.Show());
 			Run("send MessageDialog CloseButtonClick", "wait 8");
