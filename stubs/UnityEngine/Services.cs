@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine: engine services (Application, Time, Debug, Input, Screen, Caching, TouchScreenKeyboard, Physics, GUI...), enums and attributes.
 using System;
 using System.IO;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -166,7 +165,7 @@ namespace UnityEngine
 			return hitInfo.collider != null;
 		}
 		// The slab test: where the ray enters the box, if it does.
-		internal static bool Hits(Ray ray, Bounds b, out float enter)
+		static bool Hits(Ray ray, Bounds b, out float enter)
 		{
 			float near = 0f, far = float.PositiveInfinity;
 			Vector3 o = ray.origin, d = ray.direction, min = b.min, max = b.max;
