@@ -452,6 +452,7 @@ public class HomeJobTests
 			Run("send MainButtonBar FriendButtonClick", "wait 3", "send Dummy(Clone)#2 ButtonClick", "wait 1", "send FriendsLayer(Clone) MailButtonClick",
 				"wait 1", "send MailDialog SendButtonClick", "wait 1");
 			Assert.Contains("MailDialog/Name: Bram", Show());
+			Assert.Contains("Message/Text: Please write a message.", Show());
 			Assert.DoesNotContain("MessageDialog/", Show());
 			Run("send MailDialog SubjectKeyboardClick", "type Hi", "wait 0.5", "send MailDialog ContentKeyboardClick", "type See you", "wait 0.5",
 				"send MailDialog SendButtonClick", "wait 1");
@@ -459,6 +460,7 @@ public class HomeJobTests
 			Run("send MessageDialog OKButtonClick", "send MailDialog CloseButtonClick", "send Dummy(Clone)#1 ButtonClick", "wait 1", "send FriendsLayer(Clone) MailButtonClick",
 				"wait 1", "send MailDialog ContentKeyboardClick", "type Thanks", "wait 0.5", "send MailDialog SendButtonClick", "wait 1");
 			Assert.DoesNotContain("MailDialog/", Show());
+			Assert.Contains("Message/Text: Your mail was sent.", Show());
 			Run("send MainButtonBar MailButtonClick", "wait 3");
 			Assert.Contains("MailLayer(Clone)/CountBox/TextCount: 1", Show());
 			Assert.Empty(Host.Errors);

@@ -133,6 +133,7 @@ public class JourneyTests
 			string shown = GameRun.Show();
 			Assert.Contains("CharButton_0/textHP: 0/440", shown);
 			Assert.Contains("ReviveDialog/MagicStoneButton/ButtonGraphic/Count: (5)", shown);
+			Assert.Contains("ReviveDialog/Text1: Your party has fallen!", shown);
 			Run("send Main Camera UseMagicStoneButtonClick", "wait 1");
 			shown = GameRun.Show();
 			Assert.DoesNotContain("ReviveDialog", shown);
@@ -184,6 +185,7 @@ public class JourneyTests
 			PlayStage("10102");
 			Run("send battleResultUI BackHome", "wait 8", "send 10112 ButtonClick", "wait 1");
 			Assert.Contains("UseItemDialog/ItemButton/ButtonGraphic/Count: (1)", GameRun.Show());
+			Assert.Contains("UseItemDialog/Text1: Recover Stamina", GameRun.Show());
 			Run("send BattleListStage(Clone) StaminaUseItem", "wait 1", "send MessageDialog OKButtonClick", "wait 2");
 			Assert.Equal(20, (int)AS_GlobalData.Instance.playerData.stamina);
 			Assert.Empty(Host.Errors);
