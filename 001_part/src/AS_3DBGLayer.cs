@@ -49,11 +49,13 @@ public class AS_3DBGLayer : MonoBehaviour {
 	public void CalculateWidth() {
 		if ( bgObject[0] != null ) {
 			Bounds myBounds;
-			// A default Bounds includes the origin, so the measured width reaches from the origin
-			// to the colliders when they lie away from it.
+			// A default Bounds includes the origin, so it is replaced by the first collider's
+			// bounds before the others are added.
 			myBounds = new Bounds();
 			
 			Collider[] col = bgObject[0].GetComponentsInChildren<Collider>();
+			if ( col.Length > 0 )
+				myBounds = col[0].bounds;
 			
 			foreach ( Collider c in col ) {
 				myBounds.Encapsulate(c.bounds);
