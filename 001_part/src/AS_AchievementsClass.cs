@@ -81,10 +81,12 @@ public class AS_AchievementsClass : MonoBehaviour
 	public void BuildList()
     {
 		//テスト用
+#if AS_ACHIEVEMENT_TEST
 		if(AS_AchievementsTable.instance.DailyList.Count > 1)   AS_AchievementsTable.instance.DailyList[1].gain = true;
 		if(AS_AchievementsTable.instance.LevelList.Count > 1)   AS_AchievementsTable.instance.LevelList[1].gain = true;
 		if(AS_AchievementsTable.instance.CharList.Count > 1)   AS_AchievementsTable.instance.CharList[1].gain = true;
 		if(AS_AchievementsTable.instance.QuestList.Count > 1)   AS_AchievementsTable.instance.QuestList[1].gain = true;
+#endif
 		
 		// Rebuilding removes the old rows first, so repeat calls do not stack rows.
 		for (int i = 0; i < RewardList.Count; i++) Destroy(RewardList[i]);
