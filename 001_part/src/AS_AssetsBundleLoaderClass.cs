@@ -109,7 +109,7 @@ public class AS_AssetsBundleLoaderClass : MonoBehaviour
 		}
 		
 		www.Dispose();
-		www = null;
+		this.www = null;
 
 		if( texture == null )
 		{
@@ -177,7 +177,7 @@ public class AS_AssetsBundleLoaderClass : MonoBehaviour
 		}
 		
 		www.Dispose();
-		www = null;
+		this.www = null;
 
 		if( Collection == null )
 		{
