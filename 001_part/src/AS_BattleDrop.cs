@@ -362,8 +362,8 @@ public class AS_BattleDrop : MonoBehaviour
 	// move to Front door
 	public void StartGet()
 	{
-		// Ignores drops that are not out, so repeated calls after pickup do nothing.
-		if (!isActive)
+		// Ignores drops that are not out or are already flying, so repeated calls do nothing.
+		if (!isActive || startGet)
 			return;
 		
 		startGet = true;
@@ -388,6 +388,7 @@ public class AS_BattleDrop : MonoBehaviour
                 // With no receiver, no tween starts, so GetComplete never runs and the drop stays
                 // active.
                 AS_Log.Error("StartGet: dropType:" + dropType + ", cannot found valid char object");
+                startGet = false;
             }
         }
         else if (dropType == AS_DropType.HP1 || dropType == AS_DropType.HP2)
@@ -401,6 +402,7 @@ public class AS_BattleDrop : MonoBehaviour
             else
             {
                 AS_Log.Error("StartGet: dropType:" + dropType + ", cannot found valid char object");
+                startGet = false;
             }
         }
         else if ((int)dropType >= (int)AS_DropType.CLAYDOLL1 && (int)dropType <= (int)AS_DropType.CLAYDOLL5)
