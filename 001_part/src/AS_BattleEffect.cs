@@ -97,13 +97,13 @@ public class AS_BattleEffect : MonoBehaviour
             if (aniClip.wrapMode != WrapMode.Loop)
             {
                 // A non-loop clip finishes by itself. A looping clip never stops playing, so it is
-                // timed from its length divided by 30 instead; for example, a length of 60 waits 2
+                // timed from its length in seconds instead; for example, a length of 2 waits 2
                 // s.
                 StartCoroutine(WaitPlaying());
             }
             else
             {
-                StartCoroutine(WaitLength(aniClip.length/30f));
+                StartCoroutine(WaitLength(aniClip.length));
             }
         }
     }
