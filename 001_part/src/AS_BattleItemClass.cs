@@ -86,6 +86,9 @@ public class AS_BattleItemClass : MonoBehaviour
         {
             // The name text key is 100000 plus the item ID.
             SetName(ST.s(100000 + _itemDefine.ID));
+            textCount.gameObject.SetActive(true);
+            icon.SetActive(true);
+            shadow.SetActive(true);
             SetIcon(_itemDefine.icon);
         }
         else
