@@ -78,7 +78,20 @@ public class AS_BattleListStageClass : MonoBehaviour
 	
 	void OnDestroy ()
 	{
-		instance = null;
+		if (instance == this)
+		{
+			instance = null;
+		}
+	}
+
+	private void RemovePlaque(GameObject button)
+	{
+		Transform plaque = button.transform.Find("IconPlaque");
+		if (plaque != null)
+		{
+			plaque.parent = null;
+			Destroy(plaque.gameObject);
+		}
 	}
 
 	/// <summary>
@@ -340,7 +353,9 @@ public class AS_BattleListStageClass : MonoBehaviour
 						Group = false;
 					}
 
-					// A new plaque is added on every build, including on reused buttons. When
+					RemovePlaque(go);
+
+					// Any plaque from an earlier build is removed first. When
 					// several bonuses apply, the last one set wins, so exp beats drop, coin and
 					// half stamina.
 					if (valuePair.Value.upStartTime <= now && now <= valuePair.Value.upEndTime)
@@ -447,6 +462,8 @@ public class AS_BattleListStageClass : MonoBehaviour
 				StageButton[count].SetInfo(value, gameObject);
 				go.transform.parent = StageListClass.contentContainer.transform;
 				go.transform.localScale = StageDummyButton.transform.localScale;
+
+				RemovePlaque(go);
 
 				if (value.upStartTime <= now && now <= value.upEndTime)
 				{
