@@ -423,6 +423,7 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 			AS_Log.Error("ERROR: Load file Fail:" + path);
 			DebugConsole.Log("ERROR: Load file Fail:" + path);
 			DebugConsole.Log("Exception:" + ex.ToString());
+			snapshotWait = false;
 			return;
 		}
 		
