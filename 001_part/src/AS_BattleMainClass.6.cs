@@ -220,19 +220,25 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
         if (AS_GlobalData.Instance.keepLeaderSkillEnabled) return;
 
         bool skipUpdate = false;
-        // This re-creates the skill without checking leaderSkill > 0, unlike InitPlayerSkill.
+        // As in InitPlayerSkill, the skill is re-created only when leaderSkill > 0.
         if (battleChar == leaderBattleChar)
         {
             int leaderSkillID = battleChar.charDefine.leaderSkill;
-            AS_SkillDefine skillDefine = AS_SkillTable.Instance.GetSkillDefine(leaderSkillID);
-            leaderSkillInstanceArray[(int)AS_LeaderSkillType.LEADER] = new AS_SkillInstance(battleChar, skillDefine);
+            if (leaderSkillID > 0)
+            {
+                AS_SkillDefine skillDefine = AS_SkillTable.Instance.GetSkillDefine(leaderSkillID);
+                leaderSkillInstanceArray[(int)AS_LeaderSkillType.LEADER] = new AS_SkillInstance(battleChar, skillDefine);
+            }
             skipUpdate = true;
         }
         if (battleChar == assistBattleChar)
         {
             int leaderSkillID = battleChar.charDefine.leaderSkill;
-            AS_SkillDefine skillDefine = AS_SkillTable.Instance.GetSkillDefine(leaderSkillID);
-            leaderSkillInstanceArray[(int)AS_LeaderSkillType.ASSIST] = new AS_SkillInstance(battleChar, skillDefine);
+            if (leaderSkillID > 0)
+            {
+                AS_SkillDefine skillDefine = AS_SkillTable.Instance.GetSkillDefine(leaderSkillID);
+                leaderSkillInstanceArray[(int)AS_LeaderSkillType.ASSIST] = new AS_SkillInstance(battleChar, skillDefine);
+            }
             skipUpdate = true;
         }
 
