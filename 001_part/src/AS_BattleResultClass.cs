@@ -23,8 +23,7 @@ public class AS_BattleResultClass : MonoBehaviour {
 	GameObject[] ItemIconEffect;
 
 	/// <summary>
-	/// Holds up to MAX_BOX slots, so more than ten new partners would run past the array in
-	/// ShowCharGet.
+	/// Holds up to MAX_BOX slots, so ShowCharGet shows at most ten new partners.
 	/// </summary>
 	AS_CharacterBoxButtonClass[] charButtonList = new AS_CharacterBoxButtonClass[MAX_BOX];
 	Vector2[] boxPos = new Vector2[MAX_BOX];
@@ -435,11 +434,15 @@ public class AS_BattleResultClass : MonoBehaviour {
 		stateTime = 0;
 		if(AS_GlobalData.Instance.newCharList.Count > 0) {
 			AS_GlobalData.Instance.AddHimts(AS_Define.UI_HIMTS_CHAR);
-			CharIconEffect = new GameObject[AS_GlobalData.Instance.newCharList.Count];
+			CharIconEffect = new GameObject[Mathf.Min(AS_GlobalData.Instance.newCharList.Count, MAX_BOX)];
 		}
 
 		int i=0;
 		foreach (AS_EggDrop eggDrop in AS_GlobalData.Instance.newCharList) {
+			if (i >= MAX_BOX) {
+				AS_GlobalData.Instance.AddCharGain(eggDrop.eggID);
+				continue;
+			}
 			// Row and column come from the running index; index 7 is row 1, column 2.
 			int i1 = i / AS_BattleResultClass.MAX_COLUMN;
 			int j = i % AS_BattleResultClass.MAX_COLUMN;
