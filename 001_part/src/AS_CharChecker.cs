@@ -183,9 +183,13 @@ public class AS_CharChecker : MonoBehaviour {
 			anistates = new string[]{string.Empty, string.Empty, string.Empty, string.Empty,
 				string.Empty, string.Empty, string.Empty, string.Empty};
 			
-			// A model with more than eight animations overflows anistates.
+			// Only the first eight animations of a model are kept in anistates.
 			foreach (AnimationState state in ani)
 			{
+				if (aniIdx >= anistates.Length)
+				{
+					break;
+				}
 				anistates[aniIdx] = state.name;
 				aniIdx++;
 			}
