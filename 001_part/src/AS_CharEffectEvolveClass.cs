@@ -195,13 +195,13 @@ public class AS_CharEffectEvolveClass : MonoBehaviour
             }
         }
 
+        int slot = 0;
         for (int i = 0; i < 5; ++i) {
             if (i < stuffId.Length && stuffId[i] > 0) { 
-                // Layout row is chosen by the count of valid materials, but the column is the raw
-                // slot index. With stuffId {5, 0, 7} the count is 2, slot 2 reads RunePos[1][2]
-                // and overruns the 2-wide row, so valid ids are expected to be packed at the
-                // front.
-                StuffIcon5.transform.Find("Stuff" + i).localPosition = RunePos[stuffCount - 1][i];
+                // Layout row is chosen by the count of valid materials, and the column by the
+                // material's order among the valid ones, so empty slots may sit anywhere in the
+                // list.
+                StuffIcon5.transform.Find("Stuff" + i).localPosition = RunePos[stuffCount - 1][slot++];
             }
         }
 
