@@ -311,7 +311,7 @@ public class AS_CharEffectTnSkillClass : MonoBehaviour {
 		
 		UIFadeInOut fadeInOutCharIcon = CharIcon.GetComponent<UIFadeInOut>();
 		Vector3	v = CharFull.transform.localPosition;
-		fadeInOutCharIcon.MoveEffectV(v.y,v.y+CharMesh.renderer.material.mainTexture.height*0.5f,2000f);
+		fadeInOutCharIcon.MoveEffectV(v.y,v.y+(CharMesh.renderer.material.mainTexture != null ? CharMesh.renderer.material.mainTexture.height : 0)*0.5f,2000f);
 		
 		while(!fadeInOutCharIcon.IsMoveEnd()){
 			yield return null;
@@ -348,7 +348,7 @@ public class AS_CharEffectTnSkillClass : MonoBehaviour {
 		// Mirroring the parent's X offset centres the effect on the art, at 40% of the texture
 		// height.
 		vGacha.x = -CharMesh.transform.parent.localPosition.x;
-		vGacha.y = CharMesh.renderer.material.mainTexture.height*0.4f;
+		vGacha.y = (CharMesh.renderer.material.mainTexture != null ? CharMesh.renderer.material.mainTexture.height : 0)*0.4f;
 		tf.localPosition = vGacha;
 		
 		tf.gameObject.SetActive(false);
@@ -362,7 +362,7 @@ public class AS_CharEffectTnSkillClass : MonoBehaviour {
 		GameObject hitEffect = CharFull.transform.Find("HitEffect").gameObject;
 		Vector3 vhit = hitEffect.transform.localPosition;
 		vhit.x = -CharMesh.transform.parent.localPosition.x;
-		vhit.y = CharMesh.renderer.material.mainTexture.height*0.4f;
+		vhit.y = (CharMesh.renderer.material.mainTexture != null ? CharMesh.renderer.material.mainTexture.height : 0)*0.4f;
 		hitEffect.transform.localPosition = vhit;
 		
 		hitEffect.SetActive(true);
