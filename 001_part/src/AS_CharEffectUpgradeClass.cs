@@ -469,6 +469,12 @@ public class AS_CharEffectUpgradeClass : MonoBehaviour
 			}while(tc<1.2f && !isSkipClick );				
 		}
 		
+		if(SkillUp > 0)
+		{
+			skillLevel += SkillUp;
+			TextMeshSkill.text = skillLevel.ToString();
+		}
+		
 		//skill Up Always show
 		if(SuccessSkillUp.activeSelf)
 		{
@@ -546,7 +552,7 @@ public class AS_CharEffectUpgradeClass : MonoBehaviour
 			wait+=Time.deltaTime;		
 			yield return null;		
 		}
-		while(wait < 0.6f && !isSkipClick );
+		while(wait < t && !isSkipClick );
 	}
 	
 	/// <summary>
