@@ -481,12 +481,13 @@ public class AS_CharSpecialEffectClass : MonoBehaviour
 				stuffCount++;
 			}
 		}
+		int	slot = 0;
 		for(int i = 0; i < 5; i++)
 		{
 			if(i < stuffId.Length && stuffId[i] > 0)
 			{
 				Stuff[i].SetActive(true);
-				Stuff[i].transform.localPosition = RunePos[stuffCount - 1][i];
+				Stuff[i].transform.localPosition = RunePos[stuffCount - 1][slot++];
 				Icon[i].transform.localScale = v;
 				Icon[i].transform.localRotation = new Quaternion(0,0,0,0);
 				
@@ -1119,7 +1120,7 @@ public class AS_CharSpecialEffectClass : MonoBehaviour
 		MeshCharFull.renderer.material.color = new Color(1, 1, 1, 1);
 		// These later band positions replace the -390 set above. The evolve art sits 200 units
 		// higher than the upgrade art for the same texture height.
-		if(MeshCharFull.renderer.material.mainTexture.height <= 256)
+		if(MeshCharFull.renderer.material.mainTexture == null || MeshCharFull.renderer.material.mainTexture.height <= 256)
 		{
 			CharFull_.transform.localPosition = new Vector3(0, -190, -1);
 		}
@@ -1161,7 +1162,7 @@ public class AS_CharSpecialEffectClass : MonoBehaviour
 		}
 		MeshCharFullEff.renderer.material.color = new Color(0, 0, 0, 0);
 		CharFullEff_.transform.localScale = new Vector3(1, 1, 1);
-		if(MeshCharFullEff.renderer.material.mainTexture.height <= 256)
+		if(MeshCharFullEff.renderer.material.mainTexture == null || MeshCharFullEff.renderer.material.mainTexture.height <= 256)
 		{
 			CharFullEff_.transform.localPosition = new Vector3(0, -190, -1.5f);
 		}
