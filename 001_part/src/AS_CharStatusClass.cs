@@ -243,7 +243,7 @@ public class AS_CharStatusClass : MonoBehaviour
 		if(mode == tk2dCameraResolutionOverride.AutoScaleMode.FitHeight)	{
 			ScreenHeight = 1920;
 		} else if(mode == tk2dCameraResolutionOverride.AutoScaleMode.None) {
-			float scale = GameObject.Find("tk2dCamera MainUI").GetComponent<tk2dCamera>().CurrentResolutionOverride.scale;
+			float scale = Camera.GetComponent<tk2dCamera>().CurrentResolutionOverride.scale;
 			
 			// With no auto-scale, the height is derived from the camera scale, for example a scale
 			// of 2 gives 1024 and a scale of 0.5 gives 2048.
