@@ -133,6 +133,7 @@ public class AS_CharTerrainSkillClass :MonoBehaviour {
 		
 		CharTerrainSkillLayer.SetActive(false);
 		
+		WaitFade = false;
 		AS_MainButtonBarClass.instance.HideComplete();
 	}
 	
@@ -321,6 +322,12 @@ public class AS_CharTerrainSkillClass :MonoBehaviour {
 				// A skill with no source conditions places its jewels on the target cells instead
 				// of the source cells.
 				t.Find("jewel"+count).gameObject.SetActive(sk.sourceCondition.Count == 0 ? Target[count] : Source[count]);
+			}
+		} else {
+			t = t.Find("Slot3x3");
+			for(int count = 0; count < 9; ++count) {
+				t.Find("Slot" + count).gameObject.SetActive(false);
+				t.Find("jewel" + count).gameObject.SetActive(false);
 			}
 		}
 	}
