@@ -92,7 +92,7 @@ public class AS_CharacterBoxButtonClass : MonoBehaviour
         else
         {
             Loading = true;
-            StartCoroutine (WaitLoadIcon(obj));
+            StartCoroutine ("WaitLoadIcon", obj);
         }
     }
 
@@ -133,6 +133,10 @@ public class AS_CharacterBoxButtonClass : MonoBehaviour
             SpriteElement.gameObject.SetActive(true);
         }
 
+        if (charID != ID)
+            IconMhRd.renderer.material.mainTexture = null;
+        else
+            IconMhRd.renderer.enabled = IconMhRd.renderer.material.mainTexture != null;
         charID = ID;
         if (ID >= 0 && ID < AS_CharacterTable.Instance.characterTable.Length && IconMhRd.renderer.material.mainTexture == null)
         {
@@ -439,6 +443,7 @@ public class AS_CharacterBoxButtonClass : MonoBehaviour
 
         LockChar	= false;
 
+        StopCoroutine ("WaitLoadIcon");
         Loading = false;
 
         {
