@@ -105,7 +105,7 @@ public class AS_CharacterListEvolveClass : AS_CharacterListBaseClass
 					
 					// Only characters whose ID matches the stuff entry at index target may be
 					// picked; target must be a valid index into stuff.
-					if(evolveDefine.stuff[target]==charButtonList[i].charID)
+					if(evolveDefine.stuff[target]==charButtonList[i].charID && !MarkParty.TryGetValue(charUID, out slot))
 					{
 						charButtonList[i].CanSelectEnable(true);
 					}
