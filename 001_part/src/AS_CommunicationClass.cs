@@ -87,8 +87,8 @@ public class AS_CommunicationClass : MonoBehaviour
 	public void Hide()
 	{
 		AS_BackBarClass.Hide();
-		// WaitHide blocks a second hide animation, and it is never reset, so later Hide calls only
-		// hide the back bar.
+		// WaitHide blocks a second hide animation until the running one finishes; meanwhile Hide
+		// calls only hide the back bar.
 		if(!WaitHide)
 		{
 			WaitHide = true;
@@ -116,6 +116,7 @@ public class AS_CommunicationClass : MonoBehaviour
 		TitleLayer.transform.parent = CommunicationLayer.transform;
 		TitleLayer.SetActive(false);
 		
+		WaitHide = false;
 		CommunicationLayer.SetActive(false);
 		AS_MainButtonBarClass.instance.HideComplete();
 	}
