@@ -140,6 +140,7 @@ public class AS_ConnectingMsgClass : MonoBehaviour
 		{
 			instance.retryCallback = _retryCallback;
 			instance.cancelCallback = _cancelCallback;
+			instance.gameObject.SetActive(true);
 			instance.FailLayer.SetActive(true);
 			instance.Connecting.SetActive(false);
 			instance.FailUIFadeInOut.ScaleEffect(0.1f, false);
@@ -160,6 +161,7 @@ public class AS_ConnectingMsgClass : MonoBehaviour
 		{
 			instance.retryCallback = _retryCallback;
 			instance.cancelCallback = null;
+			instance.gameObject.SetActive(true);
 			instance.FailLayer2.SetActive(true);
 			instance.Connecting.SetActive(false);
 			instance.FailUIFadeInOut2.ScaleEffect(0.1f, false);
