@@ -196,18 +196,25 @@ public class AS_FriendRequestClass : MonoBehaviour {
 			}
 		}
 		
+		int visibleCount = 0;
 		for(int i = 0 ; i < FdButtonClass.Count ; i ++)
+		{
+			if(FdButtonClass[i] != null && FdButtonClass[i].gameObject.activeSelf)
+				visibleCount ++;
+		}
+		
+		for(int i = 0 ; i < visibleCount ; i ++)
 		{
 			Vector3 _v = DummyFriend.transform.localPosition;
 			// Rows are reflowed so the last row sits at -0.12 and each earlier row is 0.22 lower.
 			// With 3 rows, row 0 is at -0.56.
-			_v.y = -0.12f - 0.22f*((FdButtonClass.Count-i)-1);
+			_v.y = -0.12f - 0.22f*((visibleCount-i)-1);
 			FdButtonClass[i].transform.localPosition = _v;
 		}
 		
-		TextMeshCount.text = FdButtonClass.Count.ToString();
+		TextMeshCount.text = visibleCount.ToString();
 		
-		AS_GlobalData.Instance.friendRequest = FdButtonClass.Count;
+		AS_GlobalData.Instance.friendRequest = visibleCount;
 	}
 
 	private void ClientGetAllFriendRequest(){
@@ -276,8 +283,8 @@ public class AS_FriendRequestClass : MonoBehaviour {
 				
 			 	ScrollAreaClass.ContentLength = ScrollAreaClass.MeasureContentLength();
 				
-				// This stores the pool size, which can exceed the number of requests shown.
-				AS_GlobalData.Instance.friendRequest = FdButtonClass.Count;
+				// This stores the number of requests shown.
+				AS_GlobalData.Instance.friendRequest = AS_Cmd.requestList.Count;
 			}
 			else{								
 				// When the list is empty the scroll bar is hidden. No path shown re-enables it
@@ -285,6 +292,14 @@ public class AS_FriendRequestClass : MonoBehaviour {
 				ScrollAreaClass.scrollBar.gameObject.SetActive(false);
 				
 				TextMeshCount.text = "0";
+				
+				for(int i = 0 ; i < FdButtonClass.Count ; i ++)
+				{
+					if(FdButtonClass[i] != null)
+						FdButtonClass[i].gameObject.SetActive(false);
+				}
+				
+				AS_GlobalData.Instance.friendRequest = 0;
 				
 				EmptyMsg.SetActive(true);
 				TextMeshEmptyMsg.text = AS_Cmd.promptMsg;
