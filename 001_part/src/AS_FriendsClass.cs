@@ -195,6 +195,7 @@ public class AS_FriendsClass : MonoBehaviour {
 				FriendButtonClass.Add(fButton);
 			}else {
 				fButton = FriendButtonClass[index];
+				fButton.gameObject.SetActive(true);
 			}
 			
 			fButton.SetInfo(playerData, true, false, 0, gameObject);
