@@ -194,9 +194,11 @@ public class AS_GachaBannerClass : MonoBehaviour {
 		for(int i = 0; i < DotList.Count; i++) {
 			DotList[i].SetState(false);
 		}
-		// CurrInfo must be below DotList.Count; LoadGachaInfo makes at least as many dots as
+		// A dot is lit only when there is a banner; LoadGachaInfo makes at least as many dots as
 		// banners.
-		DotList[CurrInfo].SetState(true);
+		if(CurrInfo < AS_GachaList.Instance.infoList[GachaSelectIndex].bannerList.Count) {
+			DotList[CurrInfo].SetState(true);
+		}
 		
 		if(AS_TutorialClass.Gacha() == true) {
 			// During the tutorial an empty name clears the texture and no default is given, so no
