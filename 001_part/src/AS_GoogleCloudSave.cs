@@ -131,6 +131,10 @@ public class AS_GoogleCloudSave
         else
         {
             Debug.LogWarning("Error opening game: " + status);
+            if (mSaving)
+                SavedGameWritten(status, game);
+            else if (loadFailedCallback != null)
+                loadFailedCallback();
         }
     }
 
