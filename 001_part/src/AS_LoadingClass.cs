@@ -619,8 +619,8 @@ public class AS_LoadingClass : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// A plain failure, with no timeout and no parse error, is only logged and shows no dialog, so
-	/// the caller keeps waiting on getLoginGiftTableSuccess.
+	/// A plain failure, with no timeout and no parse error, is logged and offers the retry/cancel
+	/// choice, so the caller keeps waiting on getLoginGiftTableSuccess until a retry succeeds.
 	/// </summary>
 	private IEnumerator SendClientGetLoginGiftTable()
 	{
@@ -654,6 +654,8 @@ public class AS_LoadingClass : MonoBehaviour
 		else
 		{
 			AS_Log.Error("AS_ClientGetLoginGiftTable Fail");
+			AS_ConnectingMsgClass.Show();
+			AS_ConnectingMsgClass.ReConnecting(ClientGetLoginGiftTable,CancelButtonClick);
 		}
 	}
 	
@@ -694,6 +696,8 @@ public class AS_LoadingClass : MonoBehaviour
 		else
 		{
 			AS_Log.Error("AS_ClientGetAllFriend Fail");
+			AS_ConnectingMsgClass.Show();
+			AS_ConnectingMsgClass.ReConnecting(ClientGetAllFriend,CancelButtonClick);
 		}
 	}
 	
@@ -737,6 +741,8 @@ public class AS_LoadingClass : MonoBehaviour
 		else
 		{
 			AS_Log.Error("SendClientGetAllChar Fail");
+			AS_ConnectingMsgClass.Show();
+			AS_ConnectingMsgClass.ReConnecting(ClientGetAllChar,CancelButtonClick);
 		}
 	}
 	
@@ -782,6 +788,8 @@ public class AS_LoadingClass : MonoBehaviour
 		else
 		{
 			AS_Log.Error("SendClientSetCharGainList Fail");
+			AS_ConnectingMsgClass.Show();
+			AS_ConnectingMsgClass.ReConnecting(ClientSetCharGainList,CancelButtonClick);
 		}
 	}
 	
@@ -826,6 +834,8 @@ public class AS_LoadingClass : MonoBehaviour
 		else
 		{
 			AS_Log.Error("SendClientSetParty Fail");
+			AS_ConnectingMsgClass.Show();
+			AS_ConnectingMsgClass.ReConnecting(ClientSetParty,CancelButtonClick);
 		}
 	}
 
