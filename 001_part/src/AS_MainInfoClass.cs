@@ -21,6 +21,7 @@ public class AS_MainInfoClass : MonoBehaviour {
 	private int MonsterID;
 	private GameObject BGEffect;
 	private float orgHight;
+	private Vector3 orgScale;
 	
 	// Bannaer
 	private readonly string FILENAME = "/Data/AS_BannerDefine.json";
@@ -68,7 +69,8 @@ public class AS_MainInfoClass : MonoBehaviour {
 		DummyMonster = MainInfoLayer.transform.Find("CharFull").gameObject;
 		DummyShadow = MainInfoLayer.transform.Find("CharFullShadow").gameObject;
 		Floor = MainInfoLayer.transform.Find("PlaceBG").gameObject;
-		orgHight = Floor.transform.position.y;
+		orgHight = Floor.transform.localPosition.y;
+		orgScale = DummyMonster.transform.localScale;
 	}
 	
 	void OnDestroy() {
@@ -326,6 +328,8 @@ public class AS_MainInfoClass : MonoBehaviour {
 				MeshMonster.transform.localScale = new Vector3(MeshMonster.renderer.material.mainTexture.width, MeshMonster.renderer.material.mainTexture.height, 1.0f);
 				MeshShadow.transform.localScale = new Vector3(MeshMonster.renderer.material.mainTexture.width, MeshMonster.renderer.material.mainTexture.height, 1.0f);
 				
+				Floor.transform.localPosition = new Vector3(Floor.transform.localPosition.x, orgHight, Floor.transform.localPosition.z);
+				DummyMonster.transform.localScale = orgScale;
 				float height = Floor.transform.position.y;
 				float heightShd = height;
 				
