@@ -43,6 +43,7 @@ public class AS_NewGameMainClass : MonoBehaviour {
 	public bool DebugAVG = false;
 	private GameObject StoryLayer;
 	private int SelectChar;
+	private bool charLoading;
 	
 	void Awake() { 
 		NameEditLayer = NewGameMainLayer.transform.Find("NameEdit").gameObject;
@@ -348,8 +349,9 @@ public class AS_NewGameMainClass : MonoBehaviour {
 	}
 	public void CancelButtonClick(){
 		AS_AssetsBundleLoaderClass scrObj = base.gameObject.GetComponent<AS_AssetsBundleLoaderClass>();
-		// Back is refused while the loader reports it has finished loading.
-		if( scrObj.Loaded == true ){
+		// Back is refused while the loader reports it has finished loading, or while the confirm
+		// portrait is still loading.
+		if( scrObj.Loaded == true || charLoading ){
 			return ;
 		}
 		CharConfirmLayer.SetActive(false);
@@ -440,6 +442,9 @@ public class AS_NewGameMainClass : MonoBehaviour {
 
 
 	IEnumerator LoadChar(MeshRenderer mesh,MeshRenderer meshShd,int id){
+		if(meshShd!=null){
+			charLoading = true;
+		}
 		mesh.renderer.material.shader = Shader.Find("Unlit Texture Alpha Blended");
 		if(meshShd!=null){
 			meshShd.renderer.material.shader = Shader.Find("Unlit Texture Alpha Blended");
@@ -469,6 +474,7 @@ public class AS_NewGameMainClass : MonoBehaviour {
 			meshShd.renderer.material.color = new Color(1f, 1f, 1f, 0.5f);
 			meshShd.renderer.material.mainTexture = scrObj.texture;
 			meshShd.renderer.enabled = (meshShd.renderer.material.mainTexture!=null);
+			charLoading = false;
 		}
 		scrObj.Reset();
 	}	
