@@ -39,8 +39,8 @@ public class AS_NoticeButtonClass : MonoBehaviour {
 		// which means parsing succeeded.
 		timeText.gameObject.SetActive((parsedDate - new System.DateTime()).TotalSeconds >0);
 
-		ImageObj.SetActive( texture!=null );
-		if( texture!=null ){
+		if(ImageObj!=null) ImageObj.SetActive( texture!=null );
+		if( texture!=null && ImageObj!=null ){
 			// Textures narrower than 32 pixels hide the banner, but they are still assigned, so
 			// they still count toward the layout height.
 			if(texture.width <32){
@@ -82,7 +82,7 @@ public class AS_NoticeButtonClass : MonoBehaviour {
 		Vector3 tmppos = timeText.transform.localPosition;
 		// The date sits below the banner and all summary lines, with one extra line of space and
 		// 160 units of padding. Line and Button are positioned upward from it.
-		tmppos.y = ImageObj.transform.localPosition.y - ImageHight - (array.Length+1) * 48f - 80f -40 - 40;
+		tmppos.y = (ImageObj!=null ? ImageObj.transform.localPosition.y : 0f) - ImageHight - (array.Length+1) * 48f - 80f -40 - 40;
 		timeText.transform.localPosition = tmppos;
 		
 		GameObject Line = transform.Find("Line").gameObject;
@@ -125,7 +125,7 @@ public class AS_NoticeButtonClass : MonoBehaviour {
 	
 	
 	void NoticeButtonClick(){
-		MainObject.transform.Find("NoticeMainClass").GetComponent<AS_NoticeMainClass>().ShowNoticeDetail(Notice,MeshBanner.renderer.material.mainTexture);
+		MainObject.transform.Find("NoticeMainClass").GetComponent<AS_NoticeMainClass>().ShowNoticeDetail(Notice,(MeshBanner!=null ? MeshBanner.renderer.material.mainTexture : null));
 	}
 	
 	public float GetHight(){
