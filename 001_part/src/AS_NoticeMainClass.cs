@@ -700,7 +700,7 @@ public class AS_NoticeMainClass : MonoBehaviour
             AS_ConnectingMsgClass.ReConnecting(ClientGetNotice, CancelButtonClick);
             yield break;
         }
-        // On a false result getNoticeSuccess stays false, so ShowEffect keeps waiting.
+        // On a false result ShowEffect still stops waiting and goes on with the cached notices.
         if (command.result == true)
         {
             getNoticeSuccess = true;
@@ -709,6 +709,7 @@ public class AS_NoticeMainClass : MonoBehaviour
         else
         {
             AS_Log.Error("AS_ClientGetNotice Fail");
+            getNoticeSuccess = true;
         }
         tracer.Exit();
     }
