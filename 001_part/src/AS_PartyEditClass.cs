@@ -419,6 +419,7 @@ public class AS_PartyEditClass : MonoBehaviour {
             TextMeshSync[i].gameObject.SetActive(totalAdd > 0);
           TextMeshBreak.gameObject.SetActive(data.breakMaxSync > 0);
           if (data.breakMaxSync > 0 || totalAdd > 0) {
+            StopCoroutine("SyncRateEffect");
             StartCoroutine("SyncRateEffect");
           }
           else {
@@ -431,6 +432,9 @@ public class AS_PartyEditClass : MonoBehaviour {
           for (int i = 0; i < 4; i++)
             TextMeshSync[i].gameObject.SetActive(false);
           TextMeshBreak.gameObject.SetActive(false);
+          Color c = textValue.color;
+          c.a = 1;
+          textValue.color = c;
         }
 
         textLevel.gameObject.SetActive(true);
