@@ -147,8 +147,8 @@ public class AS_PointEventMainClass : MonoBehaviour
 	private IEnumerator HideEffect()
 	{
 		while ( LoadingCount > 0 ) yield return 0;
-		// A fade already running owns WaitFade; starting a second one would clear it early.
-		if ( WaitFade ) yield break;
+		// A fade already running owns WaitFade; wait for it so a second one does not clear it early.
+		while ( WaitFade ) yield return 0;
 		WaitFade = true;
 
 		if ( ButtonLayer.activeSelf )
@@ -476,8 +476,8 @@ public class AS_PointEventMainClass : MonoBehaviour
 
 	private void LoadBG()
 	{
-		PointEventLayer.transform.Find("BG").gameObject.SetActive(false);
-		PointEventLayer.transform.Find("BG2").gameObject.SetActive(false);
+		PointEventLayer.transform.Find("BG").GetComponent<MeshRenderer>().enabled = false;
+		PointEventLayer.transform.Find("BG2").GetComponent<MeshRenderer>().enabled = false;
 		MeshRenderer MeshBG = PointEventLayer.transform.Find("BG").GetComponent<MeshRenderer>();
 		Shader shader = Shader.Find("Unlit Texture Alpha Blended");
 		MeshBG.renderer.material.shader = shader;
