@@ -115,6 +115,11 @@ public class AS_PointEventRewardClass : MonoBehaviour
 	
 	void OnDestroy()
 	{}
+
+	void OnDisable()
+	{
+		WaitFade = false;
+	}
 #endregion
 #region Button
 
@@ -338,7 +343,7 @@ public class AS_PointEventRewardClass : MonoBehaviour
 				AS_LoginGiftInfo info = giftList[i].Gift;
 				
 				// Each case must call exactly one of Point, Icon, Char or Item so that a row is
-				// created for index i. type_noSet and type_ticket_4_ex create no row, so
+				// created for index i. type_noSet creates no row, so
 				// RewardList[i] below would be misaligned or out of range.
 				switch(info.type)
 				{
@@ -370,6 +375,7 @@ public class AS_PointEventRewardClass : MonoBehaviour
 					Icon("continueitem_big",1019,info.number);
 					break;
 				case AS_LoginGiftType.type_ticket_4_ex:
+					LoadTicket(info.number,info.count);
 					break;
 				}
 				
