@@ -560,10 +560,10 @@ public class AS_PresentClass : MonoBehaviour {
 
         AS_ConnectingMsgClass.hide();
 
-        // Drops the entry at ReceiveCount, the gift whose request did not succeed, so it is not
-        // shown as received.
+        // Drops the entries from ReceiveCount on, the gifts that were not confirmed, so they are
+        // not shown as received.
         if (ReceiveCount < ReceiveList.Count)
-            ReceiveList.RemoveAt(ReceiveCount);
+            ReceiveList.RemoveRange(ReceiveCount, ReceiveList.Count - ReceiveCount);
 
         // Nothing was confirmed, so the list and dialog are left as they are.
         if (ReceiveList.Count == 0)
@@ -583,7 +583,7 @@ public class AS_PresentClass : MonoBehaviour {
                 }
             }
         }
-        // The result dialog gets ReceiveList after the unconfirmed entry is removed.
+        // The result dialog gets ReceiveList after the unconfirmed entries are removed.
         AS_PresentDialogClass.Show(ReceiveList);
 
         Vector3 pos;
