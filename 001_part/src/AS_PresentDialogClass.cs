@@ -460,8 +460,8 @@ public class AS_PresentDialogClass : MonoBehaviour
     }
 
     /// <summary>
-    /// For login gifts the rows are not respaced and the Multi layer is not enabled here, so every
-    /// row keeps the template position.
+    /// For login gifts the Multi layer is enabled here and the rows are spaced downward like the
+    /// other list views.
     /// </summary>
     void SetData(AS_LoginGiftInfo[] data)
     {
@@ -471,9 +471,19 @@ public class AS_PresentDialogClass : MonoBehaviour
         }
         PresentList.Clear();
 
+        SingleLayer.SetActive(false);
+        MultiLayer.SetActive(true);
+
         for (int i = 0; i < data.Length; i++)
         {
             AddDeital((int)data[i].type, data[i].number, data[i].count);
+        }
+
+        for (int i = 0; i < PresentList.Count; ++i)
+        {
+            var vec = PresentList[i].transform.localPosition;
+            vec.y = i * -0.12f;
+            PresentList[i].transform.localPosition = vec;
         }
         // Adds a 0.05 margin to the measured length so the last row can scroll fully into view.
         ScrollAreaClass.ContentLength = ScrollAreaClass.MeasureContentLength() + 0.05f;
