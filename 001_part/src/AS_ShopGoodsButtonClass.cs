@@ -66,11 +66,16 @@ public class AS_ShopGoodsButtonClass : MonoBehaviour {
 				obj.transform.localPosition = pos;
 			}
 			
+			for(int i = lines.Length; i < DesList.Count; i++) {
+				DesList[i].SetActive(false);
+			}
+			
 			// Extra height beyond a single line, for example 3 lines give 100. The list layout
 			// reads this after SetInfo returns.
 			AdditionalSize = (lines.Length - 1) * 50f;
 			
 			tk2dSlicedSprite Slice = GraphicRoot.transform.Find("BounsBG").GetComponent<tk2dSlicedSprite>();
+			Slice.gameObject.SetActive(true);
 			Vector2 dim = Slice.dimensions;
 			dim.y = 70f + AdditionalSize;
 			Slice.dimensions = dim;
@@ -113,6 +118,17 @@ public class AS_ShopGoodsButtonClass : MonoBehaviour {
 		else {
 			GraphicRoot.transform.Find("BounsIcon").gameObject.SetActive(false);			
 			GraphicRoot.transform.Find("BounsBG").gameObject.SetActive(false);
+			for(int i = 0; i < DesList.Count; i++) {
+				DesList[i].SetActive(false);
+			}
+			AdditionalSize = 0f;
+			BoxCollider box = gameObject.GetComponent<BoxCollider>();
+			Vector3 v = box.size;
+			v.y = 175f + AdditionalSize;
+			box.size = v;
+			v = box.center;
+			v.y = AdditionalSize * -0.5f;
+			box.center = v;
 		}
 		
 		switch(data.type) {
