@@ -78,7 +78,8 @@ public class AS_AssetsBundleManageClass : MonoBehaviour
 	{
 		IconList.Clear ();
 		IconWaitList.Clear ();
-		// QuestIconList is not cleared here, so cached quest icon handles survive Clear.
+		// QuestIconList is cleared here too, so cached quest icon handles do not survive Clear.
+		QuestIconList.Clear ();
 		QuestIconWaitList.Clear ();
 		IconLoadList.Clear ();
 		QuestIconLoadList.Clear ();
@@ -93,6 +94,7 @@ public class AS_AssetsBundleManageClass : MonoBehaviour
 			// is already loading.
 			if (force && ret.texture == null && !IconLoadList.ContainsKey(id))
 			{
+				IconWaitList.Remove(id);
 				IconLoadList.Add(id, ret);
 				StartCoroutine(coLoadIconTexture(id, ret));
 			}
@@ -119,6 +121,7 @@ public class AS_AssetsBundleManageClass : MonoBehaviour
 		{
 			if (force && ret.texture == null && !QuestIconLoadList.ContainsKey(id))
 			{
+				QuestIconWaitList.Remove(id);
 				QuestIconLoadList.Add(id, ret);
 				StartCoroutine(coLoadQuestIconTexture(id, ret));
 			}
