@@ -303,8 +303,8 @@ public class ScrollAreaPage: MonoBehaviour
 
     /// <summary>
     /// Call after every SetObject. It adds clones for wrap-around: a copy of the first page after
-    /// the last slot and a copy of the last page at -Width. Calling it again destroys only the old
-    /// head clone, not the old end clone.
+    /// the last slot and a copy of the last page at -Width. Calling it again destroys the old head
+    /// and end clones first.
     /// </summary>
     public void ValiLoop()
     {
@@ -315,6 +315,10 @@ public class ScrollAreaPage: MonoBehaviour
 		{
 	        // The end clone sits at ButtonID.Count * Width, so scrolling forward from the last
 	        // page moves onto a copy of page 0 before Update snaps to the real one.
+			if( EndLoopObject != null )
+			{
+				Destroy(EndLoopObject);
+			}
 	        EndLoopObject = (GameObject)GameObject.Instantiate(HeadObject);
 			EndLoopObject.transform.parent = Content.transform;
 	        Vector3 pos = HeadObject.transform.localPosition;
@@ -388,10 +392,10 @@ public class ScrollAreaPage: MonoBehaviour
         for ( int i = 0 ; i < (Content.transform.childCount) ; i++)
         {
             Destroy(Content.transform.GetChild(i).gameObject);
-            if (DotLayer.activeSelf == true)
+            if (DotLayer.activeSelf == true && i < Dot.Count)
             {
-                // Assumes one dot per Content child; loop clones are children with no dot, so
-                // Dot[i] can run past the list when clones exist.
+                // Loop clones are children with no dot, so only indexes within the dot list have
+                // a dot to destroy.
                 Destroy(Dot[i].gameObject);
             }
         }
@@ -576,6 +580,14 @@ public class ScrollAreaPage: MonoBehaviour
 		{
 	        UpdateScale();
 		}
+
+        if (DotLayer.activeSelf == true)
+        {
+            for (int i = 0; i < Dot.Count; i++)
+            {
+                Dot[i].SetState(curPage == i);
+            }
+        }
 
         ArrowL.SetActive(curPage > 0);
         ArrowR.SetActive(curPage + 1 < ButtonID.Count);
