@@ -150,7 +150,7 @@ public class UIEffectColor : MonoBehaviour
         {
             return slicedSprite.color;
         }
-        else if (slicedSprite != null)
+        else if (MeshSp != null && txtMesh == null && tk2dText == null)
         {
             return MeshSp.renderer.material.color;
         }
