@@ -101,6 +101,13 @@ public class AS_AchievementsTable : MonoBehaviour
     {
         // Clearing loaded first makes pollers wait for the new load.
         Reset();
+        DailyList.Clear();
+        LevelList.Clear();
+        CharList.Clear();
+        QuestList.Clear();
+        FriendAddList.Clear();
+        FriendBattleList.Clear();
+        KillList.Clear();
         GC.Collect();
         LoadData();
     }
