@@ -473,7 +473,7 @@ public class AS_BattleCharacterClass : AS_BattleCharacterBaseClass
     int count				 =	AS_AreaTarget.slot[(int)actionArea].GetLength(0);
     for (int index=0;index<count;++index) 
     {
-      int targetSlotID			 =	AS_AreaTarget.slot[(int)curAction.actionArea][index];
+      int targetSlotID			 =	AS_AreaTarget.slot[(int)actionArea][index];
       ProcTeamEffectByTargetSlot(selfSide, targetSlotID);
     }
   }
@@ -1455,7 +1455,7 @@ public class AS_BattleCharacterClass : AS_BattleCharacterBaseClass
             }
             else
             {
-              if (curFrame > curClip.length)
+              if (curFrame > curClip.length * 30)
               {
                 AS_Log.Warning("CHECK: StartAction: Char: charID:" + charID + ", actionID:" + curAction.actionID + 
                                " action stop by curClip.length : " + curClip.length);
@@ -1599,7 +1599,7 @@ public class AS_BattleCharacterClass : AS_BattleCharacterBaseClass
     Color fadeColor		 =	gameObject.renderer.material.color; 
     fadeColor.a			 =	1;
 
-    TweenParms parms		 =	new TweenParms().Prop("color", fadeColor);
+    TweenParms parms		 =	new TweenParms().Prop("color", fadeColor).OnComplete(FlashInBackComplete);
     HOTween.To(gameObject.renderer.material, time, parms); 
   } 
  
