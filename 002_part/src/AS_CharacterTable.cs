@@ -125,10 +125,12 @@ public class AS_CharacterTable : MonoBehaviour
 				if (www.assetBundle != null) {
 					// The text is copied out before Unload(false), so it survives the bundle being
 					// released.
-					TextAsset textAsset = (TextAsset)Instantiate (www.assetBundle.mainAsset);
-					dataText = textAsset.text;
+					if (www.assetBundle.mainAsset != null) {
+						TextAsset textAsset = (TextAsset)Instantiate (www.assetBundle.mainAsset);
+						dataText = textAsset.text;
+						AS_Log.Log (">>> AS_CharacterTable load asset bundle");
+					}
 					www.assetBundle.Unload (false);
-					AS_Log.Log (">>> AS_CharacterTable load asset bundle");
 				}
 
 				www.Dispose ();
