@@ -57,7 +57,7 @@ public class AS_CharacterUpgrade
 	
 	/// <summary>
 	/// Cost is target level × material count × b1, plus the summed material levels × b2, plus
-	/// (targetRare − b3 × (1 + count)) × b4. Example: level 10, materials at levels 5 and 7, b1 2,
+	/// (targetRare − b3 × (1 + count)) × b4. Example: a rarity-0 target at level 10, materials at levels 5 and 7, b1 2,
 	/// b2 3, b3 1, b4 4 gives 40 + 36 + (0 − 3) × 4 = 64.
 	/// </summary>
 	public static int  Expense(int TargetUID, int[] stuffUID)
@@ -77,6 +77,7 @@ public class AS_CharacterUpgrade
 			return 0;
 		}
 		AS_CharacterDefine cd = AS_CharacterTable.Instance.characterTable[targetChar.ID];	
+		targetRare = cd != null ? cd.rare : 0;
 		
 		for (int i = 0; i < stuffUID.Length; i++)
 		{
