@@ -74,9 +74,21 @@ public class AS_ClientCompleteQuest : AS_Client
 		// isFirstClear.
 		isAlreadyClear = AS_GlobalData.Instance.CheckQuestClear(questID);
 
-		// The other reward fields and the boss point fields are not reset here. They keep earlier
-		// values when a reply omits them.
+		// The reward fields and the boss point fields are reset here, so a reply omitting them
+		// does not keep earlier values.
+		rewardItemID = 0;
+		rewardItemCount = 0;
+		rewardExGachaTicketID = 0;
+		rewardExGachaTicketCount = 0;
+		rewardCharID = 0;
 		firstRewardMagicStone = 0;
+		firstRewardItemID = 0;
+		firstRewardItemCount = 0;
+		firstRewardExGachaTicketID = 0;
+		firstRewardExGachaTicketCount = 0;
+		firstRewardCharID = 0;
+		bossPointAdded = 0;
+		totalBossPoint = 0;
 
 		AS_GlobalData.Instance.PointEventGet = 0;
 		AS_GlobalData.Instance.PointEventOverKill = 0;
