@@ -45,6 +45,7 @@ public class AS_ClientUseInheritanceCode : AS_Client
 	
 	override protected bool ParseReply(JSONObject jsonObject)
 	{
+		JSONObject playerObj = null;
 		foreach (KeyValuePair<string, JSONValue> pair in jsonObject)
 		{
 			if (string.Compare (pair.Key, "result", true) == 0) {
@@ -64,11 +65,8 @@ public class AS_ClientUseInheritanceCode : AS_Client
 		      } else if (string.Compare (pair.Key, "checksum", true) == 0) {
 		        AS_GlobalData.Instance.playerData.checksum = (uint)pair.Value.Number;
 		      } else if (string.Compare (pair.Key, "player", true) == 0) {
-		        // This depends on key order: player data is applied only if "result" was already
-		        // parsed as true earlier in the same object.
-		        if (result) {
-		          AS_GlobalData.Instance.ParsePlayerJSONObject (pair.Value.Obj);
-		        }
+		        // Player data is kept here and applied after all keys are read, only if "result" is true.
+		        playerObj = pair.Value.Obj;
 		      } else if (string.Compare (pair.Key, "questClear", true) == 0 && pair.Value.Type == JSONValueType.Array) {
 		        AS_GlobalData.Instance.questClearData.Clear ();
 		        AS_GlobalData.Instance.questNewData.Clear ();
@@ -84,6 +82,10 @@ public class AS_ClientUseInheritanceCode : AS_Client
 		      }
 		}
 	
+		if (result && playerObj != null) {
+			AS_GlobalData.Instance.ParsePlayerJSONObject (playerObj);
+		}
+
 		// On success, mail, gifts, counters and lock data left from the previous account are
 		// dropped before saving.
 		if (result)
