@@ -134,8 +134,11 @@ public class AS_ClientUseRescueCode : AS_Client {
 				haveDebugData = true;
 				AS_GlobalData.Instance.debugPatchPath = "";
 				AS_GlobalData.Instance.InitServerPath();
-				AS_GlobalData.Instance.serverPath = AS_GlobalData.Instance.debugServerPath;
-				AS_GlobalData.Instance.eventDataPath = AS_GlobalData.Instance.debugEventDataPath;
+				if( !string.IsNullOrEmpty( AS_GlobalData.Instance.debugServerPath ) )
+				{
+					AS_GlobalData.Instance.serverPath = AS_GlobalData.Instance.debugServerPath;
+					AS_GlobalData.Instance.eventDataPath = AS_GlobalData.Instance.debugEventDataPath;
+				}
 			}
 			else if( string.Compare( debugTableItem.Key, "debugNotice", true ) == 0 )
 			{
