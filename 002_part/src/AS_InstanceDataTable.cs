@@ -366,15 +366,15 @@ public class AS_QuestInfoTable : MonoBehaviour
             {
                 DateTime result;
                 // The format is day first, then month, with a 24-hour clock, and fields may be
-                // single digits. The provider is null, so the current culture applies. When
+                // single digits. The invariant culture applies. When
                 // parsing fails, result is DateTime.MinValue and that is stored.
-                DateTime.TryParseExact(pair.Value.Str, "d-M-yyyy H:m:s", null, System.Globalization.DateTimeStyles.None, out result);
+                DateTime.TryParseExact(pair.Value.Str, "d-M-yyyy H:m:s", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out result);
                 quest.upStartTime = result;
             }
             else if (string.Compare(pair.Key, "upEndTime", true) == 0)
             {
                 DateTime result;
-                DateTime.TryParseExact(pair.Value.Str, "d-M-yyyy H:m:s", null, System.Globalization.DateTimeStyles.None, out result);
+                DateTime.TryParseExact(pair.Value.Str, "d-M-yyyy H:m:s", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out result);
                 quest.upEndTime = result;
             }
             else if (string.Compare(pair.Key, "once", true) == 0)
