@@ -58,7 +58,7 @@ public class AS_Log {
             sw.Flush();
         }
         catch (Exception e) {
-            Error("WriteLogFile Exception:" + e.ToString());
+            Debug.LogError("WriteLogFile Exception:" + e.ToString());
         }
     }
 }
