@@ -92,7 +92,7 @@ public class AS_ConnectingMsgClass : MonoBehaviour
 			height = 1920;
 			break;
 		case tk2dCameraResolutionOverride.AutoScaleMode.None:
-			float scale = GameObject.Find("tk2dCamera MainUI").GetComponent<tk2dCamera>().CurrentResolutionOverride.scale;
+			float scale = GameObject.Find("tk2dCamera").GetComponent<tk2dCamera>().CurrentResolutionOverride.scale;
 			// Example: scale 2 gives 1024, and scale 0.5 gives 2048.
 			if (scale > 1)
 				height = (int)((2048f / scale));
