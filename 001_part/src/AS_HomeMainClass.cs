@@ -606,8 +606,9 @@ public class AS_HomeMainClass : MonoBehaviour
         }
         else
         {
-            // On a plain failure the flag stays false, so ProcCheckPatchTS keeps waiting.
+            // On a plain failure the wait ends as on cancel, with the timestamps unchanged.
             AS_Log.Error("AS_ClientGetContentTimestamp Fail");
+            getContentTimestampSuccess = true;
         }
 
     }
