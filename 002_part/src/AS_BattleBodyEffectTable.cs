@@ -150,8 +150,10 @@ public class AS_BattleBodyEffectTable : MonoBehaviour {
 					yield return www;
 					if(www.assetBundle != null) {
 						// Load and retrieve the AssetBundle
-						TextAsset textAsset = (TextAsset)Instantiate(www.assetBundle.mainAsset);
-						dataText = textAsset.text;
+						if(www.assetBundle.mainAsset != null) {
+							TextAsset textAsset = (TextAsset)Instantiate(www.assetBundle.mainAsset);
+							dataText = textAsset.text;
+						}
 						// Unload(false) keeps the instantiated text asset that was already copied
 						// out of the bundle.
 						www.assetBundle.Unload(false);
@@ -263,8 +265,10 @@ public class AS_BattleBodyEffectTable : MonoBehaviour {
 						yield return www;
 						if(www.assetBundle != null) {
 							// Load and retrieve the AssetBundle
-							TextAsset textAsset = (TextAsset)Instantiate(www.assetBundle.mainAsset);
-							dataText = textAsset.text;
+							if(www.assetBundle.mainAsset != null) {
+								TextAsset textAsset = (TextAsset)Instantiate(www.assetBundle.mainAsset);
+								dataText = textAsset.text;
+							}
 							www.assetBundle.Unload(false);
 							AS_Log.Log(">>> " + fname + " load asset bundle");
 						}

@@ -120,8 +120,11 @@ public class AS_CharacterFullPosTable : MonoBehaviour {
 				{
 					// The text is read before the bundle is unloaded. Unload(false) keeps objects
 					// already loaded from it.
-					TextAsset textAsset = (TextAsset) Instantiate(www.assetBundle.mainAsset);
-					dataText = textAsset.text;
+					if (www.assetBundle.mainAsset != null)
+					{
+						TextAsset textAsset = (TextAsset) Instantiate(www.assetBundle.mainAsset);
+						dataText = textAsset.text;
+					}
 					www.assetBundle.Unload(false);
 					
 					AS_Log.Log(">>> AS_CharacterFullPosTable load asset bundle");

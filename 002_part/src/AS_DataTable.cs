@@ -102,8 +102,10 @@ public abstract class AS_DataTable<T> : MonoBehaviour where T : AS_DataTable<T>
 				WWW www = new WWW ("file://" + downloadPath);
 				yield return www;
 				if (www.assetBundle != null) {
-					TextAsset textAsset = (TextAsset)Instantiate (www.assetBundle.mainAsset);
-					dataText = textAsset.text;
+					if (www.assetBundle.mainAsset != null) {
+						TextAsset textAsset = (TextAsset)Instantiate (www.assetBundle.mainAsset);
+						dataText = textAsset.text;
+					}
 					www.assetBundle.Unload (false);
 				}
 				www.Dispose ();

@@ -135,8 +135,11 @@ public class AS_QuestInfoTable : MonoBehaviour
                 {
                     // The TextAsset is copied before the bundle is unloaded with false, which
                     // leaves already loaded objects in memory.
-                    TextAsset textAsset = (TextAsset)Instantiate(www.assetBundle.mainAsset);      // 텍스트를 load
-                    dataText = textAsset.text;                                                              // json 문자열
+                    if (www.assetBundle.mainAsset != null)
+                    {
+                        TextAsset textAsset = (TextAsset)Instantiate(www.assetBundle.mainAsset);      // 텍스트를 load
+                        dataText = textAsset.text;                                                              // json 문자열
+                    }
                     www.assetBundle.Unload(false);                                                          // 번들 반환
                     AS_Log.Log(">>> " + NAME + " load asset bundle");
                 }
