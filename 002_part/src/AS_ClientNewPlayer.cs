@@ -55,6 +55,7 @@ public class AS_ClientNewPlayer : AS_Client
 	{
 		AS_Log.Log("AS_ClientNewPlayer ParseReply");
 	
+		JSONObject playerObj = null;
 		foreach(KeyValuePair<string, JSONValue> pair in jsonObject)
 		{
 			if(string.Compare(pair.Key, "result", true) == 0)
@@ -87,12 +88,9 @@ public class AS_ClientNewPlayer : AS_Client
 			}
 			else if(string.Compare(pair.Key, "player", true) == 0)
 			{
-				// The player object is parsed only if result has already been read, so it depends
-				// on "result" coming before "player" in the reply.
-				if(result)
-				{
-					AS_GlobalData.Instance.ParsePlayerJSONObject(pair.Value.Obj);
-				}
+				// The player object is kept here and applied after all keys are read, only if
+				// result is true.
+				playerObj = pair.Value.Obj;
 			}
 			else if(string.Compare(pair.Key, "character", true) == 0)
 			{
@@ -101,6 +99,11 @@ public class AS_ClientNewPlayer : AS_Client
 					ParseCharDictJSONObject(pair.Value.Obj);
 				}
 			}
+		}
+		
+		if(result && playerObj != null)
+		{
+			AS_GlobalData.Instance.ParsePlayerJSONObject(playerObj);
 		}
 				
 		if(result)
