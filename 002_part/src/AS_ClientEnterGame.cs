@@ -56,6 +56,12 @@ public class AS_ClientEnterGame : AS_Client
 	{
 		// Set from the "clearLog" key and used only after the loop, when result is true.
 		bool isClearLog = false;
+		// The result is read first, so the player object is applied whatever the key order.
+		JSONValue resultValue = jsonObject.GetValue("result");
+		if (resultValue != null && resultValue.Type == JSONValueType.Number)
+		{
+			result = ((int)resultValue.Number != 0);
+		}
 		foreach(KeyValuePair<string, JSONValue> pair in jsonObject)
 		{
 			if(string.Compare(pair.Key, "result", true) == 0)
@@ -104,8 +110,6 @@ public class AS_ClientEnterGame : AS_Client
 			}
 			else if(string.Compare(pair.Key, "player", true) == 0)
 			{
-				// Depends on "result" appearing before "player" in the reply. Otherwise the player
-				// data is skipped.
 				if(result)
 				{
 					AS_GlobalData.Instance.ParsePlayerJSONObject(pair.Value.Obj);
