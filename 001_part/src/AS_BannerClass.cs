@@ -109,7 +109,7 @@ public class AS_BannerClass : MonoBehaviour
 			DateTime ed;
 			// An unparseable end time leaves ed at DateTime.MinValue, which is always earlier, so
 			// that banner is skipped.
-			DateTime.TryParseExact( AS_BannerTable.instance.BannerList[i].endTime   , "d-M-yyyy H:m:s", null , System.Globalization.DateTimeStyles.None , out ed );
+			DateTime.TryParseExact( AS_BannerTable.instance.BannerList[i].endTime   , "d-M-yyyy H:m:s", System.Globalization.CultureInfo.InvariantCulture , System.Globalization.DateTimeStyles.None , out ed );
 			if( ed < TimeNow ) continue;
 			/////////
 			if( System.IO.File.Exists ( url ) == false ) { 
@@ -163,10 +163,10 @@ public class AS_BannerClass : MonoBehaviour
 			{	
 				AS_BannerDefine data = AS_BannerTable.instance.BannerList[i];
 				DateTime st;
-				DateTime.TryParseExact( AS_BannerTable.instance.BannerList[i].startTime , "d-M-yyyy H:m:s", null , System.Globalization.DateTimeStyles.None , out st );
+				DateTime.TryParseExact( AS_BannerTable.instance.BannerList[i].startTime , "d-M-yyyy H:m:s", System.Globalization.CultureInfo.InvariantCulture , System.Globalization.DateTimeStyles.None , out st );
 												 
 				DateTime ed;
-				DateTime.TryParseExact( AS_BannerTable.instance.BannerList[i].endTime   , "d-M-yyyy H:m:s", null , System.Globalization.DateTimeStyles.None , out ed );
+				DateTime.TryParseExact( AS_BannerTable.instance.BannerList[i].endTime   , "d-M-yyyy H:m:s", System.Globalization.CultureInfo.InvariantCulture , System.Globalization.DateTimeStyles.None , out ed );
 				
 				// Both ends are inclusive. A failed parse gives MinValue, so a bad start time
 				// counts as started and a bad end time as ended.

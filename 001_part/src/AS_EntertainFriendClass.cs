@@ -173,7 +173,7 @@ public class AS_EntertainFriendClass : MonoBehaviour
 			DateTime ed;
 			// An end time that fails to parse yields DateTime.MinValue, which is never >= now, so
 			// that banner is skipped.
-			DateTime.TryParseExact(ad.endTime, "d-M-yyyy H:m:s", null, DateTimeStyles.None, out ed);
+			DateTime.TryParseExact(ad.endTime, "d-M-yyyy H:m:s", CultureInfo.InvariantCulture, DateTimeStyles.None, out ed);
 			if (ed >= TimeNow)
 			{
 				filename = AS_EntertainBannerTable.instance.BannerList[i].name;

@@ -630,8 +630,8 @@ public class AS_GachaMainClass : MonoBehaviour {
 			// If parsing fails, the out value is DateTime.MinValue. A bad start time therefore
 			// always passes the st check, and a bad end time always fails the ed check, so that
 			// banner never shows.
-			DateTime.TryParseExact(data.startTime, "d-M-yyyy H:m:s", null, System.Globalization.DateTimeStyles.None, out st);
-			DateTime.TryParseExact(data.endTime,   "d-M-yyyy H:m:s", null, System.Globalization.DateTimeStyles.None, out ed);
+			DateTime.TryParseExact(data.startTime, "d-M-yyyy H:m:s", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out st);
+			DateTime.TryParseExact(data.endTime,   "d-M-yyyy H:m:s", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out ed);
 
 			// Both bounds are exclusive, and the first banner in list order that matches wins.
 			if(st<TimeNow && TimeNow<ed) {

@@ -371,9 +371,9 @@ public class AS_GachaMainExClass : MonoBehaviour {
 			// A failed parse leaves st at DateTime.MinValue, and a failed parse of ed leaves it at
 			// MinValue too, so a draw with one bad or missing time never falls in the window. Only
 			// a draw with both times empty is treated as always open.
-			DateTime.TryParseExact(data.startTime, "d-M-yyyy H:m:s", null, DateTimeStyles.None, out st);
+			DateTime.TryParseExact(data.startTime, "d-M-yyyy H:m:s", CultureInfo.InvariantCulture, DateTimeStyles.None, out st);
 			DateTime ed;
-			DateTime.TryParseExact(data.endTime, "d-M-yyyy H:m:s", null, DateTimeStyles.None, out ed);
+			DateTime.TryParseExact(data.endTime, "d-M-yyyy H:m:s", CultureInfo.InvariantCulture, DateTimeStyles.None, out ed);
 			
 			// Both bounds are exclusive, so a draw is not listed at the exact second it starts or
 			// ends.
@@ -887,9 +887,9 @@ public class AS_GachaMainExClass : MonoBehaviour {
 			var data = AS_GachaList.Instance.infoList[i];
 			if(id == data.type){
 				DateTime st;
-				DateTime.TryParseExact(data.startTime, "d-M-yyyy H:m:s", null, DateTimeStyles.None, out st);
+				DateTime.TryParseExact(data.startTime, "d-M-yyyy H:m:s", CultureInfo.InvariantCulture, DateTimeStyles.None, out st);
 				DateTime ed;
-				DateTime.TryParseExact(data.endTime, "d-M-yyyy H:m:s", null, DateTimeStyles.None, out ed);
+				DateTime.TryParseExact(data.endTime, "d-M-yyyy H:m:s", CultureInfo.InvariantCulture, DateTimeStyles.None, out ed);
 
 				// Duplicate types with overlapping windows resolve to the earliest entry in
 				// infoList.

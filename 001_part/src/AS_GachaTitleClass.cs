@@ -81,7 +81,7 @@ public class AS_GachaTitleClass : MonoBehaviour
                 // Format fields are unpadded. If parsing fails, st keeps DateTime.MinValue, so now
                 // < st is false and the offer stays listed.
                 System.DateTime.TryParseExact(info.startTime, "d-M-yyyy H:m:s",
-                    null, System.Globalization.DateTimeStyles.None, out st);
+                    System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out st);
                 if (now < st)
                     continue;
             }
@@ -90,7 +90,7 @@ public class AS_GachaTitleClass : MonoBehaviour
                 // If parsing fails here, ed is DateTime.MinValue, so ed < now and the offer is
                 // dropped.
                 System.DateTime.TryParseExact(info.endTime, "d-M-yyyy H:m:s",
-                    null, System.Globalization.DateTimeStyles.None, out ed);
+                    System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out ed);
                 if (ed < now)
                     continue;
             }
@@ -162,7 +162,7 @@ public class AS_GachaTitleClass : MonoBehaviour
         // An empty or unparsable endTime leaves end at MinValue, so Seconds is 0 and the countdown
         // stays hidden.
         System.DateTime.TryParseExact(data.endTime, "d-M-yyyy H:m:s",
-                                            null, System.Globalization.DateTimeStyles.None, out end);
+                                            System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out end);
         System.DateTime now = new System.DateTime().AddSeconds((System.DateTime.Now - new System.DateTime()).TotalSeconds - AS_GlobalData.Instance.serverTSOffset);
         if (end > now)
         {

@@ -81,8 +81,8 @@ public class AS_Marquee : MonoBehaviour {
 
 				// A failed parse leaves DateTime.MinValue, so a bad start time always counts as
 				// started and a bad end time always counts as ended.
-				DateTime.TryParseExact(bannerList[i].startTime, "d-M-yyyy H:m:s", null, System.Globalization.DateTimeStyles.None, out startDate);
-				DateTime.TryParseExact(bannerList[i].endTime, "d-M-yyyy H:m:s", null, System.Globalization.DateTimeStyles.None, out endDate);
+				DateTime.TryParseExact(bannerList[i].startTime, "d-M-yyyy H:m:s", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out startDate);
+				DateTime.TryParseExact(bannerList[i].endTime, "d-M-yyyy H:m:s", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out endDate);
 				
 				if (nowDate < startDate || nowDate > endDate) {
 					continue;

@@ -30,7 +30,7 @@ public class AS_NoticeButtonClass : MonoBehaviour {
 		System.DateTime parsedDate;
 		// If parsing fails, parsedDate keeps its default value, and the date label is hidden
 		// further down.
-		System.DateTime.TryParseExact(notice.startTime, "d-M-yyyy H:m:s", null,
+		System.DateTime.TryParseExact(notice.startTime, "d-M-yyyy H:m:s", System.Globalization.CultureInfo.InvariantCulture,
 		                              System.Globalization.DateTimeStyles.None, out parsedDate);
 
 		TextMesh timeText = transform.Find("Time").GetComponent<TextMesh>();

@@ -278,7 +278,7 @@ public class AS_NoticeMainClass : MonoBehaviour
             DateTime ed;
             // A failed parse leaves ed at DateTime.MinValue, so a notice with an unreadable end
             // time counts as expired and is skipped.
-            DateTime.TryParseExact(data.endTime, "d-M-yyyy H:m:s", null, DateTimeStyles.None, out ed);
+            DateTime.TryParseExact(data.endTime, "d-M-yyyy H:m:s", CultureInfo.InvariantCulture, DateTimeStyles.None, out ed);
             if(ed < TimeNow)
             {
                 continue;
@@ -347,9 +347,9 @@ public class AS_NoticeMainClass : MonoBehaviour
             DateTime st;
             // An unparsed start or end time falls back to DateTime.MinValue, which makes the st <
             // TimeNow < ed test fail, so such notices are not listed.
-            DateTime.TryParseExact(data.startTime, "d-M-yyyy H:m:s", null, DateTimeStyles.None, out st);
+            DateTime.TryParseExact(data.startTime, "d-M-yyyy H:m:s", CultureInfo.InvariantCulture, DateTimeStyles.None, out st);
             DateTime ed;
-            DateTime.TryParseExact(data.endTime, "d-M-yyyy H:m:s", null, DateTimeStyles.None, out ed);
+            DateTime.TryParseExact(data.endTime, "d-M-yyyy H:m:s", CultureInfo.InvariantCulture, DateTimeStyles.None, out ed);
 
             if (st < TimeNow && TimeNow < ed)
             {
@@ -538,7 +538,7 @@ public class AS_NoticeMainClass : MonoBehaviour
 
         TextMeshTitle.text = notice.title;
         DateTime st;
-        DateTime.TryParseExact(notice.startTime, "d-M-yyyy H:m:s", null, DateTimeStyles.None, out st);
+        DateTime.TryParseExact(notice.startTime, "d-M-yyyy H:m:s", CultureInfo.InvariantCulture, DateTimeStyles.None, out st);
         TextMeshTime.text = String.Format("{0: yyyy-MM-dd HH:mm}", st);
         // The date line is hidden when the start time did not parse and is still
         // DateTime.MinValue.

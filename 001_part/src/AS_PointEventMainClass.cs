@@ -493,7 +493,7 @@ public class AS_PointEventMainClass : MonoBehaviour
 		DateTime ed = new DateTime();
 		// If parsing fails, ed stays DateTime.MinValue, so TimeNow is always later and the end
 		// banner shows.
-		DateTime.TryParseExact( AS_PointEventTableClass.instance.endTime, "d-M-yyyy H:m:s", null,0,out ed );
+		DateTime.TryParseExact( AS_PointEventTableClass.instance.endTime, "d-M-yyyy H:m:s", System.Globalization.CultureInfo.InvariantCulture,0,out ed );
 		if (TimeNow > ed)
 		{
 			MeshBG = PointEventLayer.transform.Find("TextEnd").GetComponent<MeshRenderer>();
@@ -601,7 +601,7 @@ public class AS_PointEventMainClass : MonoBehaviour
 		DateTime st;
 		// A failed parse leaves st at MinValue, so the start check passes; a failed end parse
 		// leaves ed at MinValue, so the end check blocks the quest.
-		DateTime.TryParseExact( AS_PointEventTableClass.instance.ButtonList[index].startTime, "d-M-yyyy H:m:s", null,0,out st );
+		DateTime.TryParseExact( AS_PointEventTableClass.instance.ButtonList[index].startTime, "d-M-yyyy H:m:s", System.Globalization.CultureInfo.InvariantCulture,0,out st );
 		if (TimeNow < st)
 		{
 			// WaitFade is cleared before each early exit, otherwise the back button and every
@@ -611,7 +611,7 @@ public class AS_PointEventMainClass : MonoBehaviour
 			yield break;
 		}
 		DateTime ed;
-		DateTime.TryParseExact( AS_PointEventTableClass.instance.ButtonList[index].endTime, "d-M-yyyy H:m:s", null,0,out ed );
+		DateTime.TryParseExact( AS_PointEventTableClass.instance.ButtonList[index].endTime, "d-M-yyyy H:m:s", System.Globalization.CultureInfo.InvariantCulture,0,out ed );
 		if (TimeNow > ed)
 		{
 			WaitFade = false;

@@ -81,12 +81,12 @@ public class AS_ShortCutClass : MonoBehaviour {
 			System.DateTime startTime;
 			// If parsing fails, TryParseExact yields DateTime.MinValue. A bad start then counts as
 			// already started, and a bad end as already ended.
-			System.DateTime.TryParseExact(data.startTime, "d-M-yyyy H:m:s" , null, System.Globalization.DateTimeStyles.None, out startTime);
+			System.DateTime.TryParseExact(data.startTime, "d-M-yyyy H:m:s" , System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out startTime);
 			if(startTime > tsNow){
 				continue;
 			}
 			System.DateTime endTime;
-			System.DateTime.TryParseExact(data.endTime, "d-M-yyyy H:m:s" , null, System.Globalization.DateTimeStyles.None, out endTime);
+			System.DateTime.TryParseExact(data.endTime, "d-M-yyyy H:m:s" , System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out endTime);
 			if(endTime < tsNow){
 				continue;
 			}
