@@ -163,6 +163,7 @@ public class AS_OtherInfoClas : MonoBehaviour
         // showing.
         TitleLayer.transform.parent = OtherInfoLayer.transform;
         TitleLayer.SetActive(false);
+        WaitHide = false;
         OtherInfoLayer.SetActive(false);
 
         // Assumes the main button bar exists; a null instance throws after the menu is already
