@@ -175,6 +175,7 @@ public class AS_FriendButtonClass : MonoBehaviour
 		MeshRenderer iconRenderer = graphic.Find("BasicButton/ButtonGraphic/Icon").GetComponent<MeshRenderer>();
 		iconRenderer.renderer.material.shader = Shader.Find("Unlit/Transparent");
 		iconRenderer.renderer.enabled = false;
+		base.StopCoroutine("coLoadIcon");
 		AssetsBundleObj iconObj = AS_AssetsBundleManageClass.instance.LoadIcon(this.FriendData.leaderChar.ID, false);
 		// Uses a cached icon at once; otherwise waits for the bundle to finish loading.
 		if (iconObj.texture != null)
@@ -184,7 +185,7 @@ public class AS_FriendButtonClass : MonoBehaviour
 		}
 		else
 		{
-			base.StartCoroutine(this.coLoadIcon(iconObj));
+			base.StartCoroutine("coLoadIcon", iconObj);
 		}
 	}
 
