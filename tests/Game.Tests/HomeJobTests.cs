@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -63,6 +64,26 @@ public class HomeJobTests
 			Assert.Contains("ShortCutLayer(Clone)/PresentCountBG/TextMesh: 3", shown);
 			Assert.Contains("ShortCutLayer(Clone)/Friend/CountBG/TextMesh: 1", shown);
 			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// Newer notices whose answer is refused, then a refused content timestamp: each time the
+	// notices kept from before are listed, and the screen takes taps again.
+	[Fact]
+	public void ARefusedNoticeAnswerStillListsTheKeptNotices()
+	{
+		GameRun.Start();
+		string root = Net.StockRoot("as_get_notice", "{\"result\":0}");
+		using (Net.Server(root)) {
+			Home();
+			File.WriteAllText(Path.Combine(root, "replies", "as_get_content_timestamp.json"), "{\"result\":1,\"contentTS\":1797120001,\"patchTS\":1797120000}");
+			Run("send ShortCutLayer(Clone) NotictClick", "wait 2");
+			Assert.Contains("Dummy(Clone)/Title: Welcome", Show());
+			Assert.True(tk2dUIManager.Instance.InputEnabled);
+			File.WriteAllText(Path.Combine(root, "replies", "as_get_content_timestamp.json"), "{\"result\":0}");
+			Run("send NoticeLayer(Clone) CloseButton", "wait 2", "send ShortCutLayer(Clone) NotictClick", "wait 2");
+			Assert.Contains("Dummy(Clone)/Title: Welcome", Show());
+			Assert.True(tk2dUIManager.Instance.InputEnabled);
 		}
 	}
 

@@ -21,6 +21,16 @@ public static class Net
 		return root;
 	}
 
+	/// <summary>The stand-in's own replies and files, but the endpoints given here answer with the given text.</summary>
+	public static string StockRoot(string endpoint, string reply)
+	{
+		string stock = Path.Combine(Host.ProjectRoot, "stubs", "GameServer"), root = Root(endpoint, reply);
+		foreach (string file in Directory.GetFiles(Path.Combine(stock, "replies")))
+			if (!File.Exists(Path.Combine(root, "replies", Path.GetFileName(file)))) File.Copy(file, Path.Combine(root, "replies", Path.GetFileName(file)));
+		if (!Directory.Exists(Path.Combine(root, "files"))) Directory.CreateSymbolicLink(Path.Combine(root, "files"), Path.Combine(stock, "files"));
+		return root;
+	}
+
 	/// <summary>As the screens' coroutines do: a frame, the timeout check, then CheckReply. False on timeout.</summary>
 	public static bool Poll(Func<bool> checkReply, Func<bool> isTimeout)
 	{
@@ -118,5 +128,21 @@ public class NetworkTests
 		Assert.True(data.loaded);
 		Assert.NotEqual("AS_LoadingScene", Host.LastRequestedScene);
 		Assert.NotEqual("AS_TitleScene", Host.LastRequestedScene);
+	}
+
+	// A refused answer while entering the game (the friend list) offers the retry; its cancel goes
+	// back to the title.
+	[Fact]
+	public void ARefusedFriendListOffersTheRetryAndCancelGoesToTheTitle()
+	{
+		GameRun.Start();
+		using (Net.Server(Net.StockRoot("as_get_all_friend", "{\"result\":0}"))) {
+			LoadingSceneEntersTheGame();
+			Host.Wait(3f);
+			Assert.Contains("MessageConnect(Clone)/FailLayer/Text", GameRun.Show());
+			Host.Find("Anchor (MiddleCenter)/MessageConnect(Clone)").SendMessage("CancelButtonClick");
+			Host.Wait(1f);
+		}
+		Assert.Equal("AS_TitleScene", Host.LastRequestedScene);
 	}
 }
