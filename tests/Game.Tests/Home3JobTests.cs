@@ -20,6 +20,7 @@ public class Home3JobTests
 			Run("send " + ShortCut + " AchievementsClick", "wait 2");
 			string shown = GameRun.Show();
 			Assert.Contains("Condition: Goal: Log in for 3 days", shown);
+			Assert.Contains("Condition: Goal: Log in for 7 days", shown);
 			Assert.Contains("Condition: Goal: Reach rank 5", shown);
 			Assert.Contains("Condition: Goal: Clear quest 10101", shown);
 			Assert.Empty(Host.Errors);
