@@ -300,6 +300,23 @@ public class HomeJobTests
 		}
 	}
 
+	// J21, a party member: a Honey Slime in the party is no evolve material.
+	[Fact]
+	public void EvolveTakesNoPartyMemberAsMaterial()
+	{
+		GameRun.Start();
+		using (IDisposable server = Program.StartServer()) {
+			HomeWithFourCharacters();
+			Run("send MainButtonBar PartyEditButtonClick", "wait 3", "send PartyEditLayer(Clone) SlotBtnDown2", "wait 3",
+				"send CharButton_2 ButtonClick", "wait 3", "send MainButtonBar HomeButtonClick", "wait 3");
+			int slime = AS_GlobalData.Instance.partyData[AS_GlobalData.Instance.curParty].charUID.First(uid => AS_GlobalData.Instance.charData.Any(c => c.UID == uid && c.ID == 13));
+			Run("send MainButtonBar CharEvolveButtonClick", "wait 3", "send CharButton_1 ButtonClick", "wait 2",
+				"send CharEvolveLayer(Clone) SlotButton0", "wait 2", "send CharButton_2 ButtonClick", "wait 2", "send CharButton_3 ButtonClick", "wait 2");
+			Assert.DoesNotContain(slime, AS_GlobalData.Instance.CharUIDsSelect);
+			Assert.Empty(Host.Errors);
+		}
+	}
+
 	// J19: a Honey Slime sold after the confirmation leaves the box and pays money.
 	[Fact]
 	public void SellRemovesTheCharacterAndPays()
