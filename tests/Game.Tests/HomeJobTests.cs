@@ -350,6 +350,10 @@ public class HomeJobTests
 			Assert.Contains("InfoSkill/AreaName: Front Row Rally Lv.1", Show());
 			Assert.Contains("TopBar/TextMoney: 9000", Show());
 			Assert.Equal(101, AS_GlobalData.Instance.charData.First(c => c.ID == 3).terrainSkillID);
+			Assert.Contains("InfoSkill/Slot3x3/Slot", Show());
+			// The Mage, with no terrain skill, shows no skill area.
+			Run("send CharTerrainSkillLayer(Clone) BackButtonClick", "wait 2", "send CharButton_1 ButtonClick", "wait 2");
+			Assert.DoesNotContain("InfoSkill/Slot3x3/Slot", Show());
 			Assert.Empty(Host.Errors);
 		}
 	}
