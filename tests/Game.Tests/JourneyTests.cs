@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -140,6 +142,27 @@ public class JourneyTests
 			Assert.Contains("CharButton_0/textHP: 440/440", shown);
 			Assert.Equal(4, AS_GlobalData.Instance.playerData.totalMagicStone);
 			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// Eleven new partners from one quest: the result shows ten, the box gains all eleven, and the
+	// result goes home.
+	[Fact]
+	public void AResultWithElevenNewPartnersGoesHome()
+	{
+		GameRun.Start();
+		string reply = File.ReadAllText(Path.Combine(Host.ProjectRoot, "stubs", "GameServer", "replies", "as_complete_quest.json"));
+		int start = reply.IndexOf("\t\t{", reply.IndexOf("\"newCharacter\"")), end = reply.IndexOf("\t\t}", start) + 3;
+		string partner = reply.Substring(start, end - start);
+		reply = reply.Substring(0, start) + string.Join(",\n", Enumerable.Range(1, 11).Select(i => partner.Replace("4{{seqNo}}01", (4900 + i).ToString()))) + reply.Substring(end);
+		using (Net.Server(Net.StockRoot("as_complete_quest", reply))) {
+			NewPlayerToHome();
+			ToFirstZone();
+			PlayStage("10101", 2);
+			Assert.Empty(Host.Errors);
+			Run("send battleResultUI BackHome", "wait 8");
+			Assert.Equal("AS_HomeScene", Application.loadedLevelName);
+			Assert.Equal(11, AS_GlobalData.Instance.charData.Count(c => c.UID > 4900 && c.UID <= 4911));
 		}
 	}
 
