@@ -440,6 +440,24 @@ public class HomeJobTests
 		}
 	}
 
+	// J28, an empty answer after requests: the request list shows no earlier request, and the
+	// count is back to 0.
+	[Fact]
+	public void AnEmptyRequestListShowsNoEarlierRequest()
+	{
+		GameRun.Start();
+		string root = Net.StockRoot("as_get_all_friend_request", File.ReadAllText(Path.Combine(Host.ProjectRoot, "stubs", "GameServer", "replies", "as_get_all_friend_request.json")));
+		using (Net.Server(root)) {
+			Home();
+			Run("send ShortCutLayer(Clone) FriendClick", "wait 3", "send MainButtonBar HomeButtonClick", "wait 3");
+			File.WriteAllText(Path.Combine(root, "replies", "as_get_all_friend_request.json"), "{\"result\":1,\"request\":[]}");
+			Run("send ShortCutLayer(Clone) FriendClick", "wait 3");
+			Assert.DoesNotContain("Confirm_0/ButtonGraphic/Name: Eden", Show());
+			Assert.Equal(0, AS_GlobalData.Instance.friendRequest);
+			Assert.Empty(Host.Errors);
+		}
+	}
+
 	// J28, a harmless mistake: an ID that is no player's finds nobody.
 	[Fact]
 	public void FriendFindByAnUnknownIDFindsNobody()
