@@ -99,10 +99,10 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 			TutorialUI = (UnityEngine.Object.Instantiate(TutorialUIPrefab) as GameObject);
 			TutorialUI.transform.parent = uiAnchorMiddleCenter;
 			TutorialUI.transform.localPosition = new Vector3(0f, 0f, -100f);
-			Transform transform = TutorialUI.transform.Find("TutorialPageBar");
-			TutorialPageClass = transform.gameObject.GetComponent<ScrollAreaPage>();
+			Transform pageBar = TutorialUI.transform.Find("TutorialPageBar");
+			TutorialPageClass = pageBar.gameObject.GetComponent<ScrollAreaPage>();
 			TutorialPageClass.ScrollCallBack = TutorialPageScroll;
-			TutorialOkButton = transform.Find("OKButton").gameObject;
+			TutorialOkButton = pageBar.Find("OKButton").gameObject;
 			TutorialOkButton.GetComponent<tk2dUIItem>().sendMessageTarget = base.gameObject;
 			TutorialOkButton.GetComponent<tk2dUIItem>().SendMessageOnClickMethodName = "HideTutorial";
 			// The report is sent only when the popup is first created in this scene.
@@ -115,7 +115,7 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 			});
 		}
 		// Number of help pages for each tutorial step; step must be 0 to 4 or the lookup throws.
-		int[] array = new int[5]
+		int[] pageCounts = new int[5]
 		{
 			4,
 			3,
@@ -126,17 +126,17 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 		enableBattleUI = false;
 		TutorialUI.GetComponent<AS_BattlePopup>().Reset();
 		TutorialPageClass.ClearObject();
-		TutorialPageClass.SetObjectSize(array[step]);
-		for (int i = 0; i < array[step]; i++)
+		TutorialPageClass.SetObjectSize(pageCounts[step]);
+		for (int i = 0; i < pageCounts[step]; i++)
 		{
-			GameObject gameObject = new GameObject();
-			gameObject.SetActive(true);
+			GameObject page = new GameObject();
+			page.SetActive(true);
 			// Page names combine step and page index, for example step 1, page 0 gives "21" and
 			// step 0, page 3 gives "14".
-			StartCoroutine(LoadHelp(gameObject, $"{(step + 1) * 10 + i + 1:D2}"));
+			StartCoroutine(LoadHelp(page, $"{(step + 1) * 10 + i + 1:D2}"));
 			// Pages are registered at once with empty holders; LoadHelp fills each holder later,
 			// when its bundle finishes loading.
-			TutorialPageClass.SetObject(i, i + 1, gameObject);
+			TutorialPageClass.SetObject(i, i + 1, page);
 		}
 		TutorialPageClass.ValiLoop();
 		TutorialPageScroll();
@@ -163,12 +163,11 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 		{
 			if (www.assetBundle.mainAsset != null)
 			{
-				UnityEngine.Object gameObject = UnityEngine.Object.Instantiate(www.assetBundle.mainAsset);
-				GameObject gameObject2 = (GameObject)gameObject;
-				gameObject2.transform.parent = go.transform;
-				gameObject2.transform.localPosition = new Vector3(0f, 0f, 0f);
-				gameObject2.transform.localScale = new Vector3(1f, 1f, 1f);
-				gameObject2.SetActive(true);
+				GameObject page = (GameObject)UnityEngine.Object.Instantiate(www.assetBundle.mainAsset);
+				page.transform.parent = go.transform;
+				page.transform.localPosition = new Vector3(0f, 0f, 0f);
+				page.transform.localScale = new Vector3(1f, 1f, 1f);
+				page.SetActive(true);
 			}
 			// The bundle is unloaded with false, so the instantiated page keeps its assets while
 			// the bundle data is freed.
@@ -179,26 +178,26 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 	public void ShowHelp()
 	{
 		// The help popup sits at a different depth than the tutorial popup at -100.
-		int num = -300;
+		int depth = -300;
 		if (TutorialUI == null)
 		{
 			TutorialUIPrefab = (GameObject)Resources.Load("BattleTutorial/BattleTutorialUI", typeof(GameObject));
 			TutorialUI = (UnityEngine.Object.Instantiate(TutorialUIPrefab) as GameObject);
 			TutorialUI.transform.parent = uiAnchorMiddleCenter;
-			TutorialUI.transform.localPosition = new Vector3(0f, 0f, num);
-			Transform transform = TutorialUI.transform.Find("TutorialPageBar");
-			TutorialPageClass = transform.gameObject.GetComponent<ScrollAreaPage>();
+			TutorialUI.transform.localPosition = new Vector3(0f, 0f, depth);
+			Transform pageBar = TutorialUI.transform.Find("TutorialPageBar");
+			TutorialPageClass = pageBar.gameObject.GetComponent<ScrollAreaPage>();
 			TutorialPageClass.ScrollCallBack = TutorialPageScroll;
-			TutorialOkButton = transform.Find("OKButton").gameObject;
+			TutorialOkButton = pageBar.Find("OKButton").gameObject;
 			TutorialOkButton.GetComponent<tk2dUIItem>().sendMessageTarget = base.gameObject;
 			TutorialOkButton.GetComponent<tk2dUIItem>().SendMessageOnClickMethodName = "MenuCloseHelp";
 		}
-		int[] array;
+		int[] pageNames;
 		// The page list grows with quest progress: pages 41 and 51 appear only when the matching
 		// quests are no longer new.
 		if (!AS_GlobalData.Instance.CheckQuestNew(10113))
 		{
-			array = new int[10]
+			pageNames = new int[10]
 			{
 				11,
 				12,
@@ -214,7 +213,7 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 		}
 		else if (!AS_GlobalData.Instance.CheckQuestNew(10112))
 		{
-			array = new int[9]
+			pageNames = new int[9]
 			{
 				11,
 				12,
@@ -229,7 +228,7 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 		}
 		else
 		{
-			array = new int[8]
+			pageNames = new int[8]
 			{
 				11,
 				12,
@@ -244,14 +243,14 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 		enableBattleUI = false;
 		TutorialUI.GetComponent<AS_BattlePopup>().Reset();
 		TutorialPageClass.ClearObject();
-		TutorialPageClass.SetObjectSize(array.Length);
-		for (int i = 0; i < array.Length; i++)
+		TutorialPageClass.SetObjectSize(pageNames.Length);
+		for (int i = 0; i < pageNames.Length; i++)
 		{
-			GameObject gameObject = new GameObject();
-			gameObject.SetActive(true);
-			StartCoroutine(LoadHelp(gameObject, array[i].ToString()));
-			TutorialPageClass.SetObject(i, i + 1, gameObject);
-			gameObject.SetActive(true);
+			GameObject page = new GameObject();
+			page.SetActive(true);
+			StartCoroutine(LoadHelp(page, pageNames[i].ToString()));
+			TutorialPageClass.SetObject(i, i + 1, page);
+			page.SetActive(true);
 		}
 		TutorialPageClass.ValiLoop();
 		TutorialPageScroll();
@@ -598,18 +597,18 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 		{
 			return false;
 		}
-		bool flag = true;
+		bool allEnemiesGone = true;
 		for (int i = 0; i < AS_BattleDefine.MAX_BATTLE_SLOT; i++)
 		{
 			// A section counts as won only when every enemy has disappeared, not just died, and no
 			// player is still moving or in a cut-in.
 			if (charObject[1, i] != null && !charObject[1, i].GetComponent<AS_BattleCharacterClass>().IsDisappear())
 			{
-				flag = false;
+				allEnemiesGone = false;
 				break;
 			}
 		}
-		if (flag)
+		if (allEnemiesGone)
 		{
 			CheckCloseItemPanel();
 			EnablePlayerInput(false);
@@ -634,18 +633,18 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 
 	private bool CheckSectionLose()
 	{
-		bool flag = true;
+		bool allPlayersDead = true;
 		for (int i = 0; i < AS_BattleDefine.MAX_BATTLE_SLOT; i++)
 		{
 			// The section is lost only when no player character is left alive; empty slots count
 			// as dead.
 			if (charObject[0, i] != null && charObject[0, i].GetComponent<AS_BattleCharacterClass>().NotDead())
 			{
-				flag = false;
+				allPlayersDead = false;
 				break;
 			}
 		}
-		if (flag)
+		if (allPlayersDead)
 		{
 			CheckCloseItemPanel();
 			EnablePlayerInput(false);
@@ -663,8 +662,8 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 		{
 			if (charObject[0, i] != null)
 			{
-				AS_BattleCharacterClass component = charObject[0, i].GetComponent<AS_BattleCharacterClass>();
-				if (!(component == null) && component.state != AS_CharacterState.CHAR_FINISH && component.state != AS_CharacterState.CHAR_DEAD && !component.IsNoActionState())
+				AS_BattleCharacterClass battleChar = charObject[0, i].GetComponent<AS_BattleCharacterClass>();
+				if (!(battleChar == null) && battleChar.state != AS_CharacterState.CHAR_FINISH && battleChar.state != AS_CharacterState.CHAR_DEAD && !battleChar.IsNoActionState())
 				{
 					result = false;
 					break;
@@ -680,25 +679,24 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 		{
 			AutoPlayerAction();
 		}
-		bool flag = IsPlayerTurnEnd();
-		if (flag)
+		if (IsPlayerTurnEnd())
 		{
-			bool flag2 = true;
+			bool deadEnemiesGone = true;
 			for (int i = 0; i < AS_BattleDefine.MAX_BATTLE_SLOT; i++)
 			{
 				if (charObject[1, i] != null)
 				{
-					AS_BattleCharacterClass component = charObject[1, i].GetComponent<AS_BattleCharacterClass>();
+					AS_BattleCharacterClass battleChar = charObject[1, i].GetComponent<AS_BattleCharacterClass>();
 					// The turn passes only after every dead enemy has also disappeared, so death
 					// animations finish first.
-					if (!(component == null) && !component.NotDead() && !component.IsDisappear())
+					if (!(battleChar == null) && !battleChar.NotDead() && !battleChar.IsDisappear())
 					{
-						flag2 = false;
+						deadEnemiesGone = false;
 						break;
 					}
 				}
 			}
-			if (flag2)
+			if (deadEnemiesGone)
 			{
 				battleState = AS_BattleState.BATTLE_WAIT_TURN_GET;
 				stateTime = 0f;
@@ -712,54 +710,54 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 		enemyAITime += Time.deltaTime;
 		if (enemyAITime > AS_Define.AI_TIME)
 		{
-			int num = -1;
+			int actor = -1;
 			// A random slot is tried first. If it can't act, the scans below keep overwriting the
 			// choice, so the last match wins and it is the lowest index below the start slot, or
 			// else the highest above it.
-			int num2 = UnityEngine.Random.Range(0, AS_BattleDefine.MAX_BATTLE_SLOT);
-			if (charObject[1, num2] != null && charObject[1, num2].GetComponent<AS_BattleCharacterClass>().CanInputAction())
+			int startSlot = UnityEngine.Random.Range(0, AS_BattleDefine.MAX_BATTLE_SLOT);
+			if (charObject[1, startSlot] != null && charObject[1, startSlot].GetComponent<AS_BattleCharacterClass>().CanInputAction())
 			{
-				num = num2;
+				actor = startSlot;
 			}
 			else
 			{
-				for (int i = num2 + 1; i < AS_BattleDefine.MAX_BATTLE_SLOT; i++)
+				for (int i = startSlot + 1; i < AS_BattleDefine.MAX_BATTLE_SLOT; i++)
 				{
 					if (charObject[1, i] != null && charObject[1, i].GetComponent<AS_BattleCharacterClass>().CanInputAction())
 					{
-						num = i;
+						actor = i;
 					}
 				}
-				for (int num3 = num2 - 1; num3 >= 0; num3--)
+				for (int slot = startSlot - 1; slot >= 0; slot--)
 				{
-					if (charObject[1, num3] != null && charObject[1, num3].GetComponent<AS_BattleCharacterClass>().CanInputAction())
+					if (charObject[1, slot] != null && charObject[1, slot].GetComponent<AS_BattleCharacterClass>().CanInputAction())
 					{
-						num = num3;
+						actor = slot;
 					}
 				}
 			}
-			if (num > -1)
+			if (actor > -1)
 			{
-				AS_BattleCharacterClass component = charObject[1, num].GetComponent<AS_BattleCharacterClass>();
-				if (component != null && component.CanInputAction())
+				AS_BattleCharacterClass battleChar = charObject[1, actor].GetComponent<AS_BattleCharacterClass>();
+				if (battleChar != null && battleChar.CanInputAction())
 				{
-					GameObject validPlayerCharObjectByUnitType = GetValidPlayerCharObjectByUnitType(component.type1);
+					GameObject target = GetValidPlayerCharObjectByUnitType(battleChar.type1);
 					// When no player target matches the enemy's unit type, the timer is left
 					// unreset, so a new choice is tried the next frame.
-					if (validPlayerCharObjectByUnitType == null)
+					if (target == null)
 					{
 						return;
 					}
-					AS_ActionRate aS_ActionRate = component.EnemyChooseAction();
-					if (aS_ActionRate.charge == 1)
+					AS_ActionRate actionRate = battleChar.EnemyChooseAction();
+					if (actionRate.charge == 1)
 					{
-						AS_Log.Log("Enemy: " + num + " choose charge");
-						component.Charge();
+						AS_Log.Log("Enemy: " + actor + " choose charge");
+						battleChar.Charge();
 					}
 					else
 					{
-						AS_Log.Log("Enemy: " + num + " choose ActionID:" + aS_ActionRate.actionID);
-						EnemyAttack(num, aS_ActionRate.actionID, aS_ActionRate.skillID, aS_ActionRate.terrainStateID, aS_ActionRate.spawn, validPlayerCharObjectByUnitType);
+						AS_Log.Log("Enemy: " + actor + " choose ActionID:" + actionRate.actionID);
+						EnemyAttack(actor, actionRate.actionID, actionRate.skillID, actionRate.terrainStateID, actionRate.spawn, target);
 					}
 					enemyAITime = 0f;
 					return;
@@ -767,20 +765,20 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 			}
 		}
 		// This end-of-turn check runs only on frames where no enemy acted.
-		bool flag = true;
+		bool enemyTurnEnd = true;
 		for (int j = 0; j < AS_BattleDefine.MAX_BATTLE_SLOT; j++)
 		{
 			if (charObject[1, j] != null)
 			{
-				AS_BattleCharacterClass component2 = charObject[1, j].GetComponent<AS_BattleCharacterClass>();
-				if (!(component2 == null) && component2.state != AS_CharacterState.CHAR_FINISH && component2.NotDead() && !component2.IsNoActionState())
+				AS_BattleCharacterClass enemyChar = charObject[1, j].GetComponent<AS_BattleCharacterClass>();
+				if (!(enemyChar == null) && enemyChar.state != AS_CharacterState.CHAR_FINISH && enemyChar.NotDead() && !enemyChar.IsNoActionState())
 				{
-					flag = false;
+					enemyTurnEnd = false;
 					break;
 				}
 			}
 		}
-		if (flag)
+		if (enemyTurnEnd)
 		{
 			battleState = AS_BattleState.BATTLE_WAIT_SWITCH_PLAYER_SIDE;
 			stateTime = 0f;
@@ -808,33 +806,33 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 		charAITime += Time.deltaTime;
 		if (charAITime > AS_Define.AI_TIME)
 		{
-			int num = -1;
-			int num2 = UnityEngine.Random.Range(0, AS_BattleDefine.MAX_BATTLE_SLOT);
-			if (charObject[0, num2] != null && charObject[0, num2].GetComponent<AS_BattleCharacterClass>().CanInputAction())
+			int actor = -1;
+			int startSlot = UnityEngine.Random.Range(0, AS_BattleDefine.MAX_BATTLE_SLOT);
+			if (charObject[0, startSlot] != null && charObject[0, startSlot].GetComponent<AS_BattleCharacterClass>().CanInputAction())
 			{
-				num = num2;
+				actor = startSlot;
 			}
 			else
 			{
-				for (int i = num2 + 1; i < AS_BattleDefine.MAX_BATTLE_SLOT; i++)
+				for (int i = startSlot + 1; i < AS_BattleDefine.MAX_BATTLE_SLOT; i++)
 				{
 					if (charObject[0, i] != null && charObject[0, i].GetComponent<AS_BattleCharacterClass>().CanInputAction())
 					{
-						num = i;
+						actor = i;
 					}
 				}
-				for (int num3 = num2 - 1; num3 >= 0; num3--)
+				for (int slot = startSlot - 1; slot >= 0; slot--)
 				{
-					if (charObject[0, num3] != null && charObject[0, num3].GetComponent<AS_BattleCharacterClass>().CanInputAction())
+					if (charObject[0, slot] != null && charObject[0, slot].GetComponent<AS_BattleCharacterClass>().CanInputAction())
 					{
-						num = num3;
+						actor = slot;
 					}
 				}
 			}
-			if (num > -1)
+			if (actor > -1)
 			{
-				AS_BattleCharacterClass component = charObject[0, num].GetComponent<AS_BattleCharacterClass>();
-				if (component != null && component.CanInputAction())
+				AS_BattleCharacterClass battleChar = charObject[0, actor].GetComponent<AS_BattleCharacterClass>();
+				if (battleChar != null && battleChar.CanInputAction())
 				{
 					GameObject validEnemyObject = GetValidEnemyObject();
 					if (validEnemyObject == null)
@@ -844,8 +842,8 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 					// Automatic play always uses a normal attack through the chosen character's
 					// button; actionID is only logged.
 					int actionID = 1;
-					AS_Log.Log("Enemy: " + num + " choose ActionID:" + actionID);
-					charButtonSelected = charButton[num].GetComponent<AS_BattleButtonClass>();
+					AS_Log.Log("Enemy: " + actor + " choose ActionID:" + actionID);
+					charButtonSelected = charButton[actor].GetComponent<AS_BattleButtonClass>();
 					charButtonSelected.NormalActtack();
 					charAITime = 0f;
 				}
