@@ -445,8 +445,8 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
             {
                 if (charButton[iSlot] != null && charObject[0, iSlot] != null)
                 {
-                    float flag = charObject[0, iSlot].GetComponent<AS_BattleCharacterClass>().GetElementPower(enemy);
-                    charButton[iSlot].GetComponent<AS_BattleButtonClass>().SetElementArrow(flag);
+                    float elementPower = charObject[0, iSlot].GetComponent<AS_BattleCharacterClass>().GetElementPower(enemy);
+                    charButton[iSlot].GetComponent<AS_BattleButtonClass>().SetElementArrow(elementPower);
                 }
             }
         }

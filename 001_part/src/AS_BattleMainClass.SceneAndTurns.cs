@@ -453,23 +453,23 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 
 	private IEnumerator LoadBG(int BGId)
 	{
-		AS_AssetsBundleBattleBGLoaderClass abbbl = base.gameObject.GetComponent<AS_AssetsBundleBattleBGLoaderClass>();
-		if (abbbl == null)
+		AS_AssetsBundleBattleBGLoaderClass bgLoader = base.gameObject.GetComponent<AS_AssetsBundleBattleBGLoaderClass>();
+		if (bgLoader == null)
 		{
-			abbbl = base.gameObject.AddComponent<AS_AssetsBundleBattleBGLoaderClass>();
+			bgLoader = base.gameObject.AddComponent<AS_AssetsBundleBattleBGLoaderClass>();
 		}
-		abbbl.Reset();
-		abbbl.Load(BGId);
-		while (!abbbl.Loaded)
+		bgLoader.Reset();
+		bgLoader.Load(BGId);
+		while (!bgLoader.Loaded)
 		{
 			yield return null;
 		}
-		if (abbbl.newBG != null)
+		if (bgLoader.newBG != null)
 		{
 			// The old background is destroyed only when a new one has loaded; otherwise the
 			// current one is shown again.
 			UnityEngine.Object.Destroy(battleBG);
-			battleBG = abbbl.newBG;
+			battleBG = bgLoader.newBG;
 			Transform[] componentsInChildren = battleBG.GetComponentsInChildren<Transform>();
 			foreach (Transform child in componentsInChildren)
 			{
@@ -482,7 +482,7 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 			}
 		}
 		battleBG.SetActive(value: true);
-		abbbl.Reset();
+		bgLoader.Reset();
 		SetScrollSpeed(12f);
 		StopScrollBG();
 	}
