@@ -10,7 +10,7 @@ public class Home3JobTests
 
 	const string ShortCut = "tk2dCamera MainUI/Anchor (UpperCenter)/ShortCutLayer(Clone)";
 
-	// J31: the achievements list shows each category's next goal from the shipped table.
+	// The achievements list shows each category's next goal from the shipped table.
 	[Fact]
 	public void AchievementsShowTheNextGoalOfEachCategory()
 	{
@@ -27,7 +27,7 @@ public class Home3JobTests
 		}
 	}
 
-	// J32: the announced point event shows the server's points and rank, and its reward list.
+	// The announced point event shows the server's points and rank, and its reward list.
 	[Fact]
 	public void PointEventShowsPointsRankAndRewards()
 	{
@@ -43,7 +43,7 @@ public class Home3JobTests
 		}
 	}
 
-	// J32, the event result: clearing the event stage adds points, shown with the new total and rank.
+	// The event result: clearing the event stage adds points, shown with the new total and rank.
 	[Fact]
 	public void EventStageClearShowsThePointsGained()
 	{
@@ -59,7 +59,7 @@ public class Home3JobTests
 		}
 	}
 
-	// J33: a gift code typed on the item-code screen is redeemed and its money arrives.
+	// A gift code typed on the item-code screen is redeemed and its money arrives.
 	[Fact]
 	public void GiftCodeIsRedeemed()
 	{
@@ -74,7 +74,7 @@ public class Home3JobTests
 		}
 	}
 
-	// J5: nine quick presses on the title open the hidden rescue dialog; its code takes the found
+	// Nine quick presses on the title open the hidden rescue dialog; its code takes the found
 	// account over once confirmed.
 	[Fact]
 	public void RescueCodeOpensAfterNinePressesAndTakesTheAccountOver()
@@ -94,7 +94,7 @@ public class Home3JobTests
 		}
 	}
 
-	// J3: a Japanese build asks a new player to accept the terms declaration before the game starts.
+	// A Japanese build asks a new player to accept the terms declaration before the game starts.
 	[Fact]
 	public void JapaneseBuildAsksForTheTermsDeclarationFirst()
 	{
@@ -111,7 +111,7 @@ public class Home3JobTests
 		}
 	}
 
-	// J4: a transfer code issued from home goes to the Google Play saved game, and the title takes
+	// A transfer code issued from home goes to the Google Play saved game, and the title takes
 	// the account over from it.
 	[Fact]
 	public void TransferCodeIsSavedAtHomeAndUsedOnTheTitle()

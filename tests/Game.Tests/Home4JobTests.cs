@@ -13,7 +13,7 @@ public class Home4JobTests
 		Run("send PresentDialog(Clone) OKButtonClick", "wait 1", "send LoginBonusLayer(Clone) OkButtonClick", "wait 1");
 	}
 
-	// J23: the album marks the characters the server says were gained; one opens its status page,
+	// The album marks the characters the server says were gained; one opens its status page,
 	// which shares it with a caption.
 	[Fact]
 	public void AlbumShowsGainedCharactersAndOpensTheirStatus()
@@ -36,7 +36,7 @@ public class Home4JobTests
 		}
 	}
 
-	// J25: from alchemy, an owned item is put in a carry slot, and the item list shows its description.
+	// From alchemy, an owned item is put in a carry slot, and the item list shows its description.
 	[Fact]
 	public void AlchemyCarriesAnItemAndListsItsDescription()
 	{

@@ -40,7 +40,7 @@ public class HomeJobTests
 
 	static int Count(int id) { return AS_GlobalData.Instance.charData.Count(c => c.ID == id); }
 
-	// J9: the top bar shows the player; the arrival queue shows friend points, then the login bonus,
+	// The top bar shows the player; the arrival queue shows friend points, then the login bonus,
 	// then the notices; the home tab shows the present and friend-request badges.
 	[Fact]
 	public void HomeShowsTheTopBarThenTheArrivalQueueInOrder()
@@ -119,7 +119,7 @@ public class HomeJobTests
 		}
 	}
 
-	// J9, the banner carousel: a tap on the first banner opens its target, the gacha screen.
+	// The banner carousel: a tap on the first banner opens its target, the gacha screen.
 	[Fact]
 	public void BannerTapOpensItsTarget()
 	{
@@ -132,7 +132,7 @@ public class HomeJobTests
 		}
 	}
 
-	// J10: the login bonus, reopened from the shortcut, shows today's gift and the month; OK closes it.
+	// The login bonus, reopened from the shortcut, shows today's gift and the month; OK closes it.
 	[Fact]
 	public void LoginBonusShowsTodaysGift()
 	{
@@ -148,7 +148,7 @@ public class HomeJobTests
 		}
 	}
 
-	// J11: the notices list the server's notices; a row opens its text.
+	// The notices list the server's notices; a row opens its text.
 	[Fact]
 	public void NoticesListAndOpenTheServersNotices()
 	{
@@ -166,7 +166,7 @@ public class HomeJobTests
 		}
 	}
 
-	// J26: the rare gacha spends the stones for a Mage; the nine-friend gacha spends friend points for
+	// The rare gacha spends the stones for a Mage; the nine-friend gacha spends friend points for
 	// two Honey Slimes.
 	[Fact]
 	public void GachaSpendsStonesAndFriendPointsForNewCharacters()
@@ -188,7 +188,7 @@ public class HomeJobTests
 		}
 	}
 
-	// J26, the nine-draw: the stand-in's "Veteran" has the 45 stones, and nine characters come.
+	// The nine-draw: the stand-in's "Veteran" has the 45 stones, and nine characters come.
 	[Fact]
 	public void NineDrawBringsNineCharacters()
 	{
@@ -203,7 +203,7 @@ public class HomeJobTests
 		}
 	}
 
-	// J26, the old gacha screen (the log-in's newGachaEnabled 0, the stand-in's "OldGacha"): a stone
+	// The old gacha screen (the log-in's newGachaEnabled 0, the stand-in's "OldGacha"): a stone
 	// draw brings a Mage.
 	[Fact]
 	public void OldGachaScreenDrawsAMageForStones()
@@ -220,7 +220,7 @@ public class HomeJobTests
 		}
 	}
 
-	// J24: the Mage put into slot 2 joins the party, its cost counts, and leaving saves the party.
+	// The Mage put into slot 2 joins the party, its cost counts, and leaving saves the party.
 	[Fact]
 	public void PartyEditPutsACharacterIntoTheParty()
 	{
@@ -238,7 +238,7 @@ public class HomeJobTests
 		}
 	}
 
-	// J18: the character list opens a character's status page.
+	// The character list opens a character's status page.
 	[Fact]
 	public void CharacterListOpensTheStatusPage()
 	{
@@ -258,7 +258,7 @@ public class HomeJobTests
 		}
 	}
 
-	// J20: feeding a Honey Slime (500 exp) to the Swordmaster raises it to level 6, as the exp table
+	// Feeding a Honey Slime (500 exp) to the Swordmaster raises it to level 6, as the exp table
 	// puts it, in the effect and on the panel, and costs money.
 	[Fact]
 	public void UpgradeFeedsAMaterialToRaiseTheLevel()
@@ -281,7 +281,7 @@ public class HomeJobTests
 		}
 	}
 
-	// J21: the Mage with two Honey Slimes evolves into a Sorcerer.
+	// The Mage with two Honey Slimes evolves into a Sorcerer.
 	[Fact]
 	public void EvolveTurnsTheMageIntoASorcerer()
 	{
@@ -300,7 +300,7 @@ public class HomeJobTests
 		}
 	}
 
-	// J21, a party member: a Honey Slime in the party is no evolve material.
+	// A party member: a Honey Slime in the party is no evolve material.
 	[Fact]
 	public void EvolveTakesNoPartyMemberAsMaterial()
 	{
@@ -317,7 +317,7 @@ public class HomeJobTests
 		}
 	}
 
-	// J19: a Honey Slime sold after the confirmation leaves the box and pays money.
+	// A Honey Slime sold after the confirmation leaves the box and pays money.
 	[Fact]
 	public void SellRemovesTheCharacterAndPays()
 	{
@@ -335,7 +335,7 @@ public class HomeJobTests
 		}
 	}
 
-	// J22: a material gives the Swordmaster a new terrain skill, kept after the choice.
+	// A material gives the Swordmaster a new terrain skill, kept after the choice.
 	[Fact]
 	public void TerrainSkillIsLearnedFromAMaterial()
 	{
@@ -358,7 +358,7 @@ public class HomeJobTests
 		}
 	}
 
-	// J27: a stone raises the character box limit; buying stones asks, then fails unpaid.
+	// A stone raises the character box limit; buying stones asks, then fails unpaid.
 	[Fact]
 	public void ShopRaisesALimitWithAStoneAndBuyingStaysUnpaid()
 	{
@@ -379,7 +379,7 @@ public class HomeJobTests
 		}
 	}
 
-	// J27, the store's paid branch: a purchase the store completes is sent to the server, and the
+	// The store's paid branch: a purchase the store completes is sent to the server, and the
 	// stones it returns are the player's.
 	[Fact]
 	public void PaidPurchaseAddsTheStonesTheServerReturns()
@@ -395,7 +395,7 @@ public class HomeJobTests
 		}
 	}
 
-	// J27, the quest shop: the stand-in's rank-30 "Veteran" buys a quest for a stone.
+	// The quest shop: the stand-in's rank-30 "Veteran" buys a quest for a stone.
 	[Fact]
 	public void QuestShopSellsAQuestToARank30Player()
 	{
@@ -412,7 +412,7 @@ public class HomeJobTests
 		}
 	}
 
-	// J28: a request received is confirmed; a friend is removed; a player found by ID gets a request.
+	// A request received is confirmed; a friend is removed; a player found by ID gets a request.
 	[Fact]
 	public void FriendRequestsAreConfirmedFriendsRemovedFoundAndInvited()
 	{
@@ -440,7 +440,7 @@ public class HomeJobTests
 		}
 	}
 
-	// J28, an empty answer after requests: the request list shows no earlier request, and the
+	// An empty answer after requests: the request list shows no earlier request, and the
 	// count is back to 0.
 	[Fact]
 	public void AnEmptyRequestListShowsNoEarlierRequest()
@@ -458,7 +458,7 @@ public class HomeJobTests
 		}
 	}
 
-	// J28, a harmless mistake: an ID that is no player's finds nobody.
+	// A harmless mistake: an ID that is no player's finds nobody.
 	[Fact]
 	public void FriendFindByAnUnknownIDFindsNobody()
 	{
@@ -473,7 +473,7 @@ public class HomeJobTests
 		}
 	}
 
-	// J30: one present is received (a Mage), then all the rest (money and stones).
+	// One present is received (a Mage), then all the rest (money and stones).
 	[Fact]
 	public void PresentsAreReceivedOneThenAll()
 	{
@@ -494,7 +494,7 @@ public class HomeJobTests
 		}
 	}
 
-	// J29: the mail box lists a friend's mail and opens it; a mail is written to a friend (an empty
+	// The mail box lists a friend's mail and opens it; a mail is written to a friend (an empty
 	// text is refused unposted; the stand-in refuses Bram's, echoing it) and sent; reopened, the box
 	// lists each mail once.
 	[Fact]
@@ -527,7 +527,7 @@ public class HomeJobTests
 		}
 	}
 
-	// J34: the player info page renames the player; the top bar follows.
+	// The player info page renames the player; the top bar follows.
 	[Fact]
 	public void PlayerInfoRenamesThePlayer()
 	{
@@ -545,7 +545,7 @@ public class HomeJobTests
 		}
 	}
 
-	// J35: the music slider sets the music volume; the other-info page opens the terms.
+	// The music slider sets the music volume; the other-info page opens the terms.
 	[Fact]
 	public void SettingsChangeTheMusicVolumeAndShowTheTerms()
 	{

@@ -194,7 +194,7 @@ public class JourneyTests
 		}
 	}
 
-	// J13, too little stamina: after Forest Path, Forest Depths leaves 2 stamina (the stand-in's reply),
+	// Too little stamina: after Forest Path, Forest Depths leaves 2 stamina (the stand-in's reply),
 	// so Forest Guardian (4) opens the stamina dialog from the stage list; a ticket refills it.
 	[Fact]
 	public void TooLittleStaminaOpensTheStaminaDialogFromTheStageList()
@@ -215,7 +215,7 @@ public class JourneyTests
 		}
 	}
 
-	// J13, the day change: the stand-in's "Midnight" logs in five seconds before midnight UTC, so a
+	// The day change: the stand-in's "Midnight" logs in five seconds before midnight UTC, so a
 	// quest's result comes on the next day and asks to reconnect instead of offering home.
 	[Fact]
 	public void AResultOnTheNextDayAsksToReconnect()

@@ -5,7 +5,7 @@ using Xunit;
 
 public class PatchJobTests
 {
-	// J7: the server's patch list names bundles the new player lacks, so the log-in goes through the
+	// The server's patch list names bundles the new player lacks, so the log-in goes through the
 	// full patch download (the tables' bundles reloaded) and then home, with every listed bundle on disk.
 	[Fact]
 	public void FullPatchIsDownloadedBeforeHome()
@@ -21,7 +21,7 @@ public class PatchJobTests
 		}
 	}
 
-	// J12: a player the server has not seen clear the tutorial (the stand-in's "Tutorial" name) is led
+	// A player the server has not seen clear the tutorial (the stand-in's "Tutorial" name) is led
 	// by the overlays through the tutorial battle, evolve, power-up and summon, each step reported.
 	[Fact]
 	public void TutorialOverlaysLeadANewPlayerThroughTheTutorial()
