@@ -1643,7 +1643,7 @@ public class AS_BattleCharacterClass : AS_BattleCharacterBaseClass
   private void ProcHitSparkDrop(AS_BattleCharacterClass sourceChar, bool isSpark)
   {
     AS_DropType dropType = AS_DropType.INVALID;
-    int num = 1; 
+    int dropValue = 1; 
     int quantity = 1; 
     if (isSpark)
     { 
@@ -1708,20 +1708,20 @@ public class AS_BattleCharacterClass : AS_BattleCharacterBaseClass
     // Money, soul and exp drops take their amount from the quest prediction, not from the table.
     if (dropType == AS_DropType.MONEY)
     {
-      num = AS_QuestPrediction.Instance.drop.money;
+      dropValue = AS_QuestPrediction.Instance.drop.money;
     }
     else if (dropType == AS_DropType.SOUL)
     {
-      num = AS_QuestPrediction.Instance.drop.soul;
+      dropValue = AS_QuestPrediction.Instance.drop.soul;
     }
     else if (dropType == AS_DropType.EXP)
     {
-      num = AS_QuestPrediction.Instance.drop.exp;
+      dropValue = AS_QuestPrediction.Instance.drop.exp;
     }
 
     if (dropType != AS_DropType.INVALID)
     { 
-      battleMain.SpawnDrop((int)dropType, num, quantity, gameObject.transform.position); 
+      battleMain.SpawnDrop((int)dropType, dropValue, quantity, gameObject.transform.position); 
     } 
   } 
 

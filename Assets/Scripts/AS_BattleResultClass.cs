@@ -137,8 +137,8 @@ public class AS_BattleResultClass : MonoBehaviour {
 		}
 		else {
 			// Counts linearly over half a second; with number 1000, at 0.25s the text shows 500.
-			int num = (int)Mathf.Lerp(fromNum, toNum, stateTime/MAX_STATE_TIME);
-			numObject[(int)displayState].text = "" + num;
+			int shownNumber = (int)Mathf.Lerp(fromNum, toNum, stateTime/MAX_STATE_TIME);
+			numObject[(int)displayState].text = "" + shownNumber;
 			digitSoundTime += Time.deltaTime;
 			// Limits the tick sound to at most one per 0.05s however high the frame rate is.
 			if (digitSoundTime >= DIGIT_SOUND_LENGTH) {
@@ -190,12 +190,12 @@ public class AS_BattleResultClass : MonoBehaviour {
 		}
 		else {
 
-			float num = Mathf.Lerp((float)fromNum, (float)toNum, stateTime/MAX_STATE_TIME);
-			int num1 = (int)num;
-			numObject[NEXT_EXP_LINE].text = "" + num1;
+			float exp = Mathf.Lerp((float)fromNum, (float)toNum, stateTime/MAX_STATE_TIME);
+			int shownExp = (int)exp;
+			numObject[NEXT_EXP_LINE].text = "" + shownExp;
 
 			if (totalNextRankExp > 0) {
-				float v = (num > totalNextRankExp) ? 1 : num / totalNextRankExp;
+				float v = (exp > totalNextRankExp) ? 1 : exp / totalNextRankExp;
 				nextExpCoverBar.transform.localScale = new Vector3(v, 1, 1);
 			}
 			else {

@@ -32,16 +32,16 @@ public class AS_EntertainFriendClass : MonoBehaviour
 	{
 		// On iPhone the code entry controls are hidden and only the description and the BGi
 		// background show.
-		bool flag = Application.platform == RuntimePlatform.IPhonePlayer;
-		this.EntertainLayer.transform.Find("Des").GetComponent<TextMesh>().text = StringCommand.LimitMultiLine(ST.sys((!flag) ? 523 : 535), 20);
+		bool isIPhone = Application.platform == RuntimePlatform.IPhonePlayer;
+		this.EntertainLayer.transform.Find("Des").GetComponent<TextMesh>().text = StringCommand.LimitMultiLine(ST.sys((!isIPhone) ? 523 : 535), 20);
 		this.EntertainLayer.transform.Find("Des2").GetComponent<TextMesh>().text = ST.sys(524);
 		this.InputCode.text = string.Empty;
-		this.EntertainLayer.transform.Find("Des2").gameObject.SetActive(!flag);
-		this.EntertainLayer.transform.Find("OKButton").gameObject.SetActive(!flag);
-		this.EntertainLayer.transform.Find("EditButton").gameObject.SetActive(!flag);
-		this.EntertainLayer.transform.Find("InputCode").gameObject.SetActive(!flag);
-		this.EntertainLayer.transform.Find("BG").gameObject.SetActive(!flag);
-		this.EntertainLayer.transform.Find("BGi").gameObject.SetActive(flag);
+		this.EntertainLayer.transform.Find("Des2").gameObject.SetActive(!isIPhone);
+		this.EntertainLayer.transform.Find("OKButton").gameObject.SetActive(!isIPhone);
+		this.EntertainLayer.transform.Find("EditButton").gameObject.SetActive(!isIPhone);
+		this.EntertainLayer.transform.Find("InputCode").gameObject.SetActive(!isIPhone);
+		this.EntertainLayer.transform.Find("BG").gameObject.SetActive(!isIPhone);
+		this.EntertainLayer.transform.Find("BGi").gameObject.SetActive(isIPhone);
 		this.CliendLoadBanner();
 	}
 

@@ -181,7 +181,7 @@ public class AS_GachaEffectClass : MonoBehaviour
 	/// </summary>
 	private void FreeRune()
 	{
-		bool flag = false;
+		bool destroyedRune = false;
 		for(int i=0; i<MaxGacha; i++)
 		{
 			RuneObj[i] = null;
@@ -204,12 +204,12 @@ public class AS_GachaEffectClass : MonoBehaviour
 			if (RuneMain[i] != null)
 			{
 				Destroy(RuneMain[i]);
-				flag = true;
+				destroyedRune = true;
 			}
 			RuneMain[i] = null;
 		}
 		RunePrefab = null;
-		if (flag) Resources.UnloadUnusedAssets();
+		if (destroyedRune) Resources.UnloadUnusedAssets();
 	}
 
 	public void ShowFriend(List<AS_CharData> newCharList, int count)
