@@ -438,8 +438,8 @@ public class AS_PartyEditClass : MonoBehaviour {
         }
 
         textLevel.gameObject.SetActive(true);
-        // Compares level with the leaderSkill field to decide on "MAX".
-        if (data.level == def.leaderSkill) {
+        // A character at its max level shows a red "MAX" instead of the number.
+        if (data.level == def.maxLevel) {
           textLevel.text = "MAX";
           textLevel.color = new Color(1, 0.25f, 0.25f, 1);
         }
