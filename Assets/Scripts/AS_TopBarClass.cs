@@ -40,9 +40,8 @@ public class AS_TopBarClass : MonoBehaviour {
 	}
 
 	public void TownButtonClick(){
-		// The town button sends the player to the quest screen; this throws if MainButtonBar was
-		// not found in Awake.
-		this.MainButtonBarClass.QuestButtonClick();
+		// The town is the home screen; this throws if MainButtonBar was not found in Awake.
+		this.MainButtonBarClass.HomeButtonClick();
 	}
 
     public static void ToTown() {

@@ -41,7 +41,8 @@ public class HomeJobTests
 	static int Count(int id) { return AS_GlobalData.Instance.charData.Count(c => c.ID == id); }
 
 	// The top bar shows the player; the arrival queue shows friend points, then the login bonus,
-	// then the notices; the home tab shows the present and friend-request badges.
+	// then the notices; the top bar's town button brings the party screen home, whose tab shows the
+	// present and friend-request badges.
 	[Fact]
 	public void HomeShowsTheTopBarThenTheArrivalQueueInOrder()
 	{
@@ -59,7 +60,7 @@ public class HomeJobTests
 			Assert.DoesNotContain("NoticeLayer(Clone)", Show());
 			Run("send LoginBonusLayer(Clone) OkButtonClick", "wait 2");
 			Assert.Contains("NoticeLayer(Clone)", Show());
-			Run("send NoticeLayer(Clone) CloseButton", "wait 2", "send TopBar TownButtonClick", "wait 3", "send MainButtonBar HomeButtonClick", "wait 3");
+			Run("send NoticeLayer(Clone) CloseButton", "wait 2", "send MainButtonBar PartyEditButtonClick", "wait 3", "send TopBar TownButtonClick", "wait 3");
 			shown = Show();
 			Assert.Contains("ShortCutLayer(Clone)/PresentCountBG/TextMesh: 3", shown);
 			Assert.Contains("ShortCutLayer(Clone)/Friend/CountBG/TextMesh: 1", shown);
@@ -220,17 +221,20 @@ public class HomeJobTests
 		}
 	}
 
-	// The Mage put into slot 2 joins the party, its cost counts, and leaving saves the party.
+	// The Mage put into slot 2 joins the party, its cost counts and its max level shows as MAX, and
+	// leaving saves the party.
 	[Fact]
 	public void PartyEditPutsACharacterIntoTheParty()
 	{
 		GameRun.Start();
 		using (IDisposable server = Program.StartServer()) {
 			HomeWithFourCharacters();
+			AS_GlobalData.Instance.charData.First(c => c.ID == 5).level = AS_CharacterTable.Instance.characterTable[5].maxLevel;
 			Run("send MainButtonBar PartyEditButtonClick", "wait 3", "send PartyEditLayer(Clone) SlotBtnDown2", "wait 3",
 				"send CharButton_1 ButtonClick", "wait 3");
 			Assert.Contains("PartyCardInfo/TextName: Mage", Show());
 			Assert.Contains("Cost_BG/TextPartyCost: 16 / 30", Show());
+			Assert.Contains("PartyCardInfo/TextLevel: MAX", Show());
 			Run("send MainButtonBar HomeButtonClick", "wait 3");
 			int mage = AS_GlobalData.Instance.charData.First(c => c.ID == 5).UID;
 			Assert.Contains(mage, AS_GlobalData.Instance.partyData[AS_GlobalData.Instance.curParty].charUID);
